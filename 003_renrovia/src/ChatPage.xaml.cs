@@ -1,0 +1,939 @@
+using agsXMPP.protocol.client;
+using agsXMPP.protocol.iq.roster;
+using agsXMPP.protocol.iq.vcard;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using uiTools;
+using renrovia.Model;
+using XMPPProtocol;
+using System.Media;
+using renrovia.MyUserControl;
+using System.Collections.ObjectModel;
+using System.Windows.Documents;
+using System.Drawing;
+using FenleTroAudioVideo;
+using FenleTroAudioVideo.Model;
+using System.Windows.Input;
+using FenleTroAudioVideo.Logic;
+using System.Windows.Interop;
+using agsXMPP.protocol.x.remoteDesktop;
+using log4net.Appender;
+using agsXMPP.Xml.Dom;
+using agsXMPP.protocol.extensions.chatsession;
+using agsXMPP;
+using agsXMPP.protocol.iq.disco;
+using agsXMPP.protocol.extensions.publicaccountcontent;
+using agsXMPP.protocol.extensions.iscc;
+using agsXMPP.protocol.extensions.quadatec_devicetype;
+using YSTXAuthorization;
+using YSTXAuthorization.Model;
+using TransparentControl;
+namespace renrovia
+{
+	public partial class ChatPage : UserControl
+	{
+		private double _msgMaxWidth;
+		/// <summary>
+		/// 消息列表目录字典索引
+		/// </summary>
+		private Dictionary<string, List<string>> _copyDic = new Dictionary<string, List<string>>();
+		private bool _isReturn = false;
+		private object _msgLocker = new object();
+		private ObservableCollection<MessageCenterRecord> MessageCenterList = new ObservableCollection<MessageCenterRecord>();
+		private List<ChatroomMemberInfo> searchMembers = null;
+		private ChatroomMemberInfo cmi = null;
+		private string _currentEnterCode = string.Empty;
+		private ObservableCollection<MessageData> _messageList = new ObservableCollection<MessageData>();
+		private List<ChatroomMemberInfo> members = null;
+		private TextPointer tp1 = null;
+		private TextPointer tp2 = null;
+		private string _currentAccount = string.Empty;
+		private bool _isChatroom = false;
+		private bool _isServiceAccount = false;
+		public bool IsOwner { get; set; }
+		private int _currentHistoryIndex = -1;
+		long TotalCount = 0;
+		bool unLoad = true;
+		bool CanLoadMore = false;
+		bool LoadMoreVisible = false;
+		private bool _isOwner = false;
+		/// <summary>
+		/// 是否接收到会话消息并需要异步初始化消息记录和设置消息已读通知服务器
+		/// </summary>
+		private bool isNeedAsyn = false;
+		/// <summary>
+		/// 是否已经完成了初始化
+		/// </summary>
+		private bool isInited = false;
+		/// <summary>
+		/// 表情是否已经加载
+		/// </summary>
+		private bool isloadExpression = false;
+		private ObservableCollection<ChatroomMemberInfo> Members = new ObservableCollection<ChatroomMemberInfo>();
+		/// <summary>
+		/// @的人列表
+		/// </summary>
+		private List<string> atDic = new List<string>();
+		private bool isImg = false;
+		/// <summary>
+		/// 按钮添加Enter的样式标志
+		/// </summary>
+		private bool keyBtnCheck = false;
+		private bool isQuiting = false;
+		private bool flag = false;
+		private ObservableCollection<SelectChatroomMember> selectMembers;
+		private int index;
+		private string PhotoPath = string.Empty;
+		public ChatPage()
+		{
+			try
+			{
+				this.InitializeComponent();
+				// Registered with handledEventsToo set to true, so drag-over and drop still reach
+				// these handlers after the RichTextBox has marked them handled.
+				this.input.AddHandler(RichTextBox.DragOverEvent, new DragEventHandler(input_DragOver), true);
+				this.input.AddHandler(RichTextBox.DropEvent, new DragEventHandler(input_Drop), true);
+				DataObject.AddPastingHandler(this.input, new DataObjectPastingEventHandler(this.OnRichTextBoxPaste));
+
+				// Enter inserts a newline only when the shortcut setting is off. When it is on,
+				// Enter sends and Ctrl+Enter breaks the line (see input_KeyUp_1).
+				this.input.AcceptsReturn = !Global.Shortcuts;
+				this.input.TextChanged += new System.Windows.Controls.TextChangedEventHandler(input_TextChanged);
+				this.contentList.SizeChanged += new SizeChangedEventHandler(contentList_SizeChanged);
+
+			}
+			catch (Exception ex)
+			{
+
+				Global.log.Error("init chatpage component failed,the reason is:" + ex.Message);
+			}
+		}
+
+		void contentList_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			// Leaves a fixed 220 pixels beside each bubble. For example, a list 820 wide gives
+			// bubbles a maximum width of 600.
+			this._msgMaxWidth = contentList.ActualWidth - 220;
+			// Existing messages are resized too, so widening or narrowing the list reflows the
+			// whole history.
+			foreach (var qb in MessageList)
+			{
+				qb.MaxWidth = this._msgMaxWidth;
+			}
+		}
+
+		~ChatPage()
+		{
+			GC.Collect();
+		}
+
+		private void TextBlock_MouseDown_1(object sender, MouseButtonEventArgs e)
+		{
+			unLoad = false;
+			LoadMore();
+			loadingGrid.Visibility = Visibility.Collapsed;
+		}
+
+		private void input_KeyUp_1(object sender, KeyEventArgs e)
+		{
+			// Captured before any branch runs, so the send button's state at key-up decides
+			// whether Enter may send.
+			bool isSend = send.IsEnabled;
+			if (atPopup.IsOpen)
+			{
+				try
+				{
+					// With no candidates there is nothing to move through or pick, so keys in the
+					// open popup are ignored.
+					if (atmembers.Items.Count < 1)
+					{
+						return;
+					}
+					if (e.Key == Key.Up)
+					{
+						PressUp();
+					}
+					else if (e.Key == Key.Down)
+					{
+						PressDown();
+					}
+					else if (e.Key == Key.Enter && this._isReturn)
+					{
+						PressEnter();
+					}
+				}
+				catch (Exception ex)
+				{
+
+					Global.log.Error("input_KeyUp_1异常：" + ex.Message);
+				}
+
+			}
+			else
+			{
+				if (!Global.Shortcuts)
+				{
+					if (isSend && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control && e.Key == Key.Enter)
+					{
+						send_Click(null, null);
+					}
+
+				}
+				else
+				{
+					// Inserts the break by hand and steps the caret past it, because AcceptsReturn
+					// is false in this mode.
+					if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control && e.Key == Key.Enter)
+					{
+						input.CaretPosition.InsertParagraphBreak();
+						var tp = input.CaretPosition;
+						tp = tp.GetNextInsertionPosition(LogicalDirection.Forward);
+						if (tp != null)
+						{
+							input.CaretPosition = tp;
+						}
+					}
+					else if (e.Key == Key.Enter)
+					{
+						if (isSend && this._isReturn)
+						{
+							send_Click(null, null);
+						}
+
+					}
+				}
+			}
+
+
+			// Re-armed last, so only the next key-up sees it, unless a text change clears it
+			// first.
+			this._isReturn = true;
+		}
+
+		/// <summary>
+		/// at选择上键入
+		/// </summary>
+		private void PressUp()
+		{
+			cmi = new ChatroomMemberInfo();
+			// This local hides the field of the same name.
+			int index = atmembers.SelectedIndex;
+
+			// With nothing selected, Up starts from the last entry.
+			if (index == -1)
+			{
+				atmembers.SelectedItem = atmembers.Items[atmembers.Items.Count - 1];
+			}
+			else
+			{
+				if (index == 0)
+				{
+					atmembers.SelectedItem = atmembers.Items[atmembers.Items.Count - 1];
+					// Setting index to Count makes the next line select Count - 1, so Up wraps
+					// from the first entry to the last.
+					index = atmembers.Items.Count;
+				}
+				atmembers.SelectedItem = atmembers.Items[index - 1];
+			}
+			cmi = (ChatroomMemberInfo)atmembers.SelectedItem;
+		}
+
+		/// <summary>
+		/// at选择下键入
+		/// </summary>
+		private void PressDown()
+		{
+			cmi = new ChatroomMemberInfo();
+
+			int index = atmembers.SelectedIndex;
+			if (index == -1)
+			{
+				atmembers.SelectedItem = atmembers.Items[0];
+			}
+			else if (index == atmembers.Items.Count - 1)
+			{
+				atmembers.SelectedItem = atmembers.Items[0];
+			}
+			else
+			{
+				atmembers.SelectedItem = atmembers.Items[index + 1];
+			}
+			cmi = (ChatroomMemberInfo)atmembers.SelectedItem;
+		}
+
+		/// <summary>
+		/// at选择中，点击回车键
+		/// </summary>
+		private void PressEnter()
+		{
+			// tp1 marks the '@'. Everything from it to the caret (the '@' and the typed search
+			// text) is removed before the mention is inserted.
+			tp2 = input.CaretPosition;
+			atPopup.IsOpen = false;
+			input.Selection.Select(tp1, tp2);
+			input.Selection.Text = "";//选中@符号和想要删除的
+			if (cmi != null)
+			{
+				string name = cmi.Nick;
+				if (!string.IsNullOrEmpty(cmi.NoteId))
+				{
+					name += "(" + cmi.NoteId + ")";
+				}
+				string mobile = cmi.Mobile;
+				ReplaceAt(name, mobile);
+				// If the next insertion step is only whitespace, the caret moves past it so typing
+				// continues after the mention.
+				if (input.CaretPosition.GetNextInsertionPosition(LogicalDirection.Forward) != null)
+				{
+					var tp = input.CaretPosition;
+					var tr = new TextRange(input.CaretPosition, input.CaretPosition.GetNextInsertionPosition(LogicalDirection.Forward));
+					var s = tr.Text.Trim();
+					if (string.IsNullOrEmpty(s))
+					{
+						tp = tp.GetNextInsertionPosition(LogicalDirection.Forward);
+						if (tp != null)
+						{
+							input.CaretPosition = tp;
+						}
+					}
+				}
+			}
+			// Clearing the anchor ends mention mode, so later text changes no longer search
+			// members.
+			tp1 = null;
+		}
+
+		private void input_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+		{
+
+			try
+			{
+				this._isReturn = false;
+				// A snapshot is taken, so filtering works on a copy while Members may change.
+				members = new List<ChatroomMemberInfo>(Members.ToList());
+				List<TextChange> ddd = e.Changes.ToList();
+				// Only the first change in the batch is examined.
+				TextChange tc = ddd[0];
+				if (tc.AddedLength > 0)
+				{
+					// Reads the single character just before the caret to detect a freshly typed
+					// '@'.
+					TextRange s1 = new TextRange(input.CaretPosition.GetNextInsertionPosition(LogicalDirection.Backward), input.CaretPosition);
+					string text = s1.Text;
+					if (text == "@")
+					{
+						// Anchors the mention at the '@'. Later edits search on the text from here
+						// to the caret.
+						tp1 = input.CaretPosition.GetNextInsertionPosition(LogicalDirection.Backward);
+						tp2 = input.CaretPosition;
+						if (IsChatroom)
+						{
+							InitPopupLocation(tc);
+						}
+						return;
+					}
+				}
+				if (tp1 != null)
+				{
+					// The caret is at the document start, so the anchor can no longer precede it
+					// and mention mode is dropped.
+					if (input.CaretPosition.GetNextInsertionPosition(LogicalDirection.Backward) == null)
+					{
+						InitAtlist();
+						return;
+					}
+					tp2 = input.CaretPosition;
+					TextRange ss = new TextRange(tp1, tp2);
+					string allsearch = ss.Text;
+
+					// The '@' was deleted, so the candidate list is closed and emptied.
+					if (string.IsNullOrEmpty(allsearch))
+					{
+						atPopup.IsOpen = false;
+						atmembers.ItemsSource = null;
+						return;
+					}
+					QueryAtTarget(allsearch);
+
+				}
+			}
+			catch (Exception ex)
+			{
+
+				Global.log.Error("input_TextChanged异常:" + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// 初始化@列表
+		/// </summary>
+		private void InitAtlist()
+		{
+			atPopup.IsOpen = false;
+			searchMembers = null;
+		}
+
+		private void InitPopupLocation(TextChange tc)
+		{
+			atPopup.IsOpen = false;
+			searchMembers = new List<ChatroomMemberInfo>();
+
+			Rect position = input.CaretPosition.GetCharacterRect(LogicalDirection.Forward);
+			double x = position.X;
+			double y = position.Y;
+
+			// The popup is placed just below and right of the caret: 20 pixels down, 10 pixels
+			// across.
+			atPopup.VerticalOffset = y + 20;
+			atPopup.HorizontalOffset = x + 10;
+			Thread.Sleep(300);
+			atmembers.ItemsSource = null;
+			// More than 8 members shows the first 6. Otherwise it shows all but 2, so 5 members
+			// show 3.
+			atmembers.ItemsSource = Members.Count > 8 ? Members.Take(6) : Members.Take(Members.Count - 2);
+			atmembers.SelectedIndex = 0;
+			// Preselects the first candidate so Enter can pick it without arrow keys.
+			cmi = (ChatroomMemberInfo)atmembers.Items[0];
+			atPopup.IsOpen = true;
+		}
+
+		private void QueryAtTarget(string allsearch)
+		{
+
+			{
+				string searchContent = string.Empty;
+				// The search text is whatever follows the '@'. For "@li" it is "li".
+				if (allsearch.StartsWith("@"))
+				{
+					searchContent = allsearch.Substring(1, allsearch.Length - 1);
+				}
+				if (allsearch.StartsWith("@"))
+				{
+					if (!string.IsNullOrEmpty(searchContent))
+					{
+						// Matches against the lowercased note id first. Nicknames are searched
+						// only when no note id matches.
+						searchMembers = members.Where(d => !string.IsNullOrEmpty(d.NoteId) && d.NoteId.ToLower().Contains(searchContent)).ToList();
+						if (searchMembers.Count < 1)
+						{
+							searchMembers = members.Where(d => !string.IsNullOrEmpty(d.Nick) && d.Nick.Contains(searchContent)).ToList();
+						}
+					}
+					else
+					{
+
+						atmembers.ItemsSource = null;
+						searchMembers = new List<ChatroomMemberInfo>();
+						atmembers.ItemsSource = Members.Count > 8 ? Members.Take(6) : Members.Take(Members.Count - 2);
+						atmembers.SelectedIndex = 0;
+						cmi = (ChatroomMemberInfo)atmembers.Items[0];
+					}
+				}
+				else
+				{
+					InitAtlist();
+					return;
+				}
+			}
+
+
+			if (searchMembers.Count > 0)
+			{
+				atPopup.IsOpen = true;
+				atmembers.ItemsSource = null;
+				// A search result list is capped the same way: more than 8 shows 6, otherwise all
+				// are shown.
+				atmembers.ItemsSource = searchMembers.Count > 8 ? searchMembers.Take(6) : searchMembers.Take(searchMembers.Count);
+				atmembers.SelectedIndex = 0;
+				cmi = (ChatroomMemberInfo)atmembers.Items[0];
+				return;
+			}
+
+			atPopup.IsOpen = false;
+		}
+
+		private void panel_MouseUp(object sender, MouseButtonEventArgs e)
+		{
+			try
+			{
+				// The clicked row's DataContext is the member. A mouse pick then follows the same
+				// path as pressing Enter.
+				cmi = (ChatroomMemberInfo)((FrameworkElement)sender).DataContext;
+
+				if (cmi != null)
+				{
+					PressEnter();
+				}
+				// Set so the next key-up is not mistaken for a text-changing Enter.
+				this._isReturn = true;
+				input.Focus();
+			}
+			catch (Exception ex)
+			{
+
+				Global.log.Error("@选择人：" + ex.Message);
+			}
+		}
+
+		private void atPopup_Closed(object sender, EventArgs e)
+		{
+			searchMembers = null;
+			// Restores newline-on-Enter only when shortcuts are off, matching the constructor's
+			// rule.
+			if (!Global.Shortcuts)
+			{
+				input.AcceptsReturn = true;
+			}
+		}
+
+		private void atPopup_Opened(object sender, EventArgs e)
+		{
+			// While the popup is open, Enter must pick a member and not add a line.
+			input.AcceptsReturn = false;
+			if (searchMembers == null)
+			{
+				searchMembers = new List<ChatroomMemberInfo>();
+			}
+		}
+
+		private void ReplaceAt(string name, string mobile)
+		{
+			//InlineUIContainer关键部分，用于向RichTextBox添加组件。   
+			new InlineUIContainer(new TextBlock()
+			{
+				Text = "@" + name,
+				FontSize = 14,
+				Height = 25,
+				Foreground = System.Windows.Media.Brushes.Blue,
+				Tag = mobile,
+				VerticalAlignment = System.Windows.VerticalAlignment.Bottom,
+				Margin = new Thickness(0, 0, 0, -5)
+			}, this.input.Selection.Start);
+		}
+
+		/// <summary>  
+		/// 插入剪贴板图片  
+		/// </summary>  
+		private void CopyImage()
+		{
+			PhotoPath = string.Empty;
+			System.Windows.Controls.Image image = new System.Windows.Controls.Image();
+
+			BitmapImage bmi = Global.InitImage(Global.CurClipImage.SmallImagePath);
+			;
+			image.Source = bmi;
+			// The preview is clamped to at most 100 by 100 pixels. Smaller images keep their own
+			// size.
+			image.Width = bmi.PixelWidth > 100 ? 100 : bmi.PixelWidth;
+			image.Height = bmi.PixelHeight > 100 ? 100 : bmi.PixelHeight;
+			// The Tag holds the big image path, which is also the _copyDic key for finding the
+			// image's small and big URLs.
+			image.Tag = Global.CurClipImage.BigImagePath;
+			image.MouseLeftButtonDown += new MouseButtonEventHandler(img_MouseLeftButtonDown);
+
+
+			new InlineUIContainer(image, input.Selection.Start);
+			TextPointer tp = this.input.CaretPosition;
+			tp = tp.DocumentEnd;
+			input.CaretPosition = tp;
+			// The same image pasted twice keeps a single entry.
+			if (!_copyDic.ContainsKey(Global.CurClipImage.BigImagePath))
+			{
+				_copyDic.Add(Global.CurClipImage.BigImagePath, new List<string>() { Global.CurClipImage.SmallImageUrl, Global.CurClipImage.BigImageUrl });
+			}
+		}
+
+		/// <summary>
+		/// 发送图片，文件，Enter
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		public void OnRichTextBoxPaste(object sender, DataObjectPastingEventArgs e)
+		{
+			// 如果剪贴板上的数据是图片 
+			if (e.SourceDataObject.GetDataPresent(DataFormats.Bitmap))
+			{
+				// File drops are checked first. Only the first dropped file is sent, and the paste
+				// itself is cancelled.
+				if (e.SourceDataObject.GetDataPresent(DataFormats.FileDrop))//判断是否文件粘贴
+				{
+					string[] files = (string[])e.SourceDataObject.GetData(DataFormats.FileDrop);
+					string file = files[0];
+					if (!string.IsNullOrEmpty(file))
+					{
+						SendImg(file);
+					}
+					e.CancelCommand();
+					return;
+				}
+				if (Global.CurClipImage.ImageObject != null)
+				{
+					// The image is reused only while the clipboard still holds the object that was
+					// recorded. Otherwise it is treated as a new local screenshot.
+					bool isCurrent = Clipboard.IsCurrent(Global.CurClipImage.ImageObject);
+					if (isCurrent)
+					{
+						CopyImage();
+						e.CancelCommand();
+						return;
+					}
+				}
+
+				//本地的截图
+				IDataObject iData = Clipboard.GetDataObject();
+				System.Drawing.Image image = (System.Drawing.Image)iData.GetData(typeof(System.Drawing.Bitmap));
+				string rootPath = Global.ResourceDir + "ImageCach";
+				// The file name has one-second resolution.
+				string fileName = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
+				string savePath = rootPath;
+				savePath += "\\";
+				savePath += fileName;
+				savePath += ".bmp";
+				savePath.Replace('\\', '/');
+				image.Save(savePath, System.Drawing.Imaging.ImageFormat.Png);
+				image = null;
+				SendImg(savePath);
+				e.CancelCommand();
+				return;
+			}
+			//如果剪贴板上的数据是文本数据
+			else if (e.SourceDataObject.GetDataPresent(DataFormats.UnicodeText))
+			{
+				object ss = e.SourceDataObject.GetData(DataFormats.UnicodeText);
+
+
+				// In shortcut mode, multi-line text is rebuilt line by line and appended at the
+				// document end, with the caret then moved to the end.
+				if (Global.Shortcuts)
+				{
+
+					var text = ss.ToString();
+					if (text.Contains("\r\n") || text.Contains("\n"))
+					{
+						var lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+						for (int i = 0; i < lines.Length; i++)
+						{
+							var item = lines[i];
+							input.AppendText(item);
+							if (i != lines.Length - 1)
+							{
+								input.AppendText(Environment.NewLine);
+							}
+						}
+						var tp = this.input.CaretPosition;
+						tp = tp.DocumentEnd;
+						input.CaretPosition = tp;
+						e.CancelCommand();
+						return;
+					}
+
+				}
+				// Re-wraps the text as plain Unicode only, so formatting from the source is
+				// dropped.
+				DataObject sdd = new DataObject();
+				sdd.SetData(DataFormats.UnicodeText, ss);
+				e.DataObject = sdd;
+				return;
+
+			}
+			else
+			{
+				// Anything that is neither a bitmap nor text is refused.
+				e.CancelCommand();
+			}
+		}
+
+		/// <summary>
+		/// 当前聊天的编码
+		/// </summary>
+		public string CurrentEnterCode
+		{
+			get { return _currentEnterCode; }
+			set { _currentEnterCode = value; }
+		}
+
+		public string CurrentAccount
+		{
+			get { return _currentAccount; }
+			set { _currentAccount = value; }
+		}
+
+		/// <summary>
+		/// 群聊真；单聊假
+		/// </summary>
+		public bool IsChatroom
+		{
+			get { return _isChatroom; }
+			set { _isChatroom = value; }
+		}
+
+		public bool IsServiceAccount
+		{
+			get { return _isServiceAccount; }
+			set { _isServiceAccount = value; }
+		}
+
+		public ObservableCollection<MessageData> MessageList
+		{
+			get { return _messageList; }
+			set { _messageList = value; }
+		}
+
+		/// <summary>
+		/// 当前加载的是由客户端自己本地存储的历史记录的游标
+		/// </summary>
+		public int CurrentHistoryIndex
+		{
+			get { return _currentHistoryIndex; }
+			set { _currentHistoryIndex = value; }
+		}
+
+
+		private void MenuClicked(object sender, PublicMenuInfo menuInfo)
+		{
+			try
+			{
+				// The menu type is compared without regard to case. "view" opens a URL, "click"
+				// sends the menu key to the account, and other types do nothing.
+				if (menuInfo.type.ToLower() == "view")
+				{
+					Global.MainPage.ShowWebBrower(menuInfo.url);
+					return;
+				}
+				if (menuInfo.type.ToLower() == "click")
+				{
+					string message = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=12|||pubaccount=" + CurrentAccount + "|||key=" + menuInfo.key;
+					string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+					string id = GenerateUUid();
+					agsXMPP.protocol.client.Message msg = new agsXMPP.protocol.client.Message();
+					msg.Id = id;
+					// A group sends as a room occupant of the account. Otherwise the message goes
+					// to the account on the IM server.
+					if (IsChatroom)
+					{
+						msg.From = new Jid(CurrentAccount + "/" + Global.CurrentUserName + "_" + Global.ResourceKey);
+						msg.To = new Jid(CurrentAccount);
+						msg.Type = MessageType.groupchat;
+					}
+					else
+					{
+						msg.From = new Jid(Global.CurrentUserName + "@" + Global.XMPPClient.IM_Server);
+						msg.To = new Jid(CurrentAccount + "@" + Global.XMPPClient.IM_Server);
+						msg.Type = MessageType.chat;
+					}
+
+					msg.Body = message;
+					// Tags the message with a device type value that the server reads.
+					agsXMPP.Xml.Dom.Element devicetype = new agsXMPP.Xml.Dom.Element("x", "", "jabber:x:quadatec_devicetype");
+					devicetype.SetAttribute("value", "2");
+					msg.AddChild(devicetype);
+					Global.XMPPClient.SendMessage(msg);
+
+				}
+			}
+			catch (Exception ex)
+			{
+
+			}
+		}
+
+		/// <summary>
+		/// 加载服务账号的订阅菜单
+		/// </summary>
+		private async Task LoadServiceAccountMenu(List<PublicMenuInfo> list)
+		{
+			try
+			{
+				// Cleared first, so switching accounts never stacks two menus.
+				serviceAccountGrid.Children.Clear();
+				foreach (var item in list)
+				{
+					ServiceAcountMenuUC sauc = new ServiceAcountMenuUC(item);
+					sauc.MenuClickHandler += MenuClicked;
+					sauc.Width = 200;
+					sauc.Height = 100;
+					sauc.Margin = new Thickness(1, 1, 1, 1);
+					serviceAccountGrid.Children.Add(sauc);
+				}
+			}
+			catch (Exception ex)
+			{
+
+				Global.log.DebugFormat("加载订阅号菜单异常：{0}", ex.Message);
+			}
+		}
+
+		private static string SqlQuote(string value)
+		{
+			// Doubles single quotes so the value stays inside its SQL literal: O'Neil becomes
+			// O''Neil. Null passes through as null.
+			return value == null ? null : value.Replace("'", "''");
+		}
+
+		public async Task<bool> ChangeServiceAccount(string account)
+		{
+			try
+			{
+				// The locally stored menu is read on the UI thread and tried first. The server is
+				// asked only when nothing is stored.
+				List<PublicMenuInfo> list = App.Current.Dispatcher.Invoke(() =>
+				{
+					List<PublicMenuInfo> menu = PublicMenuHelper.GetPublicMenuInfo(account, Global.CurrentUserName);
+					return menu;
+				});
+				if (null != list && list.Count > 0)
+				{
+					await this.LoadServiceAccountMenu(list);
+				}
+				else
+				{
+					list = await Global.HttpClient.GetPublicMenu(account, Global.CurrentUserName);
+					if (null != list && list.Count > 0)
+					{
+						DataSet ds = new DataSet();
+						string sql = "select * from " + Database.TableNamePublicMenu + " where AccountName='" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
+						ds = Database.GetDataSet(Global.DbConfig, sql);
+						// Rows stored earlier for this user and account are removed before the
+						// fresh menu is saved, so the table holds only the latest menu.
+						if (Validation.IsDataSetValid(ds))
+						{
+							sql = "delete from " + Database.TableNamePublicMenu + " where AccountName= '" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
+							Database.ExecuteNonQuery(Global.DbConfig, sql);
+							{
+								sql = "delete from " + Database.TableNamePublicMenu + " where AccountName= '" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
+								Database.ExecuteNonQuery(Global.DbConfig, sql);
+							}
+						}
+						PublicMenuHelper.SavePublicMenu(account, Global.CurrentUserName, list);
+						await this.LoadServiceAccountMenu(list);
+					}
+				}
+				// Returns true even when neither source has a menu. Only an exception gives false.
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Global.log.DebugFormat("改变服务账号异常：{0}", ex.Message);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// 当一个群被打开时向服务器请求下载群成员信息
+		/// </summary>
+		private async Task LoadChatroomMembers()
+		{
+			if (IsChatroom)
+			{
+				// The member list request is only sent here. The reply arrives asynchronously and
+				// is handled elsewhere.
+				string roomserver = "sipgroup" + "." + Global.XMPPClient.IM_Server;
+				//根据roomserver和room告诉服务器需要什么
+				string str = "<iq type=\"get\" to=\"" + roomserver + "\"><query xmlns=\"http://quadatec.com/groupchat#member_list\">" +
+						  "<item area=\"home\" id=\"" + CurrentAccount + "\"/>" +
+						  "<item type=\"admin\"/>" +
+						  "</query></iq >";
+				Global.XMPPClient.Send(str);
+			}
+		}
+
+		/// <summary>
+		/// 转换聊天对象
+		/// </summary>
+		/// <param name="account"></param>
+		/// <param name="isChatroom"></param> 
+		public void ChangeChatAccount(string account, bool isChatroom, string entercode = "", bool isAdmin = false)
+		{
+			try
+			{
+				//发送上一个对象的单据已读撤回状态刷新命令和消息已读命令
+
+				if (isNeedAsyn)
+				{
+					string jid = CurrentAccount;
+					if (jid.IndexOf("@") > 0)
+					{
+						jid = jid.Substring(0, jid.IndexOf("@"));
+					}
+					if (IsChatroom)
+					{
+						jid = "groupchat#" + jid;
+					}
+					else
+					{
+						jid = "chat#" + jid;
+					}
+					Global.HttpClient.ReuqestReportViewMessage(Global.CurrentUserName, jid);
+				}
+
+				//重置一些标志位
+				isInited = false;
+				isNeedAsyn = false;
+				IsServiceAccount = false;
+				contentList.ItemsSource = MessageList;
+				IsOwner = false;
+				chatroomPopup.StaysOpen = false;
+				// Both calls take the new account as a parameter, because CurrentAccount still
+				// holds the previous one at this point.
+				IsVisibileAtInfo(account, isChatroom);
+				UpdateMessageCenterRecord(account);
+				//初始化当前窗口的所属群标识和类型
+				IsChatroom = isChatroom;
+				//清空列表
+				MessageList.Clear();
+				InitMember();
+				CurrentAccount = account;
+
+				CurrentEnterCode = entercode;
+				if (IsChatroom)
+				{
+					// Runs off the UI thread, so opening a group does not wait on the member
+					// request.
+					Task.Run(() => LoadChatroomMembers());
+				}
+				LoadPersonalInfo(CurrentAccount);
+				//1.加载历史消息
+				this.LoadHistoryMessage(5);
+				// Deferred through the dispatcher, so the side panel and menu area collapse after
+				// the current layout pass.
+				this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+						 {
+							 shiftGrid.Width = 0;
+							 serviceAccountGrid.Height = 0;
+						 }));
+			}
+			catch (Exception ex)
+			{
+
+				Global.log.Error("ChangeChatAccount异常：" + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// 更新消息中心记录
+		/// </summary>
+		/// <param name="account"></param>
+		public async Task<bool> UpdateMessageCenterRecord(string account)
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// 加载个人资料信息
+		/// </summary>
+		private async Task<bool> LoadPersonalInfo(string account)
+		{
+			return true;
+		}
+	}
+}

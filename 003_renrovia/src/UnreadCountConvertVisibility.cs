@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Data;
+
+namespace renrovia
+{
+    /// <summary>
+    /// Hides the unread badge when the count is zero or negative. A null or non-int value also
+    /// collapses it, so only a positive int shows the badge.
+    /// </summary>
+    public class UnreadCountConvertVisibility : IValueConverter
+    {
+        #region IValueConverter 成员
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo language)
+        {
+            System.Windows.Visibility tmp = System.Windows.Visibility.Visible;
+
+            try
+            {
+                int count = (int)value;
+                if (count <= 0)
+                {
+                    tmp = System.Windows.Visibility.Collapsed;
+                }
+            }
+            catch (Exception ex)
+            {
+                string s = ex.Message;
+                tmp = System.Windows.Visibility.Collapsed;
+            }
+
+            return tmp;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo language)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}
