@@ -3,7 +3,6 @@ using System.Windows;
 using Microsoft.VisualBasic.ApplicationServices;
 using log4net.Config;
 using log4net;
-using YXRemoteAssist;
 using System.Diagnostics;
 
 namespace renrovia

@@ -1,7 +1,6 @@
 using log4net.Layout;
 using System.Collections.Generic;
 using System.ComponentModel;
-using YXClientCallbackHandle;
 using YXRemoteAssistance;
 using YXRemoteAssistServer;
 

@@ -11,15 +11,9 @@ using YXRemoteAssistServer;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using System.Threading;
-using GIFMAKER;
-using renrovia.Chat;
 using System.Data;
 using YXRemoteAssistance;
-using renrovia.MyControl;
 using renrovia.MyUserControl;
-using IqqGet;
-using mojoPortal.Business.WebHelpers;
-using MediaInfoLib;
 using LogLib;
 using MediaInfoDotNet;
 

@@ -13,18 +13,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using uiTools;
-using renrovia.Model;
-using XMPPProtocol;
 using System.Media;
 using renrovia.MyUserControl;
 using System.Collections.ObjectModel;
 using System.Windows.Documents;
 using System.Drawing;
-using FenleTroAudioVideo;
-using FenleTroAudioVideo.Model;
 using System.Windows.Input;
-using FenleTroAudioVideo.Logic;
 using System.Windows.Interop;
 using agsXMPP.protocol.x.remoteDesktop;
 using log4net.Appender;
@@ -35,9 +29,6 @@ using agsXMPP.protocol.iq.disco;
 using agsXMPP.protocol.extensions.publicaccountcontent;
 using agsXMPP.protocol.extensions.iscc;
 using agsXMPP.protocol.extensions.quadatec_devicetype;
-using YSTXAuthorization;
-using YSTXAuthorization.Model;
-using TransparentControl;
 namespace renrovia
 {
 	public partial class ChatPage : UserControl

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using renrovia;
 using renrovia.ConfigControl;
 using Newtonsoft.Json.Linq;
-using renrovia.LogicProcess;
 
 #endregion
 

@@ -1,11 +1,8 @@
 using agsXMPP;
 using agsXMPP.protocol.client;
 using agsXMPP.protocol.iq.roster;
-using APIClient;
 using ICSharpCode.SharpZipLib.Zip;
 using LogLib;
-using MediaInfoDotNet.Models;
-using MessageBoxEx;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
 using System;

@@ -22,12 +22,9 @@ using agsXMPP.protocol;
 using agsXMPP.Net;
 using agsXMPP.Xml;
 using agsXMPP.Factory;
-using ClassLib;
 using System.Diagnostics;
-using renrovia.InstantMessaging;
 using agsXMPP.protocol.extensions.si.bytestreams;
 using agsXMPP.protocol.extensions.si.filetransfer;
-using renrovia.wpf;
 using agsXMPP.protocol.iq.roster;
 
 namespace renrovia

@@ -16,10 +16,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
-using renrovia.ConfSDKMgr;
 using System.Xml.Linq;
 using System.Data.SqlTypes;
-using renrovia.SQLite;
 
 namespace renrovia
 {

@@ -14,8 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Xml;
 using YXRemoteAssistServer;
-using renrovia.HardDiskInfo;
-using renrovia.video5;
 
 namespace renrovia
 {

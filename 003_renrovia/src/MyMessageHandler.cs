@@ -10,8 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
-using XMPPClinet;
-using DraroVo.DataClient;
 
 namespace renrovia
 {

@@ -9,11 +9,8 @@ using System.Data.SQLite;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using renrovia.Util;
 using System.Windows.Controls;
-using renrovia.Dialog;
 using System.Media;
-using renrovia.UControl;
 using CefSharp.Wpf;
 using System.IO.Compression;
 namespace renrovia

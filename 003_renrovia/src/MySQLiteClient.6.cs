@@ -4,11 +4,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Data.SQLite;
 using System.Runtime.CompilerServices;
-using renrovia.Update;
 using System.Data;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using 佳信通Unity;
 
 namespace renrovia
 {

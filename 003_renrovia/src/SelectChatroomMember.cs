@@ -1,4 +1,3 @@
-using renrovia.Entity;
 
 namespace renrovia
 {

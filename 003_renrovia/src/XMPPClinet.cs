@@ -9,7 +9,6 @@ using agsXMPP.protocol.client;
 using agsXMPP.Xml.Dom;
 using agsXMPP.sasl;
 using LogLib;
-using renrovia.UserControls;
 
 namespace renrovia
 {

@@ -1,4 +1,3 @@
-using MyHttpClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using prilaLixService;
 using CefSharp;
 using renrovia;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 
 using CefSharp;
 using CefSharp.Wpf;
-using WindowLocationTestWPF;
 
 namespace renrovia.MyUserControl
 {

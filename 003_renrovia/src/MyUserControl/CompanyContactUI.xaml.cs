@@ -6,9 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using renrovia.AppManager;
 using System.Threading.Tasks;
-using ModelBase.MessageDataManager.ChatroomData;
 
 namespace renrovia.MyUserControl
 {

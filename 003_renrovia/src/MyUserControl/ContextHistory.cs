@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using renrovia.MyUserControl.ThumbnailView;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 
 namespace renrovia.MyUserControl

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using renrovia.BaseClass;
-using renrovia.HttpHandeler;
 
 namespace renrovia.MyUserControl
 {

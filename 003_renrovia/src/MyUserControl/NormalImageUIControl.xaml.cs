@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using PrilaLix;
 using System.IO;
 using System.Windows.Media.Imaging;
-using renrovia.Control;
 
 namespace renrovia.MyUserControl
 {

@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using Hardcodet.Wpf.TaskbarNotification;
 using renrovia;
 using System.Threading.Tasks;
-using Quadatec.Data;
 using Newtonsoft.Json;
 
 

@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
-using renrovia.MyWindow;
 
 namespace renrovia.MyUserControl
 {

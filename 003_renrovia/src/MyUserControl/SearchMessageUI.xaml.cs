@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using renrovia.Resources.ResCode;
 
 namespace renrovia.MyUserControl
 {

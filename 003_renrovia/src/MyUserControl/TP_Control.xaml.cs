@@ -8,19 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using renrovia;
-using renrovia.Config;
-using renrovia.Entity;
-using renrovia.Enum;
-using renrovia.Function_x;
-using renrovia.Function_x.Entity;
-using renrovia.Function_x.FilePackage;
-using renrovia.Function_x.SqlRelated;
-using renrovia.Function_x.UiRelated;
-using renrovia.MyWindow;
-using renrovia.Object;
-using renrovia.Windows;
 using System.Windows.Threading;
-using renrovia.NotifyWindow;
 using agsXMPP;
 
 namespace renrovia.MyUserControl

@@ -6,9 +6,6 @@ using System.Windows.Media.Animation;
 using System.Threading.Tasks;
 using log4net;
 using System.Windows.Interop;
-using Quadatec.Properties;
-using renrovia.MapHelp;
-using renrovia.Weibo;
 using Newtonsoft.Json.Linq;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using renrovia.MyUserControl.ThumbnailView;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 
 namespace renrovia.MyUserControl
