@@ -1,0 +1,40 @@
+#!/bin/sh
+# Starts Debian's prosody as the XMPP server for tests/renrovia.Tests/XmppTests.cs: virtual host
+# "localhost", c2s with STARTTLS (self-signed certificate) and SASL PLAIN on 127.0.0.1:5222, two
+# accounts (xmpptest1 / xmpptest1pw, xmpptest2 / xmpptest2pw). It runs in the background until
+# `kill $(cat $XMPP_DIR/prosody.pid)`.
+set -e
+XMPP_DIR=${XMPP_DIR:-/tmp/renrovia-xmpp}
+if ! command -v prosody >/dev/null 2>&1; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y prosody openssl
+fi
+mkdir -p "$XMPP_DIR/data"
+if [ ! -f "$XMPP_DIR/localhost.crt" ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
+        -keyout "$XMPP_DIR/localhost.key" -out "$XMPP_DIR/localhost.crt" 2>/dev/null
+fi
+cat > "$XMPP_DIR/prosody.cfg.lua" <<CFG
+data_path = "$XMPP_DIR/data"
+pidfile = "$XMPP_DIR/prosody.pid"
+run_as_root = true
+certificates = "$XMPP_DIR"
+log = { info = "$XMPP_DIR/prosody.log" }
+interfaces = { "127.0.0.1" }
+c2s_ports = { 5222 }
+modules_enabled = { "roster", "saslauth", "tls", "disco", "presence", "message", "iq", "offline", "posix" }
+modules_disabled = { "s2s" }
+authentication = "internal_hashed"
+c2s_require_encryption = true
+VirtualHost "localhost"
+CFG
+chmod -R a+rwX "$XMPP_DIR"
+prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest1 localhost xmpptest1pw
+prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest2 localhost xmpptest2pw
+nohup prosody -F --config "$XMPP_DIR/prosody.cfg.lua" >"$XMPP_DIR/prosody.out" 2>&1 &
+for i in 1 2 3 4 5 6 7 8 9 10; do
+    if (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null; then exit 0; fi
+    sleep 1
+done
+echo "prosody did not start; see $XMPP_DIR/prosody.log" >&2
+exit 1
