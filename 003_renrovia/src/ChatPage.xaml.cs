@@ -1,6 +1,4 @@
 using agsXMPP.protocol.client;
-using agsXMPP.protocol.iq.roster;
-using agsXMPP.protocol.iq.vcard;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -20,15 +18,9 @@ using System.Windows.Documents;
 using System.Drawing;
 using System.Windows.Input;
 using System.Windows.Interop;
-using agsXMPP.protocol.x.remoteDesktop;
 using log4net.Appender;
 using agsXMPP.Xml.Dom;
-using agsXMPP.protocol.extensions.chatsession;
 using agsXMPP;
-using agsXMPP.protocol.iq.disco;
-using agsXMPP.protocol.extensions.publicaccountcontent;
-using agsXMPP.protocol.extensions.iscc;
-using agsXMPP.protocol.extensions.quadatec_devicetype;
 namespace renrovia
 {
 	public partial class ChatPage : UserControl

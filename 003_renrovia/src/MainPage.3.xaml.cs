@@ -1,6 +1,5 @@
 using agsXMPP;
 using agsXMPP.protocol.client;
-using agsXMPP.protocol.iq.roster;
 using ICSharpCode.SharpZipLib.Zip;
 using LogLib;
 using Microsoft.VisualBasic.CompilerServices;

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
+using static renrovia.XMPPClinet;
 
 namespace renrovia
 {
@@ -46,7 +47,7 @@ namespace renrovia
             {
                 if (Global.XMPPClient != null)
                 {
-                    Global.XMPPClient.OnReceiveMessageEvent += new XMPPClinet.XMPPClinet.OnReceiveMessageEventHandler(OnReceiveMessage);
+                    Global.XMPPClient.OnReceiveMessageEvent += new XMPPClinet.OnReceiveMessageEventHandler(OnReceiveMessage);
                 }
 
                 task = () =>
@@ -1414,10 +1415,12 @@ namespace renrovia
                             {//opt 消息处理状态;1--收到远程邀请;2--收到邀请失败;3--发起人离开会议室;4--透传发起会议的信息(提醒)
 
                                 VideoConference(recv_list, e);
+                                return true;
                             }
                             else if (op == "type=23")//当登录同一账号，在一台设备清除了未读信息状态，处理外发送会话的未读状态
                             {
                                 ChangeUnreadNum(ref account, recv_list,e.account,e.id);
+                                return true;
                             }
                             else if (op == "type=24")
                             {
@@ -1433,6 +1436,7 @@ namespace renrovia
                             else if (op == "type=25")
                             {
                                 HasReadSysMsg(recv_list, account, e.id);
+                                return true;
                             }
                             else if (op == "type=26")//图文混排
                             {
@@ -1495,6 +1499,7 @@ namespace renrovia
                                 catch (Exception ex)
                                 {
                                 }
+                                return true;
                             }
                             else if (op == "type=32")//通知更新人员
                             {

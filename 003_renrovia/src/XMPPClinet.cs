@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using agsXMPP;
 using agsXMPP.protocol.client;
 using agsXMPP.Xml.Dom;
-using agsXMPP.sasl;
 using LogLib;
 
 namespace renrovia
@@ -514,6 +513,25 @@ namespace renrovia
             catch (Exception ex)
             {
                 Global.log.Error("send message errored,the reason is:" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 发送原始XML
+        /// </summary>
+        /// <param name="xml"></param>
+        public void Send(string xml)
+        {
+            try
+            {
+                if (IsConnected)
+                {
+                    conn.Send(xml);
+                }
+            }
+            catch (Exception ex)
+            {
+                Global.log.Error("send xml errored,the reason is:" + ex.Message);
             }
         }
 
