@@ -1,8 +1,10 @@
-#!/bin/sh
+#!/bin/bash
 # Starts Debian's prosody as the XMPP server for tests/renrovia.Tests/XmppTests.cs: virtual host
 # "localhost", c2s with STARTTLS (self-signed certificate) and SASL PLAIN on 127.0.0.1:5222, two
-# accounts (xmpptest1 / xmpptest1pw, xmpptest2 / xmpptest2pw). It runs in the background until
-# `kill $(cat $XMPP_DIR/prosody.pid)`.
+# accounts (xmpptest1 / xmpptest1pw, xmpptest2 / xmpptest2pw).
+# `.ci/xmpp-server.sh COMMAND...` runs the command while the server is up, then stops the server and
+# exits with the command's status; without a command the server keeps running in the background
+# until `kill $(cat $XMPP_DIR/prosody.pid)`.
 set -e
 XMPP_DIR=${XMPP_DIR:-/tmp/renrovia-xmpp}
 if ! command -v prosody >/dev/null 2>&1; then
@@ -22,7 +24,7 @@ certificates = "$XMPP_DIR"
 log = { info = "$XMPP_DIR/prosody.log" }
 interfaces = { "127.0.0.1" }
 c2s_ports = { 5222 }
-modules_enabled = { "roster", "saslauth", "tls", "disco", "presence", "message", "iq", "offline", "posix" }
+modules_enabled = { "roster", "saslauth", "tls", "disco", "posix" }
 modules_disabled = { "s2s" }
 authentication = "internal_hashed"
 c2s_require_encryption = true
@@ -32,9 +34,20 @@ chmod -R a+rwX "$XMPP_DIR"
 prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest1 localhost xmpptest1pw
 prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest2 localhost xmpptest2pw
 nohup prosody -F --config "$XMPP_DIR/prosody.cfg.lua" >"$XMPP_DIR/prosody.out" 2>&1 &
+prosody_pid=$!
+up=
 for i in 1 2 3 4 5 6 7 8 9 10; do
-    if (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null; then exit 0; fi
+    if (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null; then up=1; break; fi
     sleep 1
 done
-echo "prosody did not start; see $XMPP_DIR/prosody.log" >&2
-exit 1
+if [ -z "$up" ]; then
+    echo "prosody did not start; see $XMPP_DIR/prosody.log" >&2
+    exit 1
+fi
+if [ $# -gt 0 ]; then
+    set +e
+    "$@"
+    status=$?
+    kill $prosody_pid
+    exit $status
+fi

@@ -202,31 +202,40 @@ namespace agsXMPP
             }
         }
 
-        /// <summary>Reads stanzas until the stream ends and raises them.</summary>
+        /// <summary>
+        /// Reads stanzas until the stream ends and raises them. A handler that throws loses its
+        /// stanza but does not end the connection.
+        /// </summary>
         private void ReadToEnd()
         {
             Element e;
             while ((e = ReadElement()) != null)
             {
-                if (e is Message)
+                try
                 {
-                    if (OnMessage != null)
-                        OnMessage(this, (Message)e);
+                    if (e is Message)
+                    {
+                        if (OnMessage != null)
+                            OnMessage(this, (Message)e);
+                    }
+                    else if (e is Presence)
+                    {
+                        if (OnPresence != null)
+                            OnPresence(this, (Presence)e);
+                    }
+                    else if (e is IQ)
+                    {
+                        if (OnIq != null)
+                            OnIq(this, (IQ)e);
+                    }
+                    else if (e.TagName == "error" && e.Namespace == NsStreams)
+                    {
+                        if (OnStreamError != null)
+                            OnStreamError(this, e);
+                    }
                 }
-                else if (e is Presence)
+                catch (Exception)
                 {
-                    if (OnPresence != null)
-                        OnPresence(this, (Presence)e);
-                }
-                else if (e is IQ)
-                {
-                    if (OnIq != null)
-                        OnIq(this, (IQ)e);
-                }
-                else if (e.TagName == "error" && e.Namespace == NsStreams)
-                {
-                    if (OnStreamError != null)
-                        OnStreamError(this, e);
                 }
             }
             Shutdown();
