@@ -1,8 +1,6 @@
 using log4net.Layout;
 using System.Collections.Generic;
 using System.ComponentModel;
-using YXRemoteAssistance;
-using YXRemoteAssistServer;
 
 namespace renrovia
 {

@@ -144,5 +144,15 @@ namespace renrovia
         /// Not initialized, so it stays null until assigned.
         /// </summary>
         public string SenderName { get; set; }
+
+        // 旧版消息中心表的字段（MySQLiteClient.4）
+        public string MCID { get; set; }
+        public string MessageContent { get; set; }
+        public string MsgId { get; set; }
+        public string SenderTime { get; set; }
+        public string DeviceType { get; set; }
+        public string Sender { get; set; }
+        public string Ext { get; set; }
+        public int ConversationType { get; set; }
     }
 }

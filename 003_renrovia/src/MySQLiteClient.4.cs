@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using log4net;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Media;
-using CefSharp.Wpf;
 using System.IO.Compression;
 namespace renrovia
 {

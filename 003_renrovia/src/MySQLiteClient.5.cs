@@ -46,62 +46,6 @@ namespace renrovia
             return true;
         }
 
-        /// <summary>
-        /// Updates MemberCount, and RoomName only when it is usable, for an existing row. No row is
-        /// created if the RoomJID is absent.
-        /// </summary>
-        public async Task<bool> UpdateChatroom(ChatroomInfo info)
-        {
-            try
-            {
-                // A name containing "@" is cleared, so only MemberCount is written and the stored
-                // name is kept.
-                if (info.RoomName.IndexOf("@") >= 0)
-                {
-                    info.RoomName = string.Empty;
-                }
-
-                lock (mutex1)
-                {
-                    if (chatroomSQL == null)
-                    {
-                        return false;
-                    }
-
-                    using (SQLiteCommand cmd = new SQLiteCommand(chatroomSQL))
-                    {
-                        cmd.CommandText = "update ChatroomInfo set MemberCount=@MemberCount";
-
-                        // The RoomName clause and its parameter below sit behind the same test.
-                        // Change both together, or the command will have a placeholder with no
-                        // value or an extra value.
-                        if (!string.IsNullOrEmpty(info.RoomName))
-                        {
-                            cmd.CommandText += ",RoomName=@RoomName";
-
-                        }
-                        cmd.CommandText +=" where RoomJID=@RoomJID;";
-
-                        if (!string.IsNullOrEmpty(info.RoomName))
-                        {
-                            cmd.Parameters.Add(new SQLiteParameter("@RoomName", info.RoomName));
-                        }
-                        cmd.Parameters.Add(new SQLiteParameter("@MemberCount", info.MemberCount));
-                        cmd.Parameters.Add(new SQLiteParameter("@RoomJID", info.RoomJID));
-                        cmd.ExecuteNonQuery();
-
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Global.log.Error("update chatroom failed,the reason is:" + ex.Message);
-            }
-
-            // Returns true even after a logged failure. False comes back only when the chatroom
-            // database is not open.
-            return true;
-        }
 
      
         /// <summary>
@@ -875,7 +819,7 @@ namespace renrovia
                             using (SQLiteCommand cmd1 = new SQLiteCommand(appSQL))
                             {
                                 // The update does not touch isNeedUpdate, download_times, grade,
-                                // app_size or package_type. Those keep the values from the first
+                                // AppSize or package_type. Those keep the values from the first
                                 // insert.
                                 cmd1.CommandText = "update APP set AppName=@AppName,AppType=@AppType,AppVersion=@AppVersion,AppLogo=@AppLogo,"
                                             + "AppPublishTime=@AppPublishTime,AppAuthor=@AppAuthor,AppRemarks=@AppRemarks,AppDescUrl=@AppDescUrl,"
@@ -919,20 +863,18 @@ namespace renrovia
                         {
                             using (SQLiteCommand cmd1 = new SQLiteCommand(appSQL))
                             {
-                                // InstallStatus and Platform are not written here, so they take
-                                // whatever the table gives new rows.
                                 cmd1.CommandText = "insert into APP(AppID,AppName,AppType,AppVersion,AppLogo,"
                                             + "AppPublishTime,AppAuthor,AppRemarks,AppDescUrl,"
                                             + "AppInstallURL,AppLoadURL,AppPackge,Transact_Key,"
                                             + "Enter_Code,Enter_Name,param,CommParam,AppClass1Name,"
                                             + "AppClass1Priority,AppClass1Code,AppClass2Name,AppClass2Priority,"
-                                            + "AppClass2Code,Priority,Image,AttrCode,AttrName,UpdateTime,type,isNeedUpdate,download_times,grade,app_size,package_type) "
+                                            + "AppClass2Code,Priority,Image,AttrCode,AttrName,UpdateTime,InstallStatus,type,platform,isNeedUpdate,download_times,grade,AppSize,package_type) "
                                             + "Values(@AppID,@AppName,@AppType,@AppVersion,@AppLogo,"
                                             + "@AppPublishTime,@AppAuthor,@AppRemarks,@AppDescUrl,"
                                             + "@AppInstallURL,@AppLoadURL,@AppPackge,@Transact_Key,"
                                             + "@Enter_Code,@Enter_Name,@param,@CommParam,@AppClass1Name,"
                                             + "@AppClass1Priority,@AppClass1Code,@AppClass2Name,@AppClass2Priority,"
-                                            + "@AppClass2Code,@Priority,@Image,@AttrCode,@AttrName,@UpdateTime,@type,@isNeedUpdate,@download_times,@grade,@app_size,@package_type);";
+                                            + "@AppClass2Code,@Priority,@Image,@AttrCode,@AttrName,@UpdateTime,@InstallStatus,@type,@Platform,@isNeedUpdate,@download_times,@grade,@app_size,@package_type);";
                                 cmd1.Parameters.Add(new SQLiteParameter("@AppID", info.AppID));
                                 cmd1.Parameters.Add(new SQLiteParameter("@AppName", info.AppName));
                                 cmd1.Parameters.Add(new SQLiteParameter("@AppType", info.AppType));
@@ -961,7 +903,9 @@ namespace renrovia
                                 cmd1.Parameters.Add(new SQLiteParameter("@AttrCode", info.AttrCode));
                                 cmd1.Parameters.Add(new SQLiteParameter("@AttrName", info.AttrName));
                                 cmd1.Parameters.Add(new SQLiteParameter("@UpdateTime", info.UpdateTime));
+                                cmd1.Parameters.Add(new SQLiteParameter("@InstallStatus", info.InstallStatus));
                                 cmd1.Parameters.Add(new SQLiteParameter("@type", type));
+                                cmd1.Parameters.Add(new SQLiteParameter("@Platform", info.Platform));
                                 cmd1.Parameters.Add(new SQLiteParameter("@isNeedUpdate", info.IsNeedUpdate));
                                 cmd1.Parameters.Add(new SQLiteParameter("@download_times", info.Download_times));
                                 cmd1.Parameters.Add(new SQLiteParameter("@grade", info.Grade));

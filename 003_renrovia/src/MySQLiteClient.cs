@@ -569,7 +569,7 @@ namespace renrovia
                                 "AppID varchar(512) NOT NULL,AppName text,AppType varchar(128),AppVersion varchar(128),AppLogo text,AppPublishTime varchar(128)," +
                                 "AppAuthor text,AppRemarks text,AppDescUrl text,AppInstallURL text,AppLoadURL text,AppPackge text,Transact_Key text,Enter_Code varchar(128)," +
                                 "Enter_Name varchar(128),Param text,CommParam text,AppClass1Name varchar(256),AppClass1Priority text,AppClass1Code text,AppClass2Name text," +
-                                "AppClass2Priority text,AppClass2Code text,Priority text,Image text,AttrCode text,AttrName text,UpdateTime text,InstallStatus Integer default(0),type Integer defualt(0),Platform text," +
+                                "AppClass2Priority text,AppClass2Code text,Priority text,Image text,AttrCode text,AttrName text,UpdateTime text,InstallStatus Integer default(0),type Integer default(0),Platform text," +
                                 "IsNeedUpdate text,Download_times text,Grade text,AppSize text,Package_type text);";//添加“IsNeedUpdate”字段用来判断应用是否可以更新
                             cmdNew.ExecuteNonQuery();
                         }

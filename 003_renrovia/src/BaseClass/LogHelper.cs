@@ -31,6 +31,11 @@ namespace renrovia.BaseClass
             log.Debug(message);
         }
 
+        public void DebugFormat(string format, params object[] args)
+        {
+            log.Debug(string.Format(format, args));
+        }
+
         public void Error(object message)
         {
             log.Error(message);
