@@ -422,7 +422,7 @@ namespace renrovia
 
                 }
 
-                Global.SQLiteClient.UpdateMessageCenterRecord(MCRRecord, isMakeUnRead);
+                Global.SQLiteClient.UpdateMessageCenter(MCRRecord, isMakeUnRead);
 
                 if (Global.MessageCenterPage != null)
 
@@ -504,7 +504,7 @@ namespace renrovia
 
 
                 bool isMakeUnRead = false;
-                Global.SQLiteClient.UpdateMessageCenterRecord(record, isMakeUnRead);
+                Global.SQLiteClient.UpdateMessageCenter(record, isMakeUnRead);
                 if (Global.MessageCenterPage != null)
 
                 {

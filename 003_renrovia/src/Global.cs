@@ -87,9 +87,11 @@ namespace renrovia
         #endregion
 
         #region 集合
-        public static List<ContactData> AllContact = new List<ContactData>();
+        //ContactData 含 WPF 类型的字段，列表在首次使用时创建
+        private static List<ContactData> allContact, publicAccountList;
+        public static List<ContactData> AllContact { get { return allContact ?? (allContact = new List<ContactData>()); } }
         public static ContactData CurrentDoubleTalkContact;
-        public static List<ContactData> PublicAccountList = new List<ContactData>();
+        public static List<ContactData> PublicAccountList { get { return publicAccountList ?? (publicAccountList = new List<ContactData>()); } }
         public static List<PulicAccountInfo> PublicAccountInfoList = new List<PulicAccountInfo>();
         public static List<HideList> hideContactslist;
         public static Dictionary<string, string> spaceDic = new Dictionary<string, string>();
@@ -198,8 +200,7 @@ namespace renrovia
                 {
                     string[] message = line.Split(new[] { '|' }, 5);
                     if (message.Length < 5) continue;
-                    string peer = message[2] == CurrentUserName ? message[3] : message[2];
-                    SQLiteClient.UpdateMessage(message, group, peer).Wait();
+                    SQLiteClient.UpdateMessage(message, group).Wait();
                 }
             }
         }

@@ -1295,6 +1295,7 @@ namespace renrovia
                     Global.log.Info("联系人數據庫下載失敗：異常報錯 =" + e.Message);
                 }
                 Global.log.Info("给公司联系人库下载成功");
+                flag = Global.SQLiteClient.UnZipCompanyContact(modpath + "CompanyContacts.zip");
                 LogPlayer.Instance.AddPlayer("给公司联系人库下载成功");
                 LogPlayer.Instance.StartTime = DateTime.Now;
             }

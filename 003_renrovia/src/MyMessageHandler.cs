@@ -1651,7 +1651,7 @@ namespace renrovia
                     {
                         return false;
                     }
-                    await Global.SQLiteClient.UpdateMessageCenterRecord(Record, unRead);
+                    await Global.SQLiteClient.UpdateMessageCenter(Record, unRead);
                     if (Global.MessageCenterPage != null)
                         Global.MessageCenterPage.AddNewMessageRecord(Record);
                     if (canInsert)

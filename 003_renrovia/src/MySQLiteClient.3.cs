@@ -208,15 +208,14 @@ namespace renrovia
                 }
                 catch (Exception exception2)
                 {
-                    // Only when the rollback itself fails is the transaction disposed and false
-                    // returned; a successful rollback still falls through to return true.
+                    // Only when the rollback itself fails is the transaction disposed.
                     if (flag && (transaction != null))
                     {
                         transaction.Dispose();
                     }
                     Global.log.Error("rollback contact failed,the reason is:" + exception2.Message);
-                    return false;
                 }
+                return false;
             }
             return true;
         }

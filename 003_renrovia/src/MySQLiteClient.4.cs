@@ -448,6 +448,10 @@ namespace renrovia
                 Global.log.Error("update message record failed,the reason is:" + e.Message);
             }
         }
+        public void updateMessageRecordStatus(string account, MessageData.SendStatus status, string desc, string time)
+        {
+            updateMessageRecordStatus(account, (int)status, desc, time);
+        }
         public async Task<bool> updateMessageRecordUrgeStatus(string account, MessageData.UrgeReadStatus urgeStatus, string msgId)
         {
             try
@@ -489,7 +493,7 @@ namespace renrovia
                 }
                 using (SQLiteCommand Itemcommand = new SQLiteCommand(MessageCenterSQL))
                 {
-                    Itemcommand.CommandText = "update MessageCenterRecord set MsgId='',MessageContent='',Sender='',SenderTime='' where Account=@Account;";
+                    Itemcommand.CommandText = "update MessageCenterRecord set lastMessage='' where Account=@Account;";
                     Itemcommand.Parameters.Add(new SQLiteParameter("@Account", account));
                     Itemcommand.ExecuteNonQuery();
                 }
@@ -737,6 +741,8 @@ namespace renrovia
                         if (sqlite_datareader.Read())
                         {
                             int id = sqlite_datareader.GetInt32(0);
+                            int count = sqlite_datareader.GetInt32(7);
+                            sqlite_datareader.Close();
 
                             Itemcommand.CommandText = "update  MessageCenterRecord set MCID=@MCID,Account=@Account,Name=@Name,MessageContent=@MessageContent,MsgId=@MsgId,SenderTime=@SenderTime,DeviceType=@DeviceType,Sender=@Sender,Ext=@Ext,ConversationType=@ConversationType,UnReadCount=@UnReadCount where ID=@ID;";
                             Itemcommand.Parameters.Add(new SQLiteParameter("@MCID", record.MCID));
@@ -755,7 +761,6 @@ namespace renrovia
                             }
                             else
                             {
-                                int count = sqlite_datareader.GetInt32(7);
                                 if (!Int32.TryParse(record.MsgId.Split('_')[0], out int msgId))
                                 {
                                     msgId = 0;
@@ -776,6 +781,7 @@ namespace renrovia
                         }
                         else
                         {
+                            sqlite_datareader.Close();
                             Itemcommand.CommandText = "insert into  MessageCenterRecord(MCID,Account,Name,MessageContent,MsgId,SenderTime,UnReadCount,DeviceType,Sender,Ext,ConversationType) values(@MCID,@Account,@Name,@MessageContent,@MsgId,@SenderTime,@UnReadCount,@DeviceType,@Sender,@Ext,@ConversationType)";
                             Itemcommand.Parameters.Add(new SQLiteParameter("@MCID", record.MCID));
                             Itemcommand.Parameters.Add(new SQLiteParameter("@Account", record.Account));
@@ -789,7 +795,7 @@ namespace renrovia
                             }
                             else
                             {
-                                Itemcommand.Parameters.Add(new SQLiteParameter("@UnReadCount", 0));
+                                Itemcommand.Parameters.Add(new SQLiteParameter("@UnReadCount", (object)0));
                             }
                             Itemcommand.Parameters.Add(new SQLiteParameter("@DeviceType", record.DeviceType));
                             Itemcommand.Parameters.Add(new SQLiteParameter("@Sender", record.Sender));
@@ -806,6 +812,10 @@ namespace renrovia
                 return false;
             }
             return true;
+        }
+        public Task<bool> UpdateMessageCenterRecord(MessageCenterRecord record)
+        {
+            return UpdateMessageCenter(record, false);
         }
         public async Task<bool> UpdateMessageCenterRecordName(string account, string name)
         {
@@ -956,6 +966,7 @@ namespace renrovia
                         if (sqlite_datareader.Read())
                         {
                             int chatroomId = sqlite_datareader.GetInt32(0);
+                            sqlite_datareader.Close();
                             Itemcommand.CommandText = "update  ChatroomInfo set RoomName=@RoomName,MemberCount=@MemberCount where ID=@ID;";
                             Itemcommand.Parameters.Add(new SQLiteParameter("@RoomName", info.RoomName));
                             Itemcommand.Parameters.Add(new SQLiteParameter("@MemberCount", info.MemberCount));
@@ -963,6 +974,7 @@ namespace renrovia
                         }
                         else
                         {
+                            sqlite_datareader.Close();
                             Itemcommand.CommandText = "insert into ChatroomInfo(RoomJID,RoomName,MemberCount) values(@RoomJID,@RoomName,@MemberCount)";
                             Itemcommand.Parameters.Add(new SQLiteParameter("@RoomJID", info.RoomJID));
                             Itemcommand.Parameters.Add(new SQLiteParameter("@RoomName", info.RoomName));

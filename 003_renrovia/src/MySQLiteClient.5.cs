@@ -257,7 +257,7 @@ namespace renrovia
                             using (SQLiteCommand cmd = new SQLiteCommand(sqlRoom))
                             {
                                 cmd.CommandText =
-                                    "Insert into CompanyContact(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole)";
+                                    "Insert into ChatroomMemberInfo(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole)";
                                 cmd.Parameters.Add(new SQLiteParameter("@UserJID", info.UserJID));
                                 cmd.Parameters.Add(new SQLiteParameter("@Nick", info.Nick));
                                 cmd.Parameters.Add(new SQLiteParameter("@UserRole", info.UserRole));
@@ -303,7 +303,7 @@ namespace renrovia
                     using (SQLiteCommand cmd = new SQLiteCommand(sqlRoom))
                     {
                         cmd.CommandText =
-                            "Insert into CompanyContact(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole)";
+                            "Insert into ChatroomMemberInfo(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole)";
                         cmd.Parameters.Add(new SQLiteParameter("@UserJID", member.UserJID));
                         cmd.Parameters.Add(new SQLiteParameter("@Nick", member.Nick));
                         cmd.Parameters.Add(new SQLiteParameter("@UserRole", member.UserRole));
@@ -401,7 +401,7 @@ namespace renrovia
                 using (SQLiteCommand cmd = new SQLiteCommand(sqlRoom))
                 {
                     cmd.CommandText = 
-                        "Insert into CompanyContact(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole);";
+                        "Insert into ChatroomMemberInfo(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole);";
                 cmd.Parameters.Add(new SQLiteParameter("@UserJID", member.UserJID));
                     cmd.Parameters.Add(new SQLiteParameter("@Nick", member.Nick));
                     cmd.Parameters.Add(new SQLiteParameter("@UserRole", member.UserRole));
@@ -797,7 +797,7 @@ namespace renrovia
         /// <param name="info"></param>
         /// <param name="type">0代表工作台的，1代表应用的</param>
         /// <returns></returns>
-        public async Task AddApp(AppInfo info, int type)
+        public async Task AddApp(AppInfo info, int type = 0)
         {
             try
             {

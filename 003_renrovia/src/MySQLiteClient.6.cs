@@ -36,10 +36,9 @@ namespace renrovia
                 }
                 else
                 {
-                    // For one-to-one chats, the history database is chosen by the display name
-                    // passed in, not by any field of the message. A null name is passed straight
-                    // to GetHistorySQLConnection.
-                    sender = name; 
+                    // For one-to-one chats, the history database is the peer's: the sender, or
+                    // the receiver when the current user sent the message.
+                    sender = message[2] == Global.CurrentUserName ? message[3] : message[2];
                 }
 
                 SQLiteConnection con = GetHistorySQLConnection(sender);
@@ -614,7 +613,7 @@ namespace renrovia
                                                     "Values(@EnterCode,@Name,@NodeID,@Mobile,@DepTab,@EnterID,@Type,@ParentID,@Sex,@Sequence,@Email,@Position,@WPhone,@FPhone,@Visible)";
                                 // Stores the enterCode argument, not contact.EnterCode, so every
                                 // row is tagged with the database it goes into.
-                                query.Parameters.Add(new SQLiteParameter("@Entercode", enterCode));
+                                query.Parameters.Add(new SQLiteParameter("@EnterCode", enterCode));
                                 query.Parameters.Add(new SQLiteParameter("@Name", contact.Name));
                                 query.Parameters.Add(new SQLiteParameter("@NodeID", contact.NodeID));
                                 query.Parameters.Add(new SQLiteParameter("@Mobile", contact.Mobile));

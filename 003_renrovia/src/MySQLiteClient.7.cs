@@ -292,7 +292,8 @@ namespace renrovia
 								// The Direction<2 filter means rows with Direction 2 or higher are
 								// never changed by this statement, even when the SELECT matched
 								// them.
-								sQLiteCommand2.CommandText += " where UID=@UID and Direction<2;";
+								if (sQLiteCommand2.CommandText.EndsWith("set ")) return true;
+								sQLiteCommand2.CommandText = sQLiteCommand2.CommandText.TrimEnd(',') + " where UID=@UID and Direction<2;";
 								if (isUpdateContent)
 								{
 									sQLiteCommand2.Parameters.Add(new SQLiteParameter("@SendAccount", messageRecord.SendAccount));

@@ -316,9 +316,9 @@ namespace renrovia
                 using (SQLiteCommand cmd = new SQLiteCommand(con))
                 {
                     // In the per-room member database, the members are kept in a table named
-                    // CompanyContact. Only Nick and UserRole are changed. An unknown UserJID
+                    // ChatroomMemberInfo. Only Nick and UserRole are changed. An unknown UserJID
                     // updates nothing and raises no error.
-                    cmd.CommandText = "update CompanyContact set Nick=@Nick,UserRole=@UserRole where UserJID=@UserJID;";
+                    cmd.CommandText = "update ChatroomMemberInfo set Nick=@Nick,UserRole=@UserRole where UserJID=@UserJID;";
                     cmd.Parameters.Add(new SQLiteParameter("@Nick", member.Nick));
                     cmd.Parameters.Add(new SQLiteParameter("@UserRole", member.UserRole));
                     cmd.Parameters.Add(new SQLiteParameter("@UserJID", member.UserJID));
@@ -355,7 +355,7 @@ namespace renrovia
                 {
                     // Only the nickname is changed, and the role is left as stored. As with the
                     // role update, only the missing-connection case returns false.
-                    sqliteCommand.CommandText = "update CompanyContact set Nick=@Nick where UserJID=@UserJID;";
+                    sqliteCommand.CommandText = "update ChatroomMemberInfo set Nick=@Nick where UserJID=@UserJID;";
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Nick", nick));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@UserJID", Userjid));
                     sqliteCommand.ExecuteNonQuery();

@@ -579,11 +579,11 @@ namespace renrovia
                 {
                     //数据库处理失败不能删除文件
                     Global.log.Error("init gzAccount  sql failed,the reason is:" + e.Message);
-                    if (appClassSQL != null)
+                    if (appSQL != null)
                     {
-                        appClassSQL.Close();
+                        appSQL.Close();
                     }
-                    appClassSQL = null;
+                    appSQL = null;
                 }
             }
             catch (Exception e)
@@ -729,6 +729,35 @@ namespace renrovia
                 Global.log.Error("reload company contact sql failed,the reason is:" + e.Message);
                 return;
             }
+        }
+
+        /// <summary>
+        /// 把下载的通讯录压缩包（company.db3 和各企业的数据库）解压到当前通讯录目录，再重新打开
+        /// </summary>
+        public bool UnZipCompanyContact(string zipFile)
+        {
+            try
+            {
+                lock (CompanyContactSQL)
+                {
+                    foreach (DictionaryEntry item in CompanyContactSQL)
+                    {
+                        var conn = item.Value as SQLiteConnection;
+                        if (conn != null) conn.Close();
+                    }
+                    CompanyContactSQL.Clear();
+                }
+                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
+                _companyList.Clear();
+                Global.UnZipFile(zipFile, CompanyContactPath);
+                CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
+            }
+            catch (Exception e)
+            {
+                Global.log.Error("unzip company contact failed,the reason is:" + e.Message);
+                return false;
+            }
+            return true;
         }
 
         /// <summary>
