@@ -18,6 +18,22 @@ namespace renrovia
         public DialPage()
         {
             InitializeComponent();
+            Global.LinphoneManager.LinphoneCallStateChangedEvent += LinphoneManager_LinphoneCallStateChangedEvent;
+        }
+
+        /// <summary>
+        /// SIP call states arrive here (on the UI thread, from LinphoneManager.Iterator); an incoming
+        /// call is classified and shown before the SIP page sees its state.
+        /// </summary>
+        private void LinphoneManager_LinphoneCallStateChangedEvent(object sender, gstate oldState, gstate newState, string callid)
+        {
+            if (newState == gstate.GSTATE_CALL_IN_INVITE)
+            {
+                AcceptConfig(callid);
+                Global.MainPage.ReceiveCall();
+                Global.FlashMyWindow(true);
+            }
+            OnCallStateChanged(oldState, newState, callid);
         }
 
         /// <summary>
