@@ -16,7 +16,7 @@ namespace renrovia
         /// <summary>
         /// This is a public field, not a property, so WPF binding cannot reach it.
         /// </summary>
-        public MessageCenterRecordUIControl MessageRecordControl;
+        public System.Windows.Controls.UserControl MessageRecordControl;
         private int _unreadCount;
         private bool _isVideoConf;
         private System.Windows.Media.ImageSource _avaterSource;
