@@ -73,6 +73,7 @@ namespace renrovia
         private DispatcherTimer timer = new DispatcherTimer();
         private string _path = AppDomain.CurrentDomain.BaseDirectory; 
         private SetHotKey setform;
+        public ChatPage chatPage;
         
         #region 边框阴影
         /// <summary>
