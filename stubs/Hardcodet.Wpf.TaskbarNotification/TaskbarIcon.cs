@@ -20,6 +20,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
     public class TaskbarIcon : FrameworkElement, IDisposable
     {
         private readonly System.Windows.Forms.NotifyIcon notifyIcon = new System.Windows.Forms.NotifyIcon();
+        private bool disposed;
 
         public static readonly DependencyProperty IconSourceProperty = DependencyProperty.Register(
             "IconSource", typeof(ImageSource), typeof(TaskbarIcon), new PropertyMetadata(null, OnIconSourceChanged));
@@ -32,6 +33,8 @@ namespace Hardcodet.Wpf.TaskbarNotification
             Visibility = Visibility.Collapsed;
             notifyIcon.MouseUp += NotifyIcon_MouseUp;
             notifyIcon.Visible = true;
+            // As the library does: the icon leaves the tray when the application ends.
+            Dispatcher.ShutdownStarted += (sender, e) => Dispose();
         }
 
         public ImageSource IconSource
@@ -53,12 +56,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
         {
             get { return notifyIcon.Icon; }
             set { notifyIcon.Icon = value; }
-        }
-
-        public string ToolTipText
-        {
-            get { return notifyIcon.Text; }
-            set { notifyIcon.Text = value; }
         }
 
         private static void OnIconSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -119,6 +116,8 @@ namespace Hardcodet.Wpf.TaskbarNotification
 
         public void Dispose()
         {
+            if (disposed) return;
+            disposed = true;
             notifyIcon.Visible = false;
             notifyIcon.Dispose();
         }
