@@ -52,6 +52,11 @@ namespace renrovia
         public static CompanyContactUI CurrentContactData;
         public static ClipImage CurClipImage;
         public static ImageSource gbitmap;
+        /// <summary>
+        /// Where the company-directory download reports a failed sync (SetTitle): the main page,
+        /// which shows the download wait.
+        /// </summary>
+        public static MainPage DownLoadForm;
         #endregion
 
         /// <summary>
@@ -90,6 +95,7 @@ namespace renrovia
             AppStorePage = new AppStorePage();
             MessageCenterPage = new MessageCenterPage();
             MainPage = new MainPage();
+            DownLoadForm = MainPage;
         }
 
         #region Win32
