@@ -53,10 +53,9 @@ namespace renrovia
         public static ClipImage CurClipImage;
         public static ImageSource gbitmap;
         /// <summary>
-        /// Where the company-directory download reports a failed sync (SetTitle): the main page,
-        /// which shows the download wait.
+        /// Where the company-directory download reports a failed sync (SetTitle).
         /// </summary>
-        public static MainPage DownLoadForm;
+        public static MainWindow DownLoadForm;
         #endregion
 
         /// <summary>
@@ -95,7 +94,7 @@ namespace renrovia
             AppStorePage = new AppStorePage();
             MessageCenterPage = new MessageCenterPage();
             MainPage = new MainPage();
-            DownLoadForm = MainPage;
+            DownLoadForm = MainWindow;
         }
 
         #region Win32

@@ -300,6 +300,18 @@ namespace renrovia
             }));
         }
 
+        /// <summary>
+        /// Shows a company-directory download message in the main page's wait text; called from
+        /// the download task.
+        /// </summary>
+        public void SetTitle(string text)
+        {
+            this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+            {
+                Global.MainPage.tipText.Text = text;
+            }));
+        }
+
         public void WebProcess(string arg)
         {
             if (arg.StartsWith("quadatec://"))
