@@ -309,6 +309,15 @@ namespace renrovia
 			get { return enterId; }
 			set { enterId = value; }
 		}		
+        /// <summary>
+        /// The service account's id: ChatPage finds a service-account entry by it.
+        /// </summary>
+        private string tel;
+        public string Tel
+        {
+            get { return tel; }
+            set { tel = value; }
+        }
 
         private void OperateContact()
         {

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -110,12 +110,13 @@ namespace renrovia
             try
             {
                 // Enterprise codes are fetched once and cached; a null result ends the search
-                // early, before isCanSearch is reset.
+                // early.
                 if (enterCodes == null)
                 {
                     enterCodes = Global.SQLiteClient.GetCompanyEnterCode();
                     if (enterCodes == null)
                     {
+                        isCanSearch = true;
                         return Task.FromResult(true);
                     }
                 }

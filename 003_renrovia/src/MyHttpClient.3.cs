@@ -1289,6 +1289,7 @@ namespace renrovia
                         }
                         await Task.Delay(1);
                     }
+                    flag = Global.SQLiteClient.LoadCompanyContact(modpath + "CompanyContacts.zip");
                 }
                 catch (Exception e)
                 {

@@ -732,6 +732,48 @@ namespace renrovia
         }
 
         /// <summary>
+        /// Unpacks the downloaded directory zip (company.db3, &lt;EnterCode&gt;.db3) into the contact
+        /// folder in use (the "(1)" folder during a full reload) and reopens its databases.
+        /// </summary>
+        public bool LoadCompanyContact(string zipFile)
+        {
+            try
+            {
+                lock (CompanyContactSQL)
+                {
+                    foreach (SQLiteConnection conn in CompanyContactSQL.Values)
+                    {
+                        conn.Close();
+                    }
+                    CompanyContactSQL.Clear();
+                    if (CompanyInfoSQL != null)
+                    {
+                        CompanyInfoSQL.Close();
+                    }
+                    using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFile))
+                    {
+                        foreach (var entry in zip.Entries)
+                        {
+                            // Entries are taken by file name; folder entries carry none.
+                            if (entry.Name != "")
+                            {
+                                entry.ExtractToFile(CompanyContactPath + @"\" + entry.Name, true);
+                            }
+                        }
+                    }
+                    _companyList.Clear();
+                    CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
+                }
+            }
+            catch (Exception e)
+            {
+                Global.log.Error("load company contact failed,the reason is:" + e.Message);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// 更新消息日志，新增加了FileName字段，原有数据库中消息日志无此字段，需要添加。
         /// </summary>
         /// <param name="info"></param>

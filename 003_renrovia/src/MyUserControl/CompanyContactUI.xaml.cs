@@ -75,7 +75,7 @@ namespace renrovia.MyUserControl
         {
             try
             {
-                if (Contact.Type == ContactData.ContactType.CompanyContact || Contact.Type == ContactData.ContactType.PersonalContact)
+                if (Contact.Type == ContactData.ContactType.CompanyContact || Contact.Type == ContactData.ContactType.PersonalContactInfo)
                 {
                     // Global.CurrentContactData holds the single selected entry across lists. The
                     // previous entry is cleared before this one takes its place, so only one row
