@@ -426,7 +426,9 @@ namespace renrovia
             HasSended = 1,
             HasReceived = 2,
             UnSuccessed = 3,
-            HasRead = 4
+            HasRead = 4,
+            None = 5,
+            CanNotSend = 6
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ namespace renrovia.BaseClass
     /// <summary>
     /// 窗体里的JS接口，这样前端可以调用原生接口
     /// </summary>
+    [System.Runtime.InteropServices.ComVisible(true)]
     public class PrilalixJS
     {
         public delegate string JsMethodHandler(object para);
