@@ -55,7 +55,7 @@ namespace renrovia.AppDetail
 
 
                                 //更新应用是否当前用户能管理
-                                appInfo.IsAdmin = await Global.HttpClient.GetAppOrderRight(appInfo.AppID, Global.CurrentUserName, Global.CurrentEnterCode, "");
+                                appInfo.IsAdmin = await Global.HttpClient.GetPersonalRole(appInfo.AppID, Global.CurrentUserName, Global.CurrentEnterCode, "");
                                 Global.AppStorePage.UpdateMyOffice(appInfo);
 
 

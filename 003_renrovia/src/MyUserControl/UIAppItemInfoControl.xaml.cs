@@ -85,7 +85,7 @@ namespace renrovia.MyUserControl
                 {
                     transact_key = Global.AppStorePage.EmpID;
                 }
-                var args = await Global.HttpClient.RequestOperatorApp(Global.CurrentEnterCode, transact_key, Global.CurrentUserName, this.MyAppInfo.AppID, this.MyAppInfo.AppType, opt);
+                var args = await Global.HttpClient.OperatorApplication(Global.CurrentEnterCode, Global.CurrentUserName, this.MyAppInfo.AppID, this.MyAppInfo.AppType, opt);
            
                 // For an opt other than 0 or 1 the message text stays empty.
                 if (args.status != 0)
@@ -292,7 +292,7 @@ namespace renrovia.MyUserControl
                         btn.Content = Application.Current.FindResource("Btn_Open").ToString();
                         btn.IsChecked = true;
                     }
-                    System.Data.DataSet results = Global.SQLiteClient.GetAvater(this.MyAppInfo.AppID);
+                    string results = Global.SQLiteClient.GetAvater(this.MyAppInfo.AppID);
                     // The URL is read here on the UI thread because a dependency property can't be
                     // read from the worker thread.
                     string url = MyAppInfo.AppLogo;
