@@ -757,7 +757,7 @@ namespace renrovia
                             // Entries are taken by file name; folder entries carry none.
                             if (entry.Name != "")
                             {
-                                entry.ExtractToFile(CompanyContactPath + @"\" + entry.Name, true);
+                                System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, CompanyContactPath + @"\" + entry.Name, true);
                             }
                         }
                     }
