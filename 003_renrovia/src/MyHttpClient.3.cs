@@ -1289,7 +1289,10 @@ namespace renrovia
                         }
                         await Task.Delay(1);
                     }
-                    flag = Global.SQLiteClient.LoadCompanyContact(modpath + "CompanyContacts.zip");
+                    for (int i = 0; i < urls.Length && flag; i++)
+                    {
+                        flag = Global.SQLiteClient.LoadCompanyContact(modpath + (i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip"));
+                    }
                 }
                 catch (Exception e)
                 {
