@@ -27,8 +27,6 @@ namespace renrovia.Tests
             string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
             string source = Path.Combine(root, "zip");
             Directory.CreateDirectory(source);
-            Global.ResourceDir = root + Path.DirectorySeparatorChar;
-            Global.CurrentUserName = "13800000001";
 
             string company = Path.Combine(source, "company.db3");
             Execute(company, "Create Table CompanyInfo(ID INTEGER PRIMARY KEY AUTOINCREMENT,EnterCode varchar(256) NOT NULL,EnterName Text);" +
@@ -41,6 +39,8 @@ namespace renrovia.Tests
             ZipFile.CreateFromDirectory(source, zip);
 
             var store = new MySQLiteClient();
+            Global.ResourceDir = root + Path.DirectorySeparatorChar;
+            Global.CurrentUserName = "13800000001";
             store.ReloadContact();
             Assert.True(store.LoadCompanyContact(zip));
 
