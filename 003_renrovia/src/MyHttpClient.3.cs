@@ -1289,16 +1289,16 @@ namespace renrovia
                         }
                         await Task.Delay(1);
                     }
-                    for (int i = 0; i < urls.Length && flag; i++)
-                    {
-                        flag = Global.SQLiteClient.LoadCompanyContact(modpath + (i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip"));
-                    }
                 }
                 catch (Exception e)
                 {
                     Global.log.Info("联系人數據庫下載失敗：異常報錯 =" + e.Message);
                 }
                 Global.log.Info("给公司联系人库下载成功");
+                for (int i = 0; i < urls.Length && flag; i++)
+                {
+                    flag = Global.SQLiteClient.UnZipCompanyContact(modpath + (i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip"));
+                }
                 LogPlayer.Instance.AddPlayer("给公司联系人库下载成功");
                 LogPlayer.Instance.StartTime = DateTime.Now;
             }

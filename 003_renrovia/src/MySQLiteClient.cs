@@ -732,42 +732,39 @@ namespace renrovia
         }
 
         /// <summary>
-        /// Unpacks the downloaded directory zip (company.db3, &lt;EnterCode&gt;.db3) into the contact
-        /// folder in use (the "(1)" folder during a full reload) and reopens its databases.
+        /// 把下载的通讯录压缩包（company.db3 和各企业的数据库）解压到当前通讯录目录，再重新打开
         /// </summary>
-        public bool LoadCompanyContact(string zipFile)
+        public bool UnZipCompanyContact(string zipFile)
         {
             try
             {
                 lock (CompanyContactSQL)
                 {
-                    foreach (SQLiteConnection conn in CompanyContactSQL.Values)
+                    foreach (DictionaryEntry item in CompanyContactSQL)
                     {
-                        conn.Close();
+                        var conn = item.Value as SQLiteConnection;
+                        if (conn != null) conn.Close();
                     }
                     CompanyContactSQL.Clear();
-                    if (CompanyInfoSQL != null)
+                }
+                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
+                _companyList.Clear();
+                // Each database goes where InitSQL opens it: CompanyContactPath + "\" + file name.
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFile))
+                {
+                    foreach (var entry in zip.Entries)
                     {
-                        CompanyInfoSQL.Close();
-                    }
-                    using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFile))
-                    {
-                        foreach (var entry in zip.Entries)
+                        if (entry.Name != "")
                         {
-                            // Entries are taken by file name; folder entries carry none.
-                            if (entry.Name != "")
-                            {
-                                System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, CompanyContactPath + @"\" + entry.Name, true);
-                            }
+                            System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, CompanyContactPath + @"\" + entry.Name, true);
                         }
                     }
-                    _companyList.Clear();
-                    CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
                 }
+                CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
             }
             catch (Exception e)
             {
-                Global.log.Error("load company contact failed,the reason is:" + e.Message);
+                Global.log.Error("unzip company contact failed,the reason is:" + e.Message);
                 return false;
             }
             return true;

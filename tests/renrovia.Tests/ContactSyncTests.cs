@@ -42,7 +42,7 @@ namespace renrovia.Tests
             Global.ResourceDir = root + Path.DirectorySeparatorChar;
             Global.CurrentUserName = "13800000001";
             store.ReloadContact();
-            Assert.True(store.LoadCompanyContact(zip));
+            Assert.True(store.UnZipCompanyContact(zip));
 
             var companies = store.QueryCompanyList();
             Assert.Equal("Acme", Assert.Single(companies).EnterName);
