@@ -732,6 +732,45 @@ namespace renrovia
         }
 
         /// <summary>
+        /// 把下载的通讯录压缩包（company.db3 和各企业的数据库）解压到当前通讯录目录，再重新打开
+        /// </summary>
+        public bool UnZipCompanyContact(string zipFile)
+        {
+            try
+            {
+                lock (CompanyContactSQL)
+                {
+                    foreach (DictionaryEntry item in CompanyContactSQL)
+                    {
+                        var conn = item.Value as SQLiteConnection;
+                        if (conn != null) conn.Close();
+                    }
+                    CompanyContactSQL.Clear();
+                }
+                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
+                _companyList.Clear();
+                // Each database goes where InitSQL opens it: CompanyContactPath + "\" + file name.
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFile))
+                {
+                    foreach (var entry in zip.Entries)
+                    {
+                        if (entry.Name != "")
+                        {
+                            System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, CompanyContactPath + @"\" + entry.Name, true);
+                        }
+                    }
+                }
+                CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
+            }
+            catch (Exception e)
+            {
+                Global.log.Error("unzip company contact failed,the reason is:" + e.Message);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// 更新消息日志，新增加了FileName字段，原有数据库中消息日志无此字段，需要添加。
         /// </summary>
         /// <param name="info"></param>
