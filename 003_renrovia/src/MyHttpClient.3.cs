@@ -1295,7 +1295,10 @@ namespace renrovia
                     Global.log.Info("联系人數據庫下載失敗：異常報錯 =" + e.Message);
                 }
                 Global.log.Info("给公司联系人库下载成功");
-                flag = Global.SQLiteClient.UnZipCompanyContact(modpath + "CompanyContacts.zip");
+                for (int i = 0; i < urls.Length && flag; i++)
+                {
+                    flag = Global.SQLiteClient.UnZipCompanyContact(modpath + (i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip"));
+                }
                 LogPlayer.Instance.AddPlayer("给公司联系人库下载成功");
                 LogPlayer.Instance.StartTime = DateTime.Now;
             }

@@ -569,7 +569,7 @@ namespace renrovia
                                 "AppID varchar(512) NOT NULL,AppName text,AppType varchar(128),AppVersion varchar(128),AppLogo text,AppPublishTime varchar(128)," +
                                 "AppAuthor text,AppRemarks text,AppDescUrl text,AppInstallURL text,AppLoadURL text,AppPackge text,Transact_Key text,Enter_Code varchar(128)," +
                                 "Enter_Name varchar(128),Param text,CommParam text,AppClass1Name varchar(256),AppClass1Priority text,AppClass1Code text,AppClass2Name text," +
-                                "AppClass2Priority text,AppClass2Code text,Priority text,Image text,AttrCode text,AttrName text,UpdateTime text,InstallStatus Integer default(0),type Integer default(0),Platform text," +
+                                "AppClass2Priority text,AppClass2Code text,Priority text,Image text,AttrCode text,AttrName text,UpdateTime text,InstallStatus Integer default(0),type Integer defualt(0),Platform text," +
                                 "IsNeedUpdate text,Download_times text,Grade text,AppSize text,Package_type text);";//添加“IsNeedUpdate”字段用来判断应用是否可以更新
                             cmdNew.ExecuteNonQuery();
                         }
@@ -579,11 +579,11 @@ namespace renrovia
                 {
                     //数据库处理失败不能删除文件
                     Global.log.Error("init gzAccount  sql failed,the reason is:" + e.Message);
-                    if (appSQL != null)
+                    if (appClassSQL != null)
                     {
-                        appSQL.Close();
+                        appClassSQL.Close();
                     }
-                    appSQL = null;
+                    appClassSQL = null;
                 }
             }
             catch (Exception e)
@@ -749,7 +749,17 @@ namespace renrovia
                 }
                 if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
                 _companyList.Clear();
-                Global.UnZipFile(zipFile, CompanyContactPath);
+                // Each database goes where InitSQL opens it: CompanyContactPath + "\" + file name.
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFile))
+                {
+                    foreach (var entry in zip.Entries)
+                    {
+                        if (entry.Name != "")
+                        {
+                            System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, CompanyContactPath + @"\" + entry.Name, true);
+                        }
+                    }
+                }
                 CompanyInfoSQL = InitSQL(CompanyContactPath, "company", SQLType.CompanyInfo);
             }
             catch (Exception e)
