@@ -1656,7 +1656,7 @@ namespace renrovia
                     {
                         return false;
                     }
-                    await Global.SQLiteClient.UpdateMessageCenterRecord(Record, unRead);
+                    await Global.SQLiteClient.UpdateMessageCenter(Record, unRead);
                     if (Global.MessageCenterPage != null)
                         Global.MessageCenterPage.AddNewMessageRecord(Record);
                     if (canInsert)

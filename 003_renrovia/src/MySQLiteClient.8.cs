@@ -316,9 +316,9 @@ namespace renrovia
                 using (SQLiteCommand cmd = new SQLiteCommand(con))
                 {
                     // In the per-room member database, the members are kept in a table named
-                    // CompanyContact. Only Nick and UserRole are changed. An unknown UserJID
+                    // ChatroomMemberInfo. Only Nick and UserRole are changed. An unknown UserJID
                     // updates nothing and raises no error.
-                    cmd.CommandText = "update CompanyContact set Nick=@Nick,UserRole=@UserRole where UserJID=@UserJID;";
+                    cmd.CommandText = "update ChatroomMemberInfo set Nick=@Nick,UserRole=@UserRole where UserJID=@UserJID;";
                     cmd.Parameters.Add(new SQLiteParameter("@Nick", member.Nick));
                     cmd.Parameters.Add(new SQLiteParameter("@UserRole", member.UserRole));
                     cmd.Parameters.Add(new SQLiteParameter("@UserJID", member.UserJID));
@@ -355,7 +355,7 @@ namespace renrovia
                 {
                     // Only the nickname is changed, and the role is left as stored. As with the
                     // role update, only the missing-connection case returns false.
-                    sqliteCommand.CommandText = "update CompanyContact set Nick=@Nick where UserJID=@UserJID;";
+                    sqliteCommand.CommandText = "update ChatroomMemberInfo set Nick=@Nick where UserJID=@UserJID;";
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@Nick", nick));
                     sqliteCommand.Parameters.Add(new SQLiteParameter("@UserJID", Userjid));
                     sqliteCommand.ExecuteNonQuery();
@@ -371,133 +371,6 @@ namespace renrovia
         #endregion
 
         #region 应用
-
-        /// <summary>
-        /// 添加一个APP
-        /// </summary>
-        /// <param name="info">App实例</param>
-        /// <param name="type"></param>
-        /// <returns></returns>
-        public async Task AddApp(AppInfo info, int type)
-        {
-            try
-            {
-                // If appSQL is null, the method returns silently. AddApp reports no result, so
-                // callers cannot tell an insert, an update, a skip or a logged failure apart.
-                if (this.appSQL == null)
-                {
-                    return;
-                }
-                using (SQLiteCommand sqliteCommand = new SQLiteCommand(this.appSQL))
-                {
-                    // An existing app is identified by both AppID and the type argument, so the
-                    // same AppID can be stored once per type.
-                    sqliteCommand.CommandText = "select * from App where AppID=@AppID and type=@type";
-                    sqliteCommand.Parameters.Add(new SQLiteParameter("@AppID", info.AppID));
-                    sqliteCommand.Parameters.Add(new SQLiteParameter("@type", type));
-                    using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
-                    {
-                        if (reader.Read())
-                        {
-                            using (SQLiteCommand cmd = new SQLiteCommand(this.appSQL))
-                            {
-                                // The update filters on AppID alone, so it changes AppVersion and
-                                // AppPublishTime on every row with that AppID, whichever type each
-                                // row has. Other columns keep their first-inserted values.
-                                cmd.CommandText = "update App set AppVersion=@AppVersion,AppPublishTime=@AppPublishTime where AppID=@AppID; ";
-                                cmd.Parameters.Add(new SQLiteParameter("@AppVersion", info.AppVersion));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppPublishTime", info.AppPublishTime));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppID", info.AppID));
-                                cmd.ExecuteNonQuery();
-                            }
-
-                        }
-                        else  //不存在此数据新增一条
-                        {
-                            using (SQLiteCommand cmd = new SQLiteCommand(this.appSQL))
-                            {
-                                // The column list and the parameter list must stay in the same
-                                // order and count. The lowercase names such as type, platform and
-                                // isNeedUpdate are column names, while the camel-case @Platform
-                                // and similar are parameter names bound below.
-                                cmd.CommandText = "Insert into App(AppID,AppName,AppType,AppVersion,AppLogo,AppPublishTime,AppAuthor,AppRemarks,AppDescUrl,AppInstallURL,AppLoadURL,AppPackge,Transact_Key,Enter_Code,Enter_Name,Param,CommParam,AppClass1Name,AppClass1Priority,AppClass1Code,AppClass2Name,AppClass2Priority,AppClass2Code,Priority,Image,AttrCode,AttrName,UpdateTime,InstallStatus,type,platform,isNeedUpdate,download_times,grade,appSize,package_type) Values(@AppID,@AppName,@AppType,@AppVersion,@AppLogo,@AppPublishTime,@AppAuthor,@AppRemarks,@AppDescUrl,@AppInstallURL,@AppLoadURL,@AppPackge,@Transact_Key,@Enter_Code,@Enter_Name,@Param,@CommParam,@AppClass1Name,@AppClass1Priority,@AppClass1Code,@AppClass2Name,@AppClass2Priority,@AppClass2Code,@Priority,@Image,@AttrCode,@AttrName,@UpdateTime,@InstallStatus,@type,@Platform,@IsNeedUpdate,@Download_times,@Grade,@AppSize,@Package_type)";
-                                cmd.Parameters.Add(new SQLiteParameter("@AppID", info.AppID));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppName", info.AppName));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppType", info.AppType));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppVersion", info.AppVersion));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppLogo", info.AppLogo));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppPublishTime", info.AppPublishTime));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppAuthor", info.AppAuthor));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppRemarks", info.AppRemarks));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppDescUrl", info.AppDescUrl));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppInstallURL", info.AppInstallURL));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppLoadURL", info.AppLoadURL));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppPackge", info.AppPackge));
-                                cmd.Parameters.Add(new SQLiteParameter("@Transact_Key", info.Transact_Key));
-                                cmd.Parameters.Add(new SQLiteParameter("@Enter_Code", info.Enter_Code));
-                                cmd.Parameters.Add(new SQLiteParameter("@Enter_Name", info.Enter_Name));
-                                cmd.Parameters.Add(new SQLiteParameter("@Param", info.Param));
-                                cmd.Parameters.Add(new SQLiteParameter("@CommParam", info.CommParam));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass1Name", info.AppClass1Name));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass1Priority", info.AppClass1Priority));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass1Code", info.AppClass1Code));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass2Name", info.AppClass2Name));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass2Priority", info.AppClass2Priority));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppClass2Code", info.AppClass2Code));
-                                cmd.Parameters.Add(new SQLiteParameter("@Priority", info.Priority));
-                                cmd.Parameters.Add(new SQLiteParameter("@Image", info.Image));
-                                cmd.Parameters.Add(new SQLiteParameter("@AttrCode", info.AttrCode));
-                                cmd.Parameters.Add(new SQLiteParameter("@AttrName", info.AttrName));
-                                cmd.Parameters.Add(new SQLiteParameter("@UpdateTime", info.UpdateTime));
-                                cmd.Parameters.Add(new SQLiteParameter("@InstallStatus", info.InstallStatus));
-                                // type comes from the method argument, not from info, and is the
-                                // value used for the lookup above.
-                                cmd.Parameters.Add(new SQLiteParameter("@type", type));
-                                cmd.Parameters.Add(new SQLiteParameter("@Platform", info.Platform));
-                                cmd.Parameters.Add(new SQLiteParameter("@IsNeedUpdate", info.IsNeedUpdate));
-                                cmd.Parameters.Add(new SQLiteParameter("@Download_times", info.Download_times));
-                                cmd.Parameters.Add(new SQLiteParameter("@Grade", info.Grade));
-                                cmd.Parameters.Add(new SQLiteParameter("@AppSize", info.AppSize));
-                                cmd.Parameters.Add(new SQLiteParameter("@Package_type", info.Package_type));
-                                cmd.ExecuteNonQuery();
-                            }
-                        }
-                    }
-                }
-
-            }
-            catch (Exception ex)
-            {
-                Global.log.Error("添加App异常：" + ex.Message);
-            }
-        }
-
-        /// <summary>
-        /// 删除一个APP
-        /// </summary>
-        /// <param name="appid">要删除的App的ID</param>
-        public async Task<bool> DeleteApp(string appid)
-        {
-            // True means the delete statement ran, whether or not a row matched. An exception is
-            // logged with the appid and yields false.
-            bool result = false;
-            try
-            {
-                using (SQLiteCommand sqliteCommand = new SQLiteCommand(this.appSQL))
-                {
-                    sqliteCommand.CommandText = "delete from App where AppID=@AppID;";
-                    sqliteCommand.Parameters.Add(new SQLiteParameter("@AppID", appid));
-                    sqliteCommand.ExecuteNonQuery();
-                }
-                result = true;
-            }
-            catch (Exception ex)
-            {
-                Global.log.Error(string.Format("DeleteApp appid->{0}, error：{1}", appid, ex.Message));
-                result = false;
-            }
-            return result;
-        }
 
         /// <summary>
         /// 删除所有的App

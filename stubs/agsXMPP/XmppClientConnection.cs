@@ -245,7 +245,7 @@ namespace agsXMPP
 
         private void Secure()
         {
-            // Like agsXMPP by default, the server certificate is accepted as it is.
+            // The callers set no certificate check, so the server certificate is accepted as it is.
             SslStream ssl = new SslStream(stream, false, (sender, certificate, chain, errors) => true);
             ssl.AuthenticateAsClient(Server);
             stream = ssl;
