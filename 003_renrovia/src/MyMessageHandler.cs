@@ -14,6 +14,8 @@ using static renrovia.XMPPClinet;
 
 namespace renrovia
 {
+    public delegate void UpdateTeamChatEventHandler(DynamicRecord record, FeedFollower feed);
+
     public class MyMessageHandler
     {
         private AutoResetEvent AutoRest = new AutoResetEvent(false);

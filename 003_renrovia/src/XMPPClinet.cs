@@ -11,6 +11,20 @@ using LogLib;
 
 namespace renrovia
 {
+    /// <summary>
+    /// 消息发送端的设备类型（jabber:x:quadatec_devicetype 的 value）。本PC客户端发送的是 2。
+    /// </summary>
+    public enum ClientDeviceType
+    {
+        UNKNOWN = 0,
+        Android = 1,
+        PC = 2,
+        IPAD = 3,
+        IPhone = 4,
+        ITOUCH = 5,
+        MAC = 6
+    }
+
     public class XMPPClinet
     {
         /// <summary>
