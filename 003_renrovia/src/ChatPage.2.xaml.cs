@@ -296,8 +296,8 @@ namespace renrovia
         /// </summary>
         public void QuitChatroom()
         {
-            // isQuiting blocks a second quit while one is in progress. RemoveMember resets it in
-            // its finally block.
+            // isQuiting blocks a second quit while one is in progress. RemoveChatroomMemberAsync
+            // resets it once the server has answered.
             if (isQuiting)
             {
                 return;
@@ -327,7 +327,7 @@ namespace renrovia
                 if (MyMessageBox.ShowMessageBox(tip2, "", button1, button2) == MessageBoxResult.OK)
                 {
                     isQuiting = true;
-                    RemoveMember(this.CurrentAccount, Global.CurrentUserName);
+                    RemoveChatroomMemberAsync(this.CurrentAccount, Global.CurrentUserName);
                 }
                 else
                 {
@@ -567,34 +567,6 @@ namespace renrovia
             }));
         }
 
-        private async Task AddMemberAsyn(List<string> list)
-        {
-            try
-            {
-                YXAsyncOutcome outcome = await XMPPControl.XMPP_ChatroomAddMember(this.CurrentAccount, list);
-                if (outcome == YXAsyncOutcome.OK)
-                {
-                    // Members is reloaded only after a successful add.
-                    Members = await XMPPControl.XMPP_ChatroomGetMembers(this.CurrentAccount);
-                }
-                else if (outcome == YXAsyncOutcome.TimeOut)
-                {
-                    MyMessageBox.Show(Application.Current.Resources["OpenChatroomInfoTimeout"].ToString());
-                }
-                // The member count is refreshed and the header redrawn after any outcome,
-                // including timeout and failure.
-                await Global.HttpClient.InterUpdataChatroomMemberCount(this.CurrentAccount);
-                this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
-                {
-                    InitHeader();
-                }));
-            }
-            catch (Exception ex)
-            {
-                Global.log.Error("OnAddMembersClicked_1异常：" + ex.Message);
-            }
-        }
-
         public void RemoveMember(List<String> list)
         {
             this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
@@ -641,94 +613,6 @@ namespace renrovia
             catch (Exception ex)
             {
                 Global.log.Error("RemoveMemebersAsyn异常：" + ex.Message);
-            }
-        }
-        #endregion
-
-        #region 视频会议
-        public async Task AddConf(bool iscall = false)
-        {
-            // This builds a conference number from a random letter, the user name, a random letter
-            // and five random digits. For example, index 10 gives "k", then "zhang", then "Q",
-            // then "04817", for "kzhangQ04817".
-            char[] chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
-            Random rd = new Random();
-            // Next(51) yields an index from 0 to 50 into the 52 letters.
-            char last = chars[rd.Next(51)];
-            char first = chars[rd.Next(51)];
-            string randomnumber = "";
-            for (int i = 0; i < 5; i++)
-            {
-                randomnumber += rd.Next(10);
-            }
-            string confno = last + Global.CurrentUserName + new string(first, 1) + randomnumber;
-
-            List<string> memberlist = new List<string>();
-            foreach (ChatroomMemberInfo member in this.Members)
-            {
-                // Each member is passed on as "jid/nick".
-                memberlist.Add(member.UserJID + "/" + member.Nick);
-            }
-            GoToDialPageRet ret = await Global.ConfManager.AddConf(Global.CurrentUserName, confno, this.Members.Count, memberlist, this.CurrentAccount);
-            bool flag = false;
-
-            // TAKE opens either the conference-call page (when returning from a call) or the
-            // create page. TAKE_EMPTY_CONF opens the empty-call page with status TimeOut. FIRENOTE
-            // hides the side panel.
-            if (ret == GoToDialPageRet.TAKE)
-            {
-                if (ExSession.GetUserSessionData("GOBACK_FROM_CONF_CALL") == "YES")
-                {
-                    // The session flag is cleared once it is read, so it affects only one return
-                    // from a call.
-                    ExSession.SetUserSessionData("GOBACK_FROM_CONF_CALL", null);
-
-                    Global.MainPage.SetDialPage(DialPage.DIALPAGE_CONF_CALL);
-                    Global.DialPage.ConfCallStatus = "Calling";
-                }
-                else
-                {
-                    Global.MainPage.SetDialPage(DialPage.DIALPAGE_CONF_CREATE);
-                }
-                flag = true;
-            }
-            else if (ret == GoToDialPageRet.TAKE_EMPTY_CONF)
-            {
-                Global.MainPage.SetDialPage(DialPage.DIALPAGE_CONF_CALL_EMPTY);
-                Global.DialPage.ConfCallStatus = "TimeOut";
-                flag = true;
-            }
-            else if (ret == GoToDialPageRet.FIRENOTE)
-            {
-                Global.MainPage.anchorable2.Hide();
-            }
-
-            if (flag)
-            {
-                Global.DialPage.conf_chat_window.FindName("MessageListBox");
-                Global.MainPage.anchorable2.Content = Global.DialPage;
-                if (iscall)
-                {
-                    // A red button marks the side panel when the conference was started as a call.
-                    Global.MainPage.btn_showanchorable.Background = System.Windows.Media.Brushes.Red;
-                }
-
-                Global.DialPage.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
-                {
-                    // The message list fills the chat window minus 235, clamped at 0. For example,
-                    // ActualHeight 600 gives 365, and 200 gives 0.
-                    int height = (int)(Global.DialPage.conf_chat_window.ActualHeight) - 235;
-                    Global.DialPage.MessageListBox.Height = height < 0 ? 0 : height;
-                }));
-                if (ret != GoToDialPageRet.TAKE_EMPTY_CONF)
-                {
-                    SaveSystemStatus(Global.DialPage.ConfNo, Application.Current.Resources["SystemMsg_VideoInviteHadSend"].ToString(), DateTime.Now.ToString());
-                }
-                else
-                {
-                    SaveSystemStatus(Global.DialPage.ConfNo, Application.Current.Resources["SystemMsg_VideoInviteHadSend"].ToString(), DateTime.Now.ToString());
-                    SaveSystemStatus(Global.DialPage.ConfNo, Application.Current.Resources["SystemMsg_VideoInviteHadEnd"].ToString(), DateTime.Now.ToString());
-                }
             }
         }
         #endregion
@@ -1340,7 +1224,7 @@ namespace renrovia
 
             MemberSource _space = new MemberSource();
             // The member source is registered under a fixed resource key.
-            this.Resources.Add("LocalMemberSource", _space);
+            this.Resources["LocalMemberSource"] = _space;
 
             selectMembers = _space.DataSource as ObservableCollection<SelectChatroomMember>;
             selectMembers.Clear();
@@ -1348,6 +1232,8 @@ namespace renrovia
             index = 0;
             LoadSelectMembers();
             tb_load.Visibility = Visibility.Hidden;
+            select_border.Visibility = Visibility.Visible;
+            videoPopup.IsOpen = false;
         }
 
         private void scrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

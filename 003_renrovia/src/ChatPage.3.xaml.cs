@@ -62,7 +62,7 @@ namespace renrovia
                 currentcontact.AllowSMS = "0";
                 currentcontact.Comment = args.Name;
                 currentcontact.Email = "";
-                currentcontact.Enterid = "";
+                currentcontact.EnterId = "";
                 currentcontact.Idx = "";
                 currentcontact.IsChatroom = true;
                 currentcontact.Mobile = account;

@@ -21,7 +21,7 @@ namespace renrovia
         /// <summary>
         /// Returns true even when the switch throws, because failures are only logged.
         /// </summary>
-        private async Task<bool> ChangeServiceAccount(string account)
+        public async Task<bool> ChangeServiceAccount(string account)
         {
             try
             {
@@ -227,7 +227,7 @@ namespace renrovia
             }
         }
 
-        private async Task<bool> UpdateSendStatus(string ID, MessageData.SendStatus Status, string desc, string sendTime)
+        public async Task<bool> UpdateSendStatus(string ID, MessageData.SendStatus Status, string desc, string sendTime)
         {
             bool ret = true;
             try

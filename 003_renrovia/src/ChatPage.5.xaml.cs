@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using YXRemoteAssistance;
 using System.Threading.Tasks;
 
 namespace renrovia
@@ -287,7 +286,7 @@ namespace renrovia
         #region video function
 
         //调用摄像头
-        private async System.Threading.Tasks.Task AddConf(bool iscall)
+        public async System.Threading.Tasks.Task AddConf(bool iscall = false)
         {
             try
             {

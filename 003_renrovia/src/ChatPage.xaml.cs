@@ -1,6 +1,4 @@
 using agsXMPP.protocol.client;
-using agsXMPP.protocol.iq.roster;
-using agsXMPP.protocol.iq.vcard;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -13,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using System.Text;
 using System.Media;
 using renrovia.MyUserControl;
 using System.Collections.ObjectModel;
@@ -20,15 +19,9 @@ using System.Windows.Documents;
 using System.Drawing;
 using System.Windows.Input;
 using System.Windows.Interop;
-using agsXMPP.protocol.x.remoteDesktop;
 using log4net.Appender;
 using agsXMPP.Xml.Dom;
-using agsXMPP.protocol.extensions.chatsession;
 using agsXMPP;
-using agsXMPP.protocol.iq.disco;
-using agsXMPP.protocol.extensions.publicaccountcontent;
-using agsXMPP.protocol.extensions.iscc;
-using agsXMPP.protocol.extensions.quadatec_devicetype;
 namespace renrovia
 {
 	public partial class ChatPage : UserControl
@@ -739,106 +732,6 @@ namespace renrovia
 		}
 
 		/// <summary>
-		/// 加载服务账号的订阅菜单
-		/// </summary>
-		private async Task LoadServiceAccountMenu(List<PublicMenuInfo> list)
-		{
-			try
-			{
-				// Cleared first, so switching accounts never stacks two menus.
-				serviceAccountGrid.Children.Clear();
-				foreach (var item in list)
-				{
-					ServiceAcountMenuUC sauc = new ServiceAcountMenuUC(item);
-					sauc.MenuClickHandler += MenuClicked;
-					sauc.Width = 200;
-					sauc.Height = 100;
-					sauc.Margin = new Thickness(1, 1, 1, 1);
-					serviceAccountGrid.Children.Add(sauc);
-				}
-			}
-			catch (Exception ex)
-			{
-
-				Global.log.DebugFormat("加载订阅号菜单异常：{0}", ex.Message);
-			}
-		}
-
-		private static string SqlQuote(string value)
-		{
-			// Doubles single quotes so the value stays inside its SQL literal: O'Neil becomes
-			// O''Neil. Null passes through as null.
-			return value == null ? null : value.Replace("'", "''");
-		}
-
-		public async Task<bool> ChangeServiceAccount(string account)
-		{
-			try
-			{
-				// The locally stored menu is read on the UI thread and tried first. The server is
-				// asked only when nothing is stored.
-				List<PublicMenuInfo> list = App.Current.Dispatcher.Invoke(() =>
-				{
-					List<PublicMenuInfo> menu = PublicMenuHelper.GetPublicMenuInfo(account, Global.CurrentUserName);
-					return menu;
-				});
-				if (null != list && list.Count > 0)
-				{
-					await this.LoadServiceAccountMenu(list);
-				}
-				else
-				{
-					list = await Global.HttpClient.GetPublicMenu(account, Global.CurrentUserName);
-					if (null != list && list.Count > 0)
-					{
-						DataSet ds = new DataSet();
-						string sql = "select * from " + Database.TableNamePublicMenu + " where AccountName='" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
-						ds = Database.GetDataSet(Global.DbConfig, sql);
-						// Rows stored earlier for this user and account are removed before the
-						// fresh menu is saved, so the table holds only the latest menu.
-						if (Validation.IsDataSetValid(ds))
-						{
-							sql = "delete from " + Database.TableNamePublicMenu + " where AccountName= '" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
-							Database.ExecuteNonQuery(Global.DbConfig, sql);
-							{
-								sql = "delete from " + Database.TableNamePublicMenu + " where AccountName= '" + SqlQuote(Global.CurrentUserName) + "' and Jid='" + SqlQuote(account) + "'";
-								Database.ExecuteNonQuery(Global.DbConfig, sql);
-							}
-						}
-						PublicMenuHelper.SavePublicMenu(account, Global.CurrentUserName, list);
-						await this.LoadServiceAccountMenu(list);
-					}
-				}
-				// Returns true even when neither source has a menu. Only an exception gives false.
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Global.log.DebugFormat("改变服务账号异常：{0}", ex.Message);
-				return false;
-			}
-		}
-
-		/// <summary>
-		/// 当一个群被打开时向服务器请求下载群成员信息
-		/// </summary>
-		private async Task LoadChatroomMembers()
-		{
-			if (IsChatroom)
-			{
-				// The member list request is only sent here. The reply arrives asynchronously and
-				// is handled elsewhere.
-				string roomserver = "sipgroup" + "." + Global.XMPPClient.IM_Server;
-				//根据roomserver和room告诉服务器需要什么
-				string str = "<iq type=\"get\" to=\"" + roomserver + "\"><query xmlns=\"http://quadatec.com/groupchat#member_list\">" +
-						  "<item area=\"home\" id=\"" + CurrentAccount + "\"/>" +
-						  "<item type=\"admin\"/>" +
-						  "</query></iq >";
-				Global.XMPPClient.Send(str);
-			}
-		}
-
-		/// <summary>
 		/// 转换聊天对象
 		/// </summary>
 		/// <param name="account"></param>
@@ -916,15 +809,396 @@ namespace renrovia
 		/// <param name="account"></param>
 		public async Task<bool> UpdateMessageCenterRecord(string account)
 		{
+			// Opening a conversation marks it read in the store and in the message centre.
+			Global.SQLiteClient.UpdateMessageCenterRecordUnReadCount(account);
+			if (Global.MessageCenterPage != null)
+			{
+				Global.MessageCenterPage.UpdateMessageRecordUnRead(account, 0);
+			}
 			return true;
 		}
 
 		/// <summary>
-		/// 加载个人资料信息
+		/// 点击头像或名称：群显示群详情，单聊显示聊天记录下载
 		/// </summary>
-		private async Task<bool> LoadPersonalInfo(string account)
+		private void header_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			return true;
+			if (IsChatroom)
+			{
+				chatRoomPopupGrid.Children.Clear();
+				chatroomPopup.IsOpen = true;
+				// Until the members are loaded, LoadChatroomMembers builds the detail when it
+				// finds the popup open.
+				if (Members.Count > 2)
+				{
+					var popup = new ChatroomDetail();
+					popup.Init(name.Text, IsOwner, Members, this);
+					chatRoomPopupGrid.Children.Add(popup);
+					tb_Chatroomload.Visibility = Visibility.Collapsed;
+				}
+				else
+				{
+					tb_Chatroomload.Visibility = Visibility.Visible;
+				}
+			}
+			else if (!IsServiceAccount)
+			{
+				detailPopup.IsOpen = true;
+			}
 		}
+
+		public string GenerateUUid()
+		{
+			return Guid.NewGuid().ToString();
+		}
+
+		private void scrolltoEnd()
+		{
+			this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+			{
+				if (MessageList.Count > 0)
+				{
+					contentList.ScrollIntoView(MessageList[MessageList.Count - 1]);
+				}
+			}), DispatcherPriority.Background);
+		}
+
+		/// <summary>
+		/// 群成员列表只留添加、删除两项（总在最后）
+		/// </summary>
+		private void InitMember()
+		{
+			Members.Clear();
+			Members.Add(new ChatroomMemberInfo() { UserJID = "@Add", Mobile = "@Add", Nick = "" });
+			Members.Add(new ChatroomMemberInfo() { UserJID = "@Remove", Mobile = "@Remove", Nick = "" });
+		}
+
+		/// <summary>
+		/// 有人@我的提示：只在群里，且消息中心记录标有@时显示
+		/// </summary>
+		private void IsVisibileAtInfo(string account, bool isRoom)
+		{
+			atGrid.Visibility = Visibility.Collapsed;
+			if (isRoom && Global.MessageCenterPage != null && Global.MessageCenterPage.IsVisibileAt(account))
+			{
+				atGrid.Visibility = Visibility.Visible;
+			}
+		}
+
+		private void InitHeader()
+		{
+			LoadPersonalInfo(CurrentAccount);
+		}
+
+		/// <summary>
+		/// 当前是否正在该会议中
+		/// </summary>
+		private bool IsConfCalling(string account)
+		{
+			string confno = account;
+			if (confno.IndexOf("@") >= 0)
+			{
+				confno = confno.Substring(0, confno.IndexOf("@"));
+			}
+			return !string.IsNullOrEmpty(Global.MainPage.CurretnConfno) && Global.MainPage.CurrentConfnumber == confno;
+		}
+
+		private void LoadMemberAvater(ChatroomMemberInfo member)
+		{
+			string uid = member.UserJID;
+			if (!string.IsNullOrEmpty(uid) && uid.IndexOf("@") > 0)
+			{
+				uid = uid.Substring(0, uid.IndexOf("@"));
+			}
+			member.AvaterSource = Global.AvaterManager.GetAvaterImage(uid);
+		}
+
+		public void UnInit()
+		{
+			MessageList.Clear();
+			Members.Clear();
+			_copyDic.Clear();
+		}
+
+		public void cleanupBtn_Clicked_1(object sender, RoutedEventArgs e)
+		{
+			chatroomPopup.IsOpen = false;
+			ClearMessages();
+		}
+
+		private async Task ClearMessages()
+		{
+			await Global.SQLiteClient.ClearMessageRecord(CurrentAccount);
+			lock (_msgLocker)
+			{
+				MessageList.Clear();
+			}
+			loadingGrid.Visibility = Visibility.Collapsed;
+		}
+
+		/// <summary>
+		/// 群被（重新）加入后刷新群界面
+		/// </summary>
+		public void SetChatroomUI(bool isAdmin)
+		{
+			this.IsEnabled = true;
+			IsOwner = isAdmin;
+			InitHeader();
+		}
+
+		/// <summary>
+		/// 重新加载群成员
+		/// </summary>
+		public void ModifyMembers()
+		{
+			InitMember();
+			Task.Run(() => LoadChatroomMembers());
+		}
+
+		public async Task<bool> UpdateHasReadStatus(string time)
+		{
+			return await UpdateMsgReadStatus(time);
+		}
+
+		public void UpdateUrgeSendedStatus(string id, MessageData.UrgeReadStatus status)
+		{
+			this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+			{
+				lock (_msgLocker)
+				{
+					MessageData data = MessageList.FirstOrDefault(d => d.ID == id);
+					if (data != null)
+					{
+						data.UrgeStatus = status;
+					}
+				}
+			}));
+		}
+
+		/// <summary>
+		/// 插入一条消息（收到的或历史的），按时间排序
+		/// </summary>
+		public void InsertMessage(MessageData data, bool isHistory = false)
+		{
+			data.CurAccount = this.CurrentAccount;
+			data.IsChatroom = this.IsChatroom;
+			this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+			{
+				lock (_msgLocker)
+				{
+					if (MessageList.FirstOrDefault(d => d.ID != null && d.ID == data.ID) != null)
+					{
+						return;
+					}
+					if (!isHistory && MessageList.Count >= 30)
+					{
+						MessageList.RemoveAt(0);
+					}
+					data.MaxWidth = _msgMaxWidth;
+					DateTime senderTime;
+					int i = MessageList.Count;
+					if (DateTime.TryParse(data.SenderTime, out senderTime))
+					{
+						DateTime time;
+						while (i > 0 && DateTime.TryParse(MessageList[i - 1].SenderTime, out time) && time > senderTime)
+						{
+							i--;
+						}
+					}
+					MessageList.Insert(i, data);
+				}
+				if (!isHistory)
+				{
+					isNeedAsyn = true;
+					scrolltoEnd();
+				}
+			}));
+		}
+
+		/// <summary>
+		/// 加载更早的10条本地消息
+		/// </summary>
+		private async Task LoadMore()
+		{
+			try
+			{
+				List<MessageData> list = await Global.SQLiteClient.GetMessageRecord(CurrentAccount, MessageList.Count, 10);
+				if (list != null)
+				{
+					foreach (MessageData data in list)
+					{
+						InsertMessage(data, true);
+					}
+				}
+				if (list == null || MessageList.Count + list.Count >= TotalCount)
+				{
+					CanLoadMore = false;
+					loadingGrid.Visibility = Visibility.Collapsed;
+				}
+			}
+			catch (Exception ex)
+			{
+				Global.log.Error("LoadMore异常：" + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// 发送输入框中的文字（含@和复制的图片）
+		/// </summary>
+		private void SendAsyn()
+		{
+			try
+			{
+				atDic.Clear();
+				StringBuilder sb = new StringBuilder();
+				foreach (Block block in input.Document.Blocks)
+				{
+					Paragraph p = block as Paragraph;
+					if (p == null)
+					{
+						continue;
+					}
+					if (sb.Length > 0)
+					{
+						sb.Append("\n");
+					}
+					foreach (Inline inline in p.Inlines)
+					{
+						if (inline is Run)
+						{
+							sb.Append(((Run)inline).Text);
+						}
+						else if (inline is LineBreak)
+						{
+							sb.Append("\n");
+						}
+						else if (inline is InlineUIContainer)
+						{
+							UIElement child = ((InlineUIContainer)inline).Child;
+							if (child is TextBlock)
+							{
+								TextBlock atBlock = (TextBlock)child;
+								sb.Append(atBlock.Text);
+								if (atBlock.Tag != null && !atDic.Contains(atBlock.Tag.ToString()))
+								{
+									atDic.Add(atBlock.Tag.ToString());
+								}
+							}
+							else if (child is System.Windows.Controls.Image)
+							{
+								// A copied picture goes as [big$small]; NormalTextUIControl shows it.
+								string key = ((System.Windows.Controls.Image)child).Tag.ToString();
+								if (_copyDic.ContainsKey(key))
+								{
+									sb.Append("[" + _copyDic[key][1] + "$" + _copyDic[key][0] + "]");
+								}
+							}
+						}
+					}
+				}
+				string content = sb.ToString();
+				if (string.IsNullOrEmpty(content.Trim()))
+				{
+					return;
+				}
+				this.input.Document.Blocks.Clear();
+				string at = atDic.Count > 0 ? string.Join(",", atDic) : null;
+
+				MessageData data = new MessageData();
+				data.Direction = MessageData.SendDirection.Outing;
+				data.ID = GenerateUUid();
+				data.MessageContent = content;
+				data.MessageType = MessageData.ClientMessageType.NormalText;
+				data.SendAccount = CurrentAccount;
+				data.MemberAccount = Global.CurrentUserName;
+				data.CurAccount = CurrentAccount;
+				data.SenderName = Global.CurrentNickName;
+				data.SenderTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+				data.Status = MessageData.SendStatus.Unknown;
+				data.IsChatroom = IsChatroom;
+				if (IsChatroom)
+				{
+					data.Status = MessageData.SendStatus.HasReceived;
+				}
+				data.StatusDescribe = "";
+				data.QuadatecAt = at;
+
+				MessageCenterRecord record = new MessageCenterRecord();
+				record.Account = this.CurrentAccount;
+				record.Name = this.name.Text;
+				record.lastMessage = Global.GetContent(content);
+				record.lastTime = data.SenderTime;
+				record.Type = IsChatroom ? 1 : 0;
+				record.UnReadCount = 0;
+				Global.SQLiteClient.UpdateMessageCenterRecord(record);
+				if (Global.MessageCenterPage != null)
+				{
+					Global.MessageCenterPage.AddNewMessageRecord(record);
+				}
+				Global.SQLiteClient.AddMessageRecord(CurrentAccount, data);
+
+				lock (_msgLocker)
+				{
+					if (MessageList.Count >= 30)
+					{
+						MessageList.RemoveAt(0);
+					}
+					data.MaxWidth = _msgMaxWidth;
+					MessageList.Add(data);
+				}
+				scrolltoEnd();
+				SendXmppMessage(data.ID, content, at);
+			}
+			catch (Exception ex)
+			{
+				Global.log.Error("SendAsyn异常：" + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// 上传完图片、文件后发送消息
+		/// </summary>
+		public void SendMessage(string id, string body)
+		{
+			SendXmppMessage(id, body, null);
+		}
+
+		/// <summary>
+		/// 重发（同一ID）
+		/// </summary>
+		public void RetrySend(string id, string content, string at)
+		{
+			SendXmppMessage(id, content, at);
+		}
+
+		private void SendXmppMessage(string id, string body, string at)
+		{
+			agsXMPP.protocol.client.Message msg = new agsXMPP.protocol.client.Message();
+			msg.Id = id;
+			if (IsChatroom)
+			{
+				msg.From = new Jid(CurrentAccount + "/" + Global.CurrentUserName + "_" + Global.ResourceKey);
+				msg.To = new Jid(CurrentAccount);
+				msg.Type = MessageType.groupchat;
+			}
+			else
+			{
+				msg.From = new Jid(Global.CurrentUserName + "@" + Global.XMPPClient.IM_Server);
+				msg.To = new Jid(CurrentAccount + "@" + Global.XMPPClient.IM_Server);
+				msg.Type = MessageType.chat;
+			}
+			msg.Body = body;
+			agsXMPP.Xml.Dom.Element devicetype = new agsXMPP.Xml.Dom.Element("x", "", "jabber:x:quadatec_devicetype");
+			devicetype.SetAttribute("value", "2");
+			msg.AddChild(devicetype);
+			if (!string.IsNullOrEmpty(at))
+			{
+				agsXMPP.Xml.Dom.Element atElement = new agsXMPP.Xml.Dom.Element("x", "", "jabber:x:quadatec_at");
+				atElement.SetAttribute("value", at);
+				msg.AddChild(atElement);
+			}
+			Global.XMPPClient.SendMessage(msg);
+		}
+
 	}
 }

@@ -310,6 +310,11 @@ namespace renrovia
 			set { enterId = value; }
 		}		
 
+		public string AllowSMS { get; set; }
+		public string Comment { get; set; }
+		public string Idx { get; set; }
+		public bool IsChatroom { get; set; }
+
         private void OperateContact()
         {
             // Only these EnterCode values write an operation record; any other code logs nothing.

@@ -409,5 +409,14 @@ namespace renrovia
             }
         }
         #endregion
+
+        /// <summary>
+        /// 创建圈子
+        /// </summary>
+        private void createChatroom_Click(object sender, RoutedEventArgs e)
+        {
+            CreateChatroomWindow window = new CreateChatroomWindow();
+            window.ShowDialog();
+        }
     }
 }

@@ -8,6 +8,8 @@ using System.Windows.Input;
 
 namespace renrovia
 {
+    public delegate void SelectedResultHandler(ObservableCollection<ContactData> list);
+
     /// <summary>
     /// 邀请会场联系窗口
     /// </summary>
@@ -398,6 +400,16 @@ namespace renrovia
 
             }
         }
+        private void contactList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            SelectItmeDoubleClick(contactList.SelectedItem as ContactData);
+        }
+
+        private void inviteList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            RemoveItmeDoubleClick(inviteList.SelectedItem as ContactData);
+        }
+
         private void RemoveItmeDoubleClick(ContactData contact)
         {
             try

@@ -376,6 +376,11 @@ namespace renrovia
         }
 
         public string QuadatecAt { get; set; }
+
+        /// <summary>
+        /// 视频会议邀请的会议室地址
+        /// </summary>
+        public string VideoRoomUrl { get; set; }
         /// <summary>
         /// GetMsgTypeDescribe maps every value except Unknown to a resource key with the same name
         /// as the member.
@@ -403,6 +408,8 @@ namespace renrovia
             PubPicAndText = 18,
             ConfInvite = 19,
             Video=20,
+            System = 21,
+            VideoInvite = 22,
             Unknown = 255
         }
 

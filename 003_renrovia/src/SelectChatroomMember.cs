@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 
 namespace renrovia
 {
@@ -9,4 +10,17 @@ namespace renrovia
         public ChatroomMemberInfo Member { get; set; }
         public bool IsChecked { get; set; }
     }    
+
+    /// <summary>
+    /// The invite list as a resource ("LocalMemberSource") the selection panel binds to.
+    /// </summary>
+    public class MemberSource
+    {
+        private ObservableCollection<SelectChatroomMember> _dataSource = new ObservableCollection<SelectChatroomMember>();
+
+        public ObservableCollection<SelectChatroomMember> DataSource
+        {
+            get { return _dataSource; }
+        }
+    }
 }

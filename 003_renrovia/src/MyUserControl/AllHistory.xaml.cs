@@ -13,6 +13,20 @@ using System.Windows.Threading;
 namespace renrovia.MyUserControl
 {
     /// <summary>
+    /// 历史消息列表的种类
+    /// </summary>
+    public enum MessageListType
+    {
+        AllChat = 0,
+        Picture,
+        File,
+        All,
+        Search,
+        Context,
+        Date
+    }
+
+    /// <summary>
     /// AllHistory.xaml 的交互逻辑
     /// </summary>
     public partial class AllHistory : UserControl
@@ -162,7 +176,7 @@ namespace renrovia.MyUserControl
                     }
                     else if (this.ListType == MessageListType.File)
                     {
-                        this.TotalCount = Global.SQLiteClient.GetMessageCount(this.CurrentAccount, (int)MessageData.ClientMessageType.File);
+                        this.TotalCount = Global.SQLiteClient.GetMessageCount(this.CurrentAccount, (int)MessageData.ClientMessageType.SendFile);
                     }
                 }
 
@@ -188,7 +202,7 @@ namespace renrovia.MyUserControl
                     }
                     else if (this.ListType == MessageListType.File)
                     {
-                        list = Global.SQLiteClient.GetMessageRecord(this.CurrentAccount, -1, count, (int)MessageData.ClientMessageType.File);
+                        list = Global.SQLiteClient.GetMessageRecord(this.CurrentAccount, -1, count, (int)MessageData.ClientMessageType.SendFile);
                     }
                 }
                 if (list != null)
@@ -355,7 +369,7 @@ namespace renrovia.MyUserControl
                         this.contentList.UpdateLayout();
                         // After a page is inserted at the top, this brings the item just below the
                         // new entry into view, so the reader stays near the message they were on.
-                        if(index+1<=contentList.Items.Count)
+                        if(index+1<contentList.Items.Count)
                         this.contentList.ScrollIntoView(this.contentList.Items[index+1]);
                     }
 
@@ -398,7 +412,7 @@ namespace renrovia.MyUserControl
                     }
                     else if (this.ListType == MessageListType.File)
                     {
-                        list = Global.SQLiteClient.GetMessageRecord(this.CurrentAccount, this.MessageList.Count, 10, (int)MessageData.ClientMessageType.File);
+                        list = Global.SQLiteClient.GetMessageRecord(this.CurrentAccount, this.MessageList.Count, 10, (int)MessageData.ClientMessageType.SendFile);
                     }
                 }
                 if (list != null)

@@ -1,4 +1,3 @@
-using agsXMPP;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -348,11 +348,11 @@ namespace renrovia.MyUserControl
                             else
                                 notLink = content;
                             var linkHeader = string.Empty;
-                            var tempLinkStart = content.IndexOf('<');
+                            var tempLinkStart = notLink.IndexOf('<');
                             if (tempLinkStart != 0)
                             {
-                                linkHeader = content.Substring(0, tempLinkStart);
-                                notLink = content.Substring(tempLinkStart);
+                                linkHeader = notLink.Substring(0, tempLinkStart);
+                                notLink = notLink.Substring(tempLinkStart);
                             }
                             // The part from the first '<' must be a single well-formed element
                             // with an href attribute. Otherwise the exception is logged and no

@@ -206,7 +206,7 @@ namespace renrovia.MyUserControl
                     }
                     // filesize is the length of the original file, not of the compressed
                     // thumbnail.
-                    string text = "m1_file_msg@@@cymera-oncon@@@v1.0|||fileid=" + bigid + "|||smallfileid=" + smallid + "|||filename=iphone_image_file|||filesize=" + filesize.ToString() + "|||filetype=pic";
+                    string text = "m1_file_msg@@@cymera-quadatec@@@v1.0|||fileid=" + bigid + "|||smallfileid=" + smallid + "|||filename=iphone_image_file|||filesize=" + filesize.ToString() + "|||filetype=pic";
                     if (Global.ChatPageDic.ContainsKey(CurAccount))
                     {
                         Global.ChatPageDic[CurAccount].SendMessage(ID, text);
@@ -515,9 +515,8 @@ namespace renrovia.MyUserControl
                 if (IsMySelf)
                 {
                     tmpFilename = Filename;
-                    // For the user's own picture the save source is dir plus the name, not the big
-                    // subfolder. The original is copied there below if it is missing.
-                    bigFilename = dir + tmpFilename;
+                    // The original is copied into the big subfolder below if it is missing.
+                    bigFilename = dir + @"big\" + tmpFilename;
                 }
                 else
                 {
@@ -581,7 +580,7 @@ namespace renrovia.MyUserControl
                 if (IsMySelf)
                 {
                     tmpFilename = Filename;
-                    bigFilename = dir + tmpFilename;
+                    bigFilename = dir + @"big\" + tmpFilename;
                 }
                 else
                 {

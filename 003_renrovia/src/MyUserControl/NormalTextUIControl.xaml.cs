@@ -209,28 +209,28 @@ namespace renrovia.MyUserControl
                                 SmallImageURL = path[1];
                             }
 
-                            string filenameBig = Global.ResourceDir + "ImageCach\\big\\" + CacheFileName(path[1]);
-                            string filenameSmall = Global.ResourceDir + "ImageCach\\small\\" + CacheFileName(path[0]);
+                            string filenameBig = Global.ResourceDir + "ImageCach\\big\\" + CacheFileName(path[0]);
+                            string filenameSmall = Global.ResourceDir + "ImageCach\\small\\" + CacheFileName(path[1]);
                             // A cached file of zero length counts as missing, so an earlier
                             // download that stopped before writing any bytes is tried again.
                             if (File.Exists(filenameSmall) && Global.file_size(filenameSmall) > 0)
                             {
-                                w += ImgWidth(filenameSmall, filenameBig, BigImageURL, SmallImageURL);
+                                w += ImgWidth(filenameSmall, filenameBig, SmallImageURL, BigImageURL);
                             }
                             else
                             {
                                 // If the download fails, a bundled placeholder picture takes its
                                 // place, so the bubble still gets a picture and a width.
-                                if (BeginToLoad(filenameSmall, BigImageURL))
+                                if (BeginToLoad(filenameSmall, SmallImageURL))
                                 {
-                                    w += ImgWidth(filenameSmall, filenameBig, BigImageURL, SmallImageURL);
+                                    w += ImgWidth(filenameSmall, filenameBig, SmallImageURL, BigImageURL);
                                 }
                                 else
                                 {
                                     // BaseDirectory normally ends with a separator, so this path
                                     // contains a doubled backslash, which Windows accepts.
                                     string fileFailPath = System.AppDomain.CurrentDomain.BaseDirectory + @"\Photo\message\Loadfail.png";
-                                    w += ImgWidth(fileFailPath, filenameBig, BigImageURL, SmallImageURL);
+                                    w += ImgWidth(fileFailPath, filenameBig, SmallImageURL, BigImageURL);
                                 }
                             }
                         }

@@ -7,6 +7,8 @@ using System.Windows.Input;
 
 namespace renrovia.MyUserControl
 {
+    public delegate void ContextClickHandler(string uid);
+
     /// <summary>
     /// SearchMessageUI.xaml 的交互逻辑
     /// </summary>

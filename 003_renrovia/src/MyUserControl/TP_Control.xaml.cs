@@ -9,10 +9,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using renrovia;
 using System.Windows.Threading;
-using agsXMPP;
 
 namespace renrovia.MyUserControl
 {
+    public delegate void ImagePressedEventHanlder(object sender, object args);
+
     /// <summary>
     /// ChatroomMemberInfoUIControl.xaml 的交互逻辑
     /// </summary>
@@ -131,6 +132,12 @@ namespace renrovia.MyUserControl
 
         private void UserControl_Loaded_1(object sender, RoutedEventArgs e)
         {
+            string account = UserJid;
+            if (!string.IsNullOrEmpty(account) && account.IndexOf("@") > 0)
+            {
+                account = account.Substring(0, account.IndexOf("@"));
+            }
+            LoadPersonalInfo(account);
         }
     }
 }

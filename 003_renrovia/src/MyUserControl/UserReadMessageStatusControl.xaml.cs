@@ -11,6 +11,8 @@ using Newtonsoft.Json.Linq;
 
 namespace renrovia.MyUserControl
 {
+    public delegate void UrgeClickHandler(ChatroomMemberInfo member);
+
     /// <summary>UserReadMessageStatusControl.xaml 的交互逻辑</summary>
     public partial class UserReadMessageStatusControl : UserControl
     {
