@@ -879,9 +879,14 @@ namespace renrovia
 		private void IsVisibileAtInfo(string account, bool isRoom)
 		{
 			atGrid.Visibility = Visibility.Collapsed;
-			if (isRoom && Global.MessageCenterPage != null && Global.MessageCenterPage.IsVisibileAt(account))
+			if (isRoom && Global.MessageCenterPage != null)
 			{
-				atGrid.Visibility = Visibility.Visible;
+				MessageCenterRecord record = Global.MessageCenterPage.RecordList.FirstOrDefault(r => r.Account == account);
+				if (record != null && record.IsVisibileAt)
+				{
+					record.IsVisibileAt = false;
+					atGrid.Visibility = Visibility.Visible;
+				}
 			}
 		}
 

@@ -9,6 +9,14 @@ using System.Windows.Media.Imaging;
 namespace renrovia.MyUserControl
 {
     /// <summary>
+    /// 操作日志的操作类型
+    /// </summary>
+    public enum OperateType
+    {
+        Click = 1
+    }
+
+    /// <summary>
     /// ChatroomDetail.xaml 的交互逻辑
     /// </summary>
     public partial class ChatroomDetail : UserControl
