@@ -679,7 +679,7 @@ namespace renrovia
                 {
                     MessageData data = new MessageData();
                     data.Direction = direction;
-                    data.MessageType = MessageData.ClientMessageType.System;
+                    data.MessageType = MessageData.ClientMessageType.SystemNotify;
                     data.MessageContent = message;
                     data.SenderTime = time;
 
@@ -709,7 +709,7 @@ namespace renrovia
         {
             MessageData data = new MessageData();
             data.Direction = direction;
-            data.MessageType = MessageData.ClientMessageType.System;
+            data.MessageType = MessageData.ClientMessageType.SystemNotify;
             data.MessageContent = message;
             DateTime t;
             // Only the time of day is stored, so the date of a system notice is not kept in the

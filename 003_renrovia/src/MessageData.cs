@@ -408,8 +408,7 @@ namespace renrovia
             PubPicAndText = 18,
             ConfInvite = 19,
             Video=20,
-            System = 21,
-            VideoInvite = 22,
+            VideoInvite = 21,
             Unknown = 255
         }
 
