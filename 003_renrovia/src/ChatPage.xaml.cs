@@ -1135,7 +1135,7 @@ namespace renrovia
 				record.lastTime = data.SenderTime;
 				record.Type = IsChatroom ? 1 : 0;
 				record.UnReadCount = 0;
-				Global.SQLiteClient.UpdateMessageCenterRecord(record);
+				Global.SQLiteClient.UpdateMessageCenter(record, false);
 				if (Global.MessageCenterPage != null)
 				{
 					Global.MessageCenterPage.AddNewMessageRecord(record);

@@ -4,7 +4,7 @@ using System.Text;
 namespace renrovia
 {
     /// <summary>
-    /// 3DES加密（ECB，PKCS7）
+    /// 3DES加密（ECB，PKCS7；密钥取其MD5，任意长度的密钥字符串均可）
     /// </summary>
     public class TripleDESCryptoHelper
     {
@@ -12,7 +12,7 @@ namespace renrovia
         {
             using (TripleDES des = TripleDES.Create())
             {
-                des.Key = Encoding.UTF8.GetBytes(key);
+                des.Key = MD5.HashData(Encoding.UTF8.GetBytes(key));
                 des.Mode = CipherMode.ECB;
                 des.Padding = PaddingMode.PKCS7;
                 byte[] data = Encoding.UTF8.GetBytes(str);
