@@ -80,6 +80,10 @@ namespace renrovia.MyUserControl
                     url = field.Substring("url=".Length);
                 }
             }
+            if (string.IsNullOrEmpty(title) && string.IsNullOrEmpty(content))
+            {
+                content = Message;
+            }
             StackPanel panel = new StackPanel();
             panel.Children.Add(new TextBlock() { Text = title, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap });
             panel.Children.Add(new TextBlock() { Text = content, TextWrapping = TextWrapping.Wrap });
