@@ -1228,6 +1228,7 @@ namespace renrovia
 
             selectMembers = _space.DataSource as ObservableCollection<SelectChatroomMember>;
             selectMembers.Clear();
+            selectMemerList.ItemsSource = selectMembers;
             // index is reset to 0, so paging restarts from the first member.
             index = 0;
             LoadSelectMembers();
