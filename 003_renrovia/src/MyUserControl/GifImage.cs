@@ -6,6 +6,8 @@ using System.Net;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
+using System.Windows.Media;
+using System.Collections.Generic;
 
 namespace renrovia.MyUserControl
 {
@@ -37,18 +39,19 @@ namespace renrovia.MyUserControl
         }
 
         private Image _image = new Image();
-        private BitmapDecoder _decoder;
+        private List<BitmapSource> _frames = new List<BitmapSource>();
+        private List<int> _delays = new List<int>();
         private int _frameIndex;
         private DispatcherTimer _timer = new DispatcherTimer();
         private string _source;
 
         public GifImage()
         {
-            _image.Stretch = System.Windows.Media.Stretch.None;
+            _image.Stretch = Stretch.None;
             Content = _image;
             _timer.Tick += new EventHandler(timer_Tick);
             Unloaded += (s, e) => _timer.Stop();
-            Loaded += (s, e) => { if (_decoder != null && _decoder.Frames.Count > 1) _timer.Start(); };
+            Loaded += (s, e) => { if (_frames.Count > 1) _timer.Start(); };
         }
 
         public string Source
@@ -60,10 +63,10 @@ namespace renrovia.MyUserControl
                 try
                 {
                     _timer.Stop();
-                    _decoder = BitmapDecoder.Create(new Uri(value, UriKind.RelativeOrAbsolute), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    LoadFrames(BitmapDecoder.Create(new Uri(value, UriKind.RelativeOrAbsolute), BitmapCreateOptions.None, BitmapCacheOption.OnLoad));
                     _frameIndex = 0;
                     ShowFrame();
-                    if (_decoder.Frames.Count > 1)
+                    if (_frames.Count > 1)
                     {
                         _timer.Start();
                     }
@@ -77,29 +80,68 @@ namespace renrovia.MyUserControl
             }
         }
 
-        private void ShowFrame()
+        /// <summary>
+        /// GIF frames may cover only part of the picture: each one is drawn at its offset over the
+        /// previous picture (cleared first when the previous frame asks for it).
+        /// </summary>
+        private void LoadFrames(BitmapDecoder decoder)
         {
-            BitmapFrame frame = _decoder.Frames[_frameIndex];
-            _image.Source = frame;
-            // The frame delay is kept in hundredths of a second; 0 plays at 10 frames a second.
-            int delay = 10;
-            try
+            _frames.Clear();
+            _delays.Clear();
+            int width = decoder.Frames[0].PixelWidth;
+            int height = decoder.Frames[0].PixelHeight;
+            BitmapMetadata screen = decoder.Metadata as BitmapMetadata;
+            if (screen != null && screen.ContainsQuery("/logscrdesc/Width"))
+            {
+                width = Convert.ToInt32(screen.GetQuery("/logscrdesc/Width"));
+                height = Convert.ToInt32(screen.GetQuery("/logscrdesc/Height"));
+            }
+            BitmapSource previous = null;
+            int disposal = 0;
+            foreach (BitmapFrame frame in decoder.Frames)
             {
                 BitmapMetadata metadata = frame.Metadata as BitmapMetadata;
-                if (metadata != null && metadata.ContainsQuery("/grctlext/Delay"))
+                int left = (int)Query(metadata, "/imgdesc/Left", 0);
+                int top = (int)Query(metadata, "/imgdesc/Top", 0);
+                DrawingVisual visual = new DrawingVisual();
+                using (DrawingContext context = visual.RenderOpen())
                 {
-                    delay = Convert.ToInt32(metadata.GetQuery("/grctlext/Delay"));
+                    if (previous != null && disposal != 2)
+                    {
+                        context.DrawImage(previous, new Rect(0, 0, width, height));
+                    }
+                    context.DrawImage(frame, new Rect(left, top, frame.PixelWidth, frame.PixelHeight));
                 }
+                RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+                bitmap.Render(visual);
+                bitmap.Freeze();
+                _frames.Add(bitmap);
+                // The delay is kept in hundredths of a second; 0 plays at 10 frames a second.
+                int delay = (int)Query(metadata, "/grctlext/Delay", 10);
+                _delays.Add((delay > 0 ? delay : 10) * 10);
+                disposal = (int)Query(metadata, "/grctlext/Disposal", 0);
+                previous = bitmap;
             }
-            catch (Exception)
+        }
+
+        private static long Query(BitmapMetadata metadata, string query, long defaultValue)
+        {
+            if (metadata != null && metadata.ContainsQuery(query))
             {
+                return Convert.ToInt64(metadata.GetQuery(query));
             }
-            _timer.Interval = TimeSpan.FromMilliseconds((delay > 0 ? delay : 10) * 10);
+            return defaultValue;
+        }
+
+        private void ShowFrame()
+        {
+            _image.Source = _frames[_frameIndex];
+            _timer.Interval = TimeSpan.FromMilliseconds(_delays[_frameIndex]);
         }
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            _frameIndex = (_frameIndex + 1) % _decoder.Frames.Count;
+            _frameIndex = (_frameIndex + 1) % _frames.Count;
             ShowFrame();
         }
     }
