@@ -341,6 +341,44 @@ namespace renrovia
         public string Code { get; set; }
         public string Priority { get; set; }
         public string Image { get; set; }
+        public string Age_limit { get; set; }
+        public string AppDesc { get; set; }
+        public string AppID { get; set; }
+        public string AppLevel { get; set; }
+        public string AppName { get; set; }
+        public string AppSize { get; set; }
+        public string App_class { get; set; }
+        public string App_version { get; set; }
+        public string Appkey { get; set; }
+        public string Browser { get; set; }
+        public string Compatibility { get; set; }
+        public string Copyright { get; set; }
+        public string Developer { get; set; }
+        public string Developer_url { get; set; }
+        public string Developername { get; set; }
+        public string Drawlive_times { get; set; }
+        public string Duration { get; set; }
+        public string Family_share { get; set; }
+        public string Fee_type { get; set; }
+        public string Grade { get; set; }
+        public string Install_url { get; set; }
+        public string IsAppCome { get; set; }
+        public string Lang { get; set; }
+        public string Load_url { get; set; }
+        public string Logo { get; set; }
+        public string OrderNum { get; set; }
+        public string Package_type { get; set; }
+        public string Packagename { get; set; }
+        public string Platform { get; set; }
+        public string Price { get; set; }
+        public string PriceType { get; set; }
+        public string Price_suf { get; set; }
+        public string Recommand { get; set; }
+        public string Region { get; set; }
+        public string Remark { get; set; }
+        public string Required { get; set; }
+        public string Row_num { get; set; }
+        public string Update_time { get; set; }
 
         /// <summary>
         /// Returns the instance itself, so a binding path can pass the whole category on.

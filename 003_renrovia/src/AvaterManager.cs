@@ -118,10 +118,10 @@ namespace renrovia
                         {
                             throw new InvalidOperationException("Avater path is outside the avater folder: " + account);
                         }
+                        byte[] imageArray = Convert.FromBase64String(args.PhotoContent);
                         FileStream myStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                         if (myStream != null)
                         {
-                            byte[] imageArray = Convert.FromBase64String(args.PhotoContent);
                             await myStream.WriteAsync(imageArray, 0, imageArray.Count());
                             await myStream.FlushAsync();
                             myStream.Close();

@@ -92,6 +92,13 @@ namespace renrovia
             Reject, // 请求拒绝
             NotSurport, // 暂不支持视频会议
             NoAnswer, // 无响应
+            add = Invite,
+            cancel = CancelInvite,
+            accept = Accept,
+            reject = Reject,
+            timeout = NoAnswer,
+            modify = 21, // 服务器修改会议描述
+            update, // 更新电话号码 默认同意
         }
         /// <summary>
         /// Values follow declaration order from 0, so FreeMode is 0, AdminMode 1 and SquenceMode 2.
@@ -106,6 +113,8 @@ namespace renrovia
         {
             UserAccount = 0, // 使用域成员账号发言
             MemberID, // 使用域成员的视频会议成员ID发言
+            all,
+            END,
         }
 
 

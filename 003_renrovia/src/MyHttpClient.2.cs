@@ -308,76 +308,6 @@ namespace renrovia
             return false;
         }
 
-        /// <summary>
-        /// Returns true only on server status 0. Failures and a missing status both give false.
-        /// </summary>
-        public async Task<bool> VideoMeetingInvite(String calledmobile, string conferencename)
-        {
-            try
-            {
-                String sid = "";
-                lock (mutex)
-                {
-                    sid = (id++).ToString();
-                }
-                StringBuilder sb = new StringBuilder();
-                StringWriter sw = new StringWriter(sb);
-                using (JsonWriter jw = new JsonTextWriter(sw))
-                {
-                    jw.Formatting = Formatting.Indented;
-                    jw.WriteStartObject();
-                    jw.WritePropertyName("version");
-                    jw.WriteValue(Version);
-                    jw.WritePropertyName("id");
-                    jw.WriteValue(sid);
-                    jw.WritePropertyName("type");
-                    jw.WriteValue("m1_video_call");
-                    jw.WritePropertyName("action");
-                    jw.WriteValue("request");
-                    jw.WritePropertyName("calling");
-                    // The caller is always the logged-in user taken from Global.mobile, not a
-                    // parameter.
-                    jw.WriteValue(Global.mobile);
-                    jw.WritePropertyName("called");
-                    // The same callee value fills both "called" and "userlist", so the invite
-                    // names exactly one participant.
-                    jw.WriteValue(calledmobile);
-                    jw.WritePropertyName("userlist");
-                    jw.WriteValue(calledmobile);
-                    jw.WritePropertyName("name");
-                    jw.WriteValue(conferencename);
-                    jw.WriteEndObject();
-                }
-                String sData = sb.ToString();
-                sw.Close();
-                String sURL = string.Format(this.JKPTService, "m1_video_call", MyHttpClient.Version);
-                String sRet = await GetHttpResponseSyncAsync(sURL, sData);
-                //解析
-                if (!String.IsNullOrEmpty(sRet))
-                {
-                    JObject o = JObject.Parse(sRet);
-                    if (o["status"] != null)
-                    {
-                        int itmp = int.Parse(o["status"].ToString());
-                        if (itmp == 0)
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            return false;
-                        }
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                Global.log.Error("RequestQueryChatroomdissolution failed,the reason is:" + e.Message);
-                return false;
-            }
-            return false;
-        }
-
         //--------------  多媒体 ------------------            
 
         /// <summary>
@@ -1423,7 +1353,7 @@ namespace renrovia
                                 }
                                 if (tmp["order_state"] != null)
                                 {
-                                    info.OrderState = tmp["order_state"].ToString();
+                                    info.InstallStatus = int.Parse(tmp["order_state"].ToString());
                                 }
                                 res.AppList.Add(info);
                             }
@@ -1612,7 +1542,7 @@ namespace renrovia
                                 }
                                 if (tmp["order_state"] != null)
                                 {
-                                    info.OrderState = tmp["order_state"].ToString();
+                                    info.InstallStatus = int.Parse(tmp["order_state"].ToString());
                                 }
 
                                 res.AppList.Add(info);

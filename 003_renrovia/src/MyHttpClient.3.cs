@@ -425,58 +425,6 @@ namespace renrovia
             return appDiscussArge;
         }
 
-        public async Task<bool> AddAppDiscuss(string enterCode,DiscussInfo info)
-        {
-            bool flag = false;
-            if (info != null)
-            {
-                string id = id = Global.messageListener.GetMessageID();
-                XElement element_Root = new XElement("query");
-                XAttribute attribute_Version = new XAttribute("version", "1.1");
-                XAttribute attribute_Id = new XAttribute("id", id);
-                XAttribute attribute_Type = new XAttribute("type", "send_app_discuss");
-                XElement element_Action = new XElement("action", "request");
-                XElement element_appid = new XElement("appid", info.appid);
-                XElement element_enterprise_domain = new XElement("enterprise_domain", "e_"+enterCode);
-                XElement element_userid = new XElement("userid", info.userid);
-                XElement element_username = new XElement("username", info.username);
-                XElement element_mobile = new XElement("mobile", info.mobile);
-                XElement element_discussInfo = new XElement("discussInfo", info.discussInfo);
-                XElement element_discusstime = new XElement("discusstime", info.discusstime);
-                element_Root.Add(attribute_Version);
-                element_Root.Add(attribute_Id);
-                element_Root.Add(attribute_Type);
-                element_Root.Add(element_Action);
-                element_Root.Add(element_appid);
-                element_Root.Add(element_enterprise_domain);
-                element_Root.Add(element_userid);
-                element_Root.Add(element_username);
-                element_Root.Add(element_mobile);
-                element_Root.Add(element_discussInfo);
-                element_Root.Add(element_discusstime);
-                string request_data = element_Root.ToString();
-                string url = ConfigurationManager.AppSettings["REMOTE_DOMAIN_NAME"] + "/api/data/dispatch.php?API_KEY_PLACEHOLDER";
-                try
-                {
-                    string result = GetHttpResponseSync(url, request_data);
-                    if (!string.IsNullOrEmpty(result))
-                    {
-                        XElement element = XElement.Parse(result);
-                        XAttribute attribute = element.Attribute("status");
-                        if (attribute != null)
-                        {
-                            flag = true;
-                        }
-                    }
-                }
-                catch (Exception E)
-                {
-                    Global.log.Error("send app discuss failed,the reason is:" + E.Message);
-                }
-            }
-          
-            return flag;
-        }
         public async Task<QueryAppClassInfoArgs> ReuquestGetAppClassInfo(string mobile, int level)
         {
             //////////////////////////////////获取分类应用开始///////////////////////////////////////////
@@ -490,7 +438,7 @@ namespace renrovia
             }
 
             QueryAppClassInfoArgs queryAppclassInfoArgs = new QueryAppClassInfoArgs();
-            queryAppclassInfoArgs.SecondAppClassInfo = new List<AppClassInfo>();
+            queryAppclassInfoArgs.ClassList = new List<AppClassInfo>();
 
 
             string total = "";
@@ -624,7 +572,7 @@ namespace renrovia
                                             appclass.Browser = appclassinfo["browser"].ToString();
                                         if (appclassinfo["isHasApp"] != null)
                                             appclass.IsAppCome = appclassinfo["isHasApp"].ToString();
-                                        queryAppclassInfoArgs.SecondAppClassInfo.Add(appclass);
+                                        queryAppclassInfoArgs.ClassList.Add(appclass);
                                     }
                                     catch (Exception E1)
                                     {
@@ -793,25 +741,17 @@ namespace renrovia
                                         commonMessage.messageType = MESSAGE_TYPE.IMAGE;
                                     }
                                 }
-                                MainViewModel.Instance.GenerateContent(commonMessage);
-                                App.gViewModel.bAddHisMsg = true;
-                                MainViewModel.Instance.FriendsStatus = SpeechControlViewModel.Instance.GetLoginstateByAccount(commonMessage.to);
-                                var last = MainViewModel.Instance.GetMainPage(MainPageVM.MainViewMessageIndex).GetItemByAccount(commonMessage.to);//寻找是否有最近列表类似条目，根据账号ID
-                                if (last == null)
+                                MessageCenterRecord record = new MessageCenterRecord();//放进消息中心列表
+                                record.Account = commonMessage.to;
+                                record.Name = Global.SQLiteClient.QueryCompanyContactName(commonMessage.to);
+                                if (string.IsNullOrEmpty(record.Name))
                                 {
-                                    string nickname = Global.user.labels;
-                                    if (MessageRecordViewModel.Instance.isInLaterList(commonMessage.to))
-                                    {
-                                        nickname = MessageRecordViewModel.Instance.GetMsgUserNick(commonMessage.to)[0].nickname;
-                                    }
-                                    MainViewModel.Instance.GetMainPage((int)MainPageVM.MainViewMessageIndex).AddItem(App.gViewModel.FriendPhotoPath + commonMessage.to.GetHashCode().ToString() + ".png", commonMessage.to, nickname, MainViewModel.Instance.GetMainPage(MainPageVM.MainViewMessageIndex).header, false, commonMessage.subject, MainViewModel.Instance.FriendsStatus);
+                                    record.Name = commonMessage.to;
                                 }
-                                else
-                                {
-                                    last.Notice = 0;
-                                }
+                                record.lastMessage = commonMessage.content;
+                                record.lastTime = commonMessage.time;
+                                await Global.SQLiteClient.UpdateMessageCenterRecord(record, true);
                             }
-                            await App.gViewModel.WriteUserSetting();
                         }
                     }
                 }
@@ -968,7 +908,7 @@ namespace renrovia
                             JObject dataResult = JObject.Parse(chatRoomResult["data"].ToString());
                             if (dataResult["status"] != null)
                             {
-                                queryIpListArgs.status = dataResult["status"].ToString();
+                                queryIpListArgs.status = int.Parse(dataResult["status"].ToString());
                             }
                             if (dataResult["data"] != null)
                             {
@@ -986,11 +926,10 @@ namespace renrovia
                                         queryIpListArgs.conf_id = jo["conf_id"].ToString();
                                     }
 
-                                    MainModel.Instance.conf_id = queryIpListArgs.conf_id;
                                 }
                                 else if (dataResult_1["ResultInfo"] ==null)
                                 {
-                                    queryIpListArgs.status = "1";
+                                    queryIpListArgs.status = 1;
                                 }
                             }
                         }
@@ -998,7 +937,7 @@ namespace renrovia
                 }
                 catch (Exception E)
                 {
-                    queryIpListArgs.status = "1";
+                    queryIpListArgs.status = 1;
                     Global.log.Error("invite video conf exception,the reason is:" + E.Message);
                 }
             }
@@ -1076,7 +1015,7 @@ namespace renrovia
                                 JObject dataResult1 = JObject.Parse(dataResult["data"].ToString());
                                 if (dataResult1["status"] != null)
                                 {
-                                    queryChatroomReadStatus.status = dataResult1["status"].ToString();
+                                    queryChatroomReadStatus.status = int.Parse(dataResult1["status"].ToString());
                                 }
                                 if (dataResult1["read_count"] != null)
                                 {
@@ -1104,6 +1043,7 @@ namespace renrovia
                                                 readAccount.readTimestamp = readAccountList[i]["read_timestamp"].ToString();
                                             }
                                             queryChatroomReadStatus.readAccountList.Add(readAccount);
+                                            queryChatroomReadStatus.readList.Add(readAccount.readAccount);
                                         }
                                     }
                                 }
@@ -1129,6 +1069,7 @@ namespace renrovia
                                             }
 
                                             queryChatroomReadStatus.unReadAccountList.Add(unReadAccount);
+                                            queryChatroomReadStatus.unReadList.Add(unReadAccount.unReadAccount);
                                         }
                                     }
                                 }
@@ -1140,7 +1081,7 @@ namespace renrovia
                 catch (Exception E)
                 {
                     Global.log.Error("query group words status failed,the reason is:" + E.Message);
-                    queryChatroomReadStatus.status = "1";
+                    queryChatroomReadStatus.status = 1;
                 }
             }
             return queryChatroomReadStatus;
@@ -1256,7 +1197,10 @@ namespace renrovia
                             FilesUnit.DownloadHttpRemoteFile(Global.bAdministrator, remotefilepath, filepath, localfilename);
                             Interlocked.Decrement(ref Complete_number);
                         };
-                        halfMethod(urls[0], Global.startPath + "\\db", "CompanyContacts.zip");
+                        for (int i = 0; i < urls.Length; i++)
+                        {
+                            halfMethod(urls[i], Global.startPath + "\\db", i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip");
+                        }
                     };
                     Task temptask = new Task(updateFileAction);
                     temptask.Start();
@@ -1267,7 +1211,7 @@ namespace renrovia
                             break;
                         }
                         TimeSpan ts = DateTime.Now.Subtract(LogPlayer.Instance.StartTime).Duration();
-                        while (ts.Seconds >= 60)
+                        while (ts.TotalSeconds < 60 && Complete_number != 0)
                         {
                             if (Global.DownloadExit)
                             {
@@ -1276,7 +1220,7 @@ namespace renrovia
                             await Task.Delay(1);
                             ts = DateTime.Now.Subtract(LogPlayer.Instance.StartTime).Duration();
                         }
-                        if (ts.Seconds >= 60 && Complete_number != 0)
+                        if (ts.TotalSeconds >= 60 && Complete_number != 0)
                         {
                             Global.log.Info("下載出錯，等待1分鐘後重新執行");
                             Global.forceInitApp = true;
@@ -1386,9 +1330,13 @@ namespace renrovia
                         break;
                     }
                 }
-                if (type == "m1_contact_login")
+                if (type == "m1_contact_login" || string.IsNullOrEmpty(resultdata))
                 {
                     RequestLoginEventArgs requestLoginEventArgs = new RequestLoginEventArgs();
+                    if (string.IsNullOrEmpty(resultdata))
+                    {
+                        requestLoginEventArgs.Status = 1;
+                    }
                     try
                     {
                         using (JsonReader jsonReader = new JsonTextReader((TextReader)new StringReader(resultdata)))
@@ -1564,7 +1512,7 @@ namespace renrovia
             {
                 port = Port;
             }
-            String url = "http://" + HostName + ":" + port;
+            String url = "http://" + host + ":" + port;
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
             webRequest.ContentType = "text/plain";
             webRequest.Proxy = new WebProxy();

@@ -51,10 +51,11 @@ namespace renrovia
             }
 
             // Parsing runs even after a failed fetch; with responseString still empty the reader
-            // yields no tokens, so a default-valued argument object is raised to subscribers.
+            // yields no tokens, so the failure status 1 is raised to subscribers.
             JsonReader jr = new JsonTextReader(new StringReader(responseString));
             {
                 CompanyContactUpdatingEventArgs companyContactInfo = new CompanyContactUpdatingEventArgs();
+                companyContactInfo.status = 1;
 
                 while (jr.Read())
                 {
@@ -484,7 +485,7 @@ namespace renrovia
             {
                 // Format places "1.0?id=123456" into the version slot, so the path ends in "/v1.0"
                 // and the query string begins with id; the later parameters are appended with '&'.
-                string urlServiceInfo = string.Format("http://{0}:9108/apis/{1}/v{2}", "im.meetingservice.example", "upload_vidomeeting_img", "1.0?id=123456");
+                string urlServiceInfo = string.Format("http://{0}:9108/apis/{1}/v{2}", MeetingHostName, "upload_vidomeeting_img", "1.0?id=123456");
                 // The values are appended without URL encoding, so characters such as '&' or
                 // spaces inside them would change the query.
                 urlServiceInfo += "&mobile=" + username;

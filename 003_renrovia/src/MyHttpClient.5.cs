@@ -96,6 +96,7 @@ namespace renrovia
                 if (!string.IsNullOrEmpty(result))
                 {
                     JObject jsonreturn = JObject.Parse(result);
+                    result = string.Empty;
                     if (jsonreturn["status"] != null)
                     {
                         ret = jsonreturn["status"].ToString();
@@ -149,8 +150,7 @@ namespace renrovia
                 request.Add("id", id);
                 request.Add("type", "m1_contact_label");
                 request.Add("action", "request");
-                // This uses Global.UserName, while the label query uses Global.CurrentUserName.
-                request.Add("username", Global.UserName);
+                request.Add("username", Global.CurrentUserName);
                 request.Add("label_content", label);
                 string jsonString = request.ToString();
                 string url = string.Format(JKPTService, "m1_contact_label", Version);
@@ -466,7 +466,6 @@ namespace renrovia
         #endregion
 
         #region 聊天室设置管理员
-        public delegate void SetAdminEventHandler(ChatroomMemberInfo member);
         /// <summary>
         /// The add and remove accessors forward handlers to the backing delegate field.
         /// </summary>
@@ -475,7 +474,6 @@ namespace renrovia
             add { acy += value; }
             remove { acy -= value; }
         }
-        public delegate void CloseSetAdminWindowEventHandler();
         public event CloseSetAdminWindowEventHandler CloseSetAdminWindow
         {
             add { acz += value; }

@@ -161,7 +161,7 @@ namespace renrovia
                 {
                     json += "\"sys_target\":\"\",";
                 }
-                json += "\"sys_flag\":\"true\",";   //终端自定义
+                json += "\"sys_flag\":\"true\"";   //终端自定义
                 json += "}";
 
                 // The interface version here is fixed at "2.0" to match the body's version field,
@@ -214,7 +214,7 @@ namespace renrovia
                 json += "\"user\":" + JsonConvert.ToString(Global.CurrentUserName) + ",";
                 json += "\"roomJID\":" + JsonConvert.ToString(roomJID) + ",";
                 json += "\"subject\":" + JsonConvert.ToString(subject) + ",";  //群名称
-                json += "\"sys_flag\":\"true\",";   //终端自定义
+                json += "\"sys_flag\":\"true\"";   //终端自定义
                 json += "}";
 
                 string interface_type = string.Format(JKPTService, "m1_group_update", Version);

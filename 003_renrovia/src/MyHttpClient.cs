@@ -71,7 +71,7 @@ namespace renrovia
         }
         #endregion
 
-        private const string VideoServer = "http://video.im-service.example:8088/webapi/video_conference?";
+        private string VideoServer = System.Configuration.ConfigurationManager.AppSettings["VideoServer"];
         private const string Version = "1.0";
 
         /// <summary>
@@ -518,7 +518,7 @@ namespace renrovia
             if (!string.IsNullOrEmpty(content))
             {
                 JObject jobj = JObject.Parse(content);
-                arg.status = int.Parse(jobj["status"].ToString());
+                arg.Status = int.Parse(jobj["status"].ToString());
                 if (string.Compare("true", jobj["is_find"].ToString()) == 0)
                 {
                     arg.IsFind = true;
@@ -535,11 +535,16 @@ namespace renrovia
                 {
                     arg.Desc = jobj["desc"].ToString();
                 }
-                if (arg.status == 0 && arg.IsFind == true && !string.IsNullOrEmpty(arg.UpdateTimestamp))
+                if (arg.Status == 0 && arg.IsFind == true && !string.IsNullOrEmpty(arg.UpdateTimestamp))
                 {
                     arg.filePath = Global.downloadPhotoApp +
                         Download.GetUserImage(string.Format(Global.userAvatarHost + Global.userAvatarUrl,
                         account, arg.UpdateTimestamp), arg.UpdateTimestamp + ".jpg");
+                    if (File.Exists(arg.filePath))
+                    {
+                        arg.PhotoType = "jpg";
+                        arg.PhotoContent = Convert.ToBase64String(File.ReadAllBytes(arg.filePath));
+                    }
                 }
             }
 
@@ -552,7 +557,7 @@ namespace renrovia
             {
                 ["id"] = id,
                 ["version"] = "1.0",
-                ["type"] = "m1_user_image_set",
+                ["type"] = "m1_user_image_get",
                 ["action"] = "request",
                 ["username"] = account,
                 ["flag"] = flag
@@ -562,7 +567,7 @@ namespace renrovia
             if (!string.IsNullOrEmpty(content))
             {
                 JObject responseJobj = JObject.Parse(content);
-                return string.Compare("true", responseJobj["isupdate"].ToString()) == 0 && string.Compare(timestamp, responseJobj["timestamp"].ToString()) >= 0;
+                return string.Compare("true", responseJobj["is_find"].ToString()) == 0 && string.Compare(timestamp, responseJobj["timestamp"].ToString()) < 0;
             }
             else
             {
@@ -621,7 +626,7 @@ namespace renrovia
         // 检测升级
         public async Task<UpdateCheckedEventArgs> CheckUpdate()
         {
-            string jabberDomain = "im.im-service.example";
+            string jabberDomain = HostName;
             if ((NetworkInterface.GetIsNetworkAvailable()))
             {
                 string test_ping_host = jabberDomain;
@@ -678,7 +683,7 @@ namespace renrovia
             string metadata = string.Empty;
             try
             {
-                string url = "http://im.im-service.example:9090/plugins/fileproxy/fileproxy?type=upload&fileNameOrId=" + filename;
+                string url = "http://" + HostName + ":9090/plugins/fileproxy/fileproxy?type=upload&fileNameOrId=" + filename;
                 metadata = GetHttpResponses(url, data);
                 if (!string.IsNullOrEmpty(metadata))
                 {
@@ -1005,51 +1010,21 @@ namespace renrovia
                     if (reader.TokenType == JsonToken.PropertyName && reader.Value.ToString() == "desc")
                     {
                         reader.Read();
-                        arg.desc = reader.Value.ToString();
+                        arg.Desc = reader.Value.ToString();
                     }
                     else if (reader.TokenType == JsonToken.PropertyName && reader.Value.ToString() == "status")
                     {
                         reader.Read();
-                        arg.status = int.Parse(reader.Value.ToString());
+                        arg.Status = int.Parse(reader.Value.ToString());
                     }
                     else if (reader.TokenType == JsonToken.PropertyName && reader.Value.ToString() == "chatroomjid")
                     {
                         reader.Read();
-                        arg.roomJID = reader.Value.ToString();
+                        arg.RoomJid = reader.Value.ToString();
                     }
                 }
             }
             return arg;
-        }
-        #endregion
-
-        #region 群主操作功能 -- 群重命名
-        /// <summary>
-        /// 群重命名
-        /// </summary>
-        /// <param name="roomJID"></param>
-        /// <param name="name"></param>
-        /// <returns></returns>
-        public async Task<bool> UpdateChatroomName(string roomJID, string subject)
-        {
-            string id = "";//请求的操作id
-            lock (mutex)
-            {
-                id = (++this.id).ToString();
-            }
-            string obj = "{";
-            obj += "\"version\":\"1.0\",";//protocol version
-            obj += "\"id\":\"" + id + "\",";//id
-            obj += "\"type\":\"osgroup_renamechatroom\",";//type
-            obj += "\"action\":\"request\",";//action
-            obj += "\"account_chatroom\":\"" + roomJID + "\",";//群账号
-            obj += "\"chatroom_subject\":\"" + subject + "\"";
-            obj += "}";
-            string Service = string.Format(JKPTService, "osgroup_renamechatroom", Version);
-
-            string content = await GetHttpResponseAsync(Service, obj);
-
-            return content == null || int.Parse(JObject.Parse(content)["status"].ToString()) != 0;
         }
         #endregion
 
