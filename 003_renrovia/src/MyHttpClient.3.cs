@@ -1173,7 +1173,7 @@ namespace renrovia
             request.Add("passwd", password ?? string.Empty);
             request.Add("lasttime", time ?? string.Empty);
             string requestInfo = request.ToString(Newtonsoft.Json.Formatting.None);
-            SendRequestCompanyContact(HostName, "9094", requestInfo);
+            SendRequestCompanyContact(HostName, Port, requestInfo);
         }
 
         public async Task<bool> UpdateCompanyContact(string[] urls, long totalSize)
