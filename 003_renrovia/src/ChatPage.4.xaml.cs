@@ -157,7 +157,7 @@ namespace renrovia
                     {
                         jid = jid.Split('@')[0];
                     }
-                    var info = await Global.HttpClient.ReuqeustQueryVideoConf(jid);
+                    var info = await Global.HttpClient.QueryVideoConf(jid);
                     // A status of 0 means a conference exists and its member count is shown. Any
                     // other status shows a count of 0 for the current account.
                     if (info.status == 0)

@@ -230,7 +230,7 @@ namespace renrovia
                 {
                     Global.LinphoneManager.SetVideoNativeWindow(conf.Handle);
                     VideoConfMemberList.Clear();
-                    var args = await Global.HttpClient.ReuqeustQueryVideoConf(CurrentConfnumber);
+                    var args = await Global.HttpClient.QueryVideoConf(CurrentConfnumber);
                     if (args.status == 0)
                     {
                         UpdateConf(args.Conf);
@@ -293,7 +293,7 @@ namespace renrovia
                 {
                     name = name.Substring(name.LastIndexOf("*") + 1);
                 }
-                var args = await Global.HttpClient.ReuqeustQueryVideoConf(name);
+                var args = await Global.HttpClient.QueryVideoConf(name);
                 if (args.status == 0)
                 {
                     foreach (MyHttpClient.VideoConfMember member in args.Conf.MemberList)

@@ -94,7 +94,7 @@ namespace renrovia.AppDetail
             // the await continuation comes back on the UI thread, where the controls can be set.
             this.Dispatcher.BeginInvoke(new System.Action(async () =>
             {
-                AppGradeInfo gradeinfo = await Global.HttpClient.RequestQueryAppCalculategrade(Global.CurrentEnterCode, appid);
+                AppGradeInfo gradeinfo = await Global.HttpClient.GetAppDetails(Global.CurrentEnterCode, appid);
                 if (gradeinfo != null)
                 {
                     txt_grade.Text = gradeinfo.AvgGrade;
@@ -134,7 +134,7 @@ namespace renrovia.AppDetail
             Dispatcher.BeginInvoke(new System.Action(async () =>
             {
                 //获取评论中首页的数据
-                AppDiscussArge arge = await Global.HttpClient.RequestQueryAppDiscuss("", appid, 50, 1);
+                AppDiscussArge arge = await Global.HttpClient.GetAppDetails("", appid, 50, 1);
                 DiscussList = arge.DiscussInfos;
                 // Clearing ItemsSource first makes the list rebind even when the same collection
                 // instance is assigned again.
@@ -268,7 +268,7 @@ namespace renrovia.AppDetail
                 {
                     empid = Global.AppStorePage.EmpID;
                 }
-                OperatorAppArgs result = await Global.HttpClient.RequestOperatorApp(Global.CurrentEnterCode, empid, Global.CurrentUserName, info.AppID, info.AppType, opt);
+                OperatorAppArgs result = await Global.HttpClient.OperatorApplication(Global.CurrentEnterCode, Global.CurrentUserName, info.AppID, info.AppType, opt);
                 if (result.status != 0)
                 {
                     string text = string.Empty;

@@ -85,7 +85,7 @@ namespace renrovia.MyUserControl
                 {
                     transact_key = Global.AppStorePage.EmpID;
                 }
-                var args = await Global.HttpClient.RequestOperatorApp(Global.CurrentEnterCode, transact_key, Global.CurrentUserName, this.MyAppInfo.AppID, this.MyAppInfo.AppType, opt);
+                var args = await Global.HttpClient.OperatorApplication(Global.CurrentEnterCode, Global.CurrentUserName, this.MyAppInfo.AppID, this.MyAppInfo.AppType, opt);
            
                 // For an opt other than 0 or 1 the message text stays empty.
                 if (args.status != 0)
