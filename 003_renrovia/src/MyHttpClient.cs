@@ -152,6 +152,7 @@ namespace renrovia
                 if (jobj["advertisement"] != null)
                 {
                     arg.advertisement = jobj["advertisement"].ToString();
+                    arg.AdverList = JsonConvert.DeserializeObject<List<AdverInfo>>(arg.advertisement);
                 }
             }
 
