@@ -5,27 +5,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using agsXMPP.net;
 using Microsoft.VisualBasic.ApplicationServices;
-using agsXMPP;
-using agsXMPP.Xml.Dom;
-using agsXMPP.protocol.extensions.commands;
-using agsXMPP.protocol.iq.agent;
-using agsXMPP.protocol.iq.disco;
-using agsXMPP.protocol.iq.vcard;
-using agsXMPP.protocol.x.muc;
-using agsXMPP.protocol.iq.muc;
-using agsXMPP.protocol.extensions.jingle;
-using agsXMPP.protocol.extensions.empp;
-using agsXMPP.protocol.client;
-using agsXMPP.protocol;
-using agsXMPP.Net;
-using agsXMPP.Xml;
-using agsXMPP.Factory;
 using System.Diagnostics;
-using agsXMPP.protocol.extensions.si.bytestreams;
-using agsXMPP.protocol.extensions.si.filetransfer;
-using agsXMPP.protocol.iq.roster;
 
 namespace renrovia
 {

@@ -1,4 +1,3 @@
-using CefSharp;
 using LogLib;
 using Microsoft.VisualBasic.ApplicationServices;
 using Newtonsoft.Json;
