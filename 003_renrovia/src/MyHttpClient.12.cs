@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Configuration;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace renrovia
