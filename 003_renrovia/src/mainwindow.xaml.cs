@@ -73,6 +73,7 @@ namespace renrovia
         private DispatcherTimer timer = new DispatcherTimer();
         private string _path = AppDomain.CurrentDomain.BaseDirectory; 
         private SetHotKey setform;
+        public ChatPage chatPage;
         
         #region 边框阴影
         /// <summary>
@@ -296,6 +297,18 @@ namespace renrovia
                
                 this.txt_load.Visibility = System.Windows.Visibility.Hidden;
                 this.Islogin = true;
+            }));
+        }
+
+        /// <summary>
+        /// Shows a company-directory download message in the main page's wait text; called from
+        /// the download task.
+        /// </summary>
+        public void SetTitle(string text)
+        {
+            this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+            {
+                Global.MainPage.tipText.Text = text;
             }));
         }
 

@@ -256,6 +256,10 @@ namespace renrovia.AppDetail
                         Global.appShowWindow.frame.Navigate(a);
                     }
                 }                
+                else if (info.InstallStatus == 2)
+                {
+                    OpApp(1);
+                }
             }
         }
         //免费应用点击安装调用接口
