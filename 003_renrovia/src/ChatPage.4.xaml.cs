@@ -21,7 +21,7 @@ namespace renrovia
         /// <summary>
         /// Returns true even when the switch throws, because failures are only logged.
         /// </summary>
-        private async Task<bool> ChangeServiceAccount(string account)
+        public async Task<bool> ChangeServiceAccount(string account)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace renrovia
                     {
                         jid = jid.Split('@')[0];
                     }
-                    var info = await Global.HttpClient.ReuqeustQueryVideoConf(jid);
+                    var info = await Global.HttpClient.QueryVideoConf(jid);
                     // A status of 0 means a conference exists and its member count is shown. Any
                     // other status shows a count of 0 for the current account.
                     if (info.status == 0)
@@ -227,7 +227,7 @@ namespace renrovia
             }
         }
 
-        private async Task<bool> UpdateSendStatus(string ID, MessageData.SendStatus Status, string desc, string sendTime)
+        public async Task<bool> UpdateSendStatus(string ID, MessageData.SendStatus Status, string desc, string sendTime)
         {
             bool ret = true;
             try

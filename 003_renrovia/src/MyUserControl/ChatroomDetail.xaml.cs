@@ -1,4 +1,3 @@
-using agsXMPP;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -9,6 +8,14 @@ using System.Windows.Media.Imaging;
 
 namespace renrovia.MyUserControl
 {
+    /// <summary>
+    /// 操作日志的操作类型
+    /// </summary>
+    public enum OperateType
+    {
+        Click = 1
+    }
+
     /// <summary>
     /// ChatroomDetail.xaml 的交互逻辑
     /// </summary>
