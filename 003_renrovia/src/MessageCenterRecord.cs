@@ -154,5 +154,14 @@ namespace renrovia
         public string Sender { get; set; }
         public string Ext { get; set; }
         public int ConversationType { get; set; }
+
+        /// <summary>
+        /// Type 的取值：单聊 0，群聊 1
+        /// </summary>
+        public enum LastMessageType
+        {
+            Normal = 0,
+            Chatroom = 1
+        }
     }
 }
