@@ -16,7 +16,7 @@ namespace renrovia
     /// </summary>
     public partial class MainPage : Page
     {
-        private async Task CompanyContactUpdate(object sender, MyHttpClient.CompanyContactUpdatingEventArgs e)
+        private void CompanyContactUpdate(object sender, MyHttpClient.CompanyContactUpdatingEventArgs e)
         {
             try
             {
@@ -221,6 +221,14 @@ namespace renrovia
                 videoStateGrid.Width = Global.MainWindow.Width;
                 videoStateGrid.Height = Global.MainWindow.Height;
 
+                string name = account;
+                Global.LinphoneManager.IsRegister();
+                if (name.IndexOf("@") >= 0)
+                {
+                    name = name.Substring(0, name.IndexOf("@"));
+                }
+                CurrentConfnumber = name;
+
                 VideoConf conf = new VideoConf();
                 showVideoGrid.Children.Add(conf);
                 // When iscall is false the video window handle is bound and the member list is
@@ -236,13 +244,6 @@ namespace renrovia
                         UpdateConf(args.Conf);
                     }
                 }
-                string name = account;
-                Global.LinphoneManager.IsRegister();
-                if (name.IndexOf("@") >= 0)
-                {
-                    name = name.Substring(0, name.IndexOf("@"));
-                }
-                CurrentConfnumber = name;
                 var tempname = name;
                 if (isAdmin)
                 {
