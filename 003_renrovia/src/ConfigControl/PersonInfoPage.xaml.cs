@@ -20,6 +20,18 @@ namespace renrovia.ConfigControl
         public PersonInfoPage()
         {
             InitializeComponent();
+            renrovia.MyUserControl.EduExpControl.DeleteEvent += EduExpControl_DeleteEvent;
+        }
+
+        private void EduExpControl_DeleteEvent(string eduid)
+        {
+            List<Edu> edus = eduList.ItemsSource as List<Edu>;
+            if (edus != null)
+            {
+                edus.RemoveAll(x => x.Eduid == eduid);
+                eduList.ItemsSource = null;
+                eduList.ItemsSource = edus;
+            }
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -59,6 +71,11 @@ namespace renrovia.ConfigControl
                     // to drectionCB by position, so list[i] must line up with the i-th value of
                     // Global.parendDic.
                     list = Global.childDic.Values.ToList();
+                    AccountBackground background = Global.HttpClient.GetAccountBackground();
+                    if (background != null)
+                    {
+                        eduList.ItemsSource = background.Edulist;
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -49,6 +49,7 @@ namespace renrovia.ConfigControl
                 bool res = Global.HttpClient.RequestModifyPassword(oldpwd, newpwd);
                 if (res)
                 {
+                    Global.CurrentPassword = newpwd;
                     // In this log call the third argument is 0 on success and 1 on failure. The
                     // other arguments are the same in both calls.
                     Global.log.OperationInfo(4, "256006", 0, "/Setting/Password", "/Setting/Password", (int)DateTime.Now.Subtract(start).TotalMilliseconds);

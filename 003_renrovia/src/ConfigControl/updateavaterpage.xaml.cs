@@ -40,7 +40,7 @@ namespace renrovia.ConfigControl
                 OpenFileDialog imagefileDialog = new OpenFileDialog();
                 imagefileDialog.RestoreDirectory = false;
                 imagefileDialog.Title = App.Current.Resources["WindTitle"].ToString();
-                imagefileDialog.Filter = "image files|*.jpg;*.jpeg*.png;*.bmp";
+                imagefileDialog.Filter = "image files|*.jpg;*.jpeg;*.png;*.bmp";
                 avaterFilename = string.Empty;
                 if (imagefileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {

@@ -30,6 +30,11 @@ namespace renrovia.MyUserControl
             Dispatcher.BeginInvoke(new Action(() => {
             // Matches on label text, so with duplicate labels the first match is removed.
             int index=    list.FindIndex(x => x.LabelContent == id);
+            // The event is static: a chip of another list is not in this one.
+            if (index < 0)
+            {
+                return;
+            }
             list.RemoveAt(index);
             // The server receives the whole remaining set joined by '\n' with no trailing
             // separator; an empty list sends "".
