@@ -452,7 +452,7 @@ namespace renrovia
         #endregion
 
         #region 视频会议
-        private void quitMyselfBtn_Clicked_1(object sender)
+        public void quitMyselfBtn_Clicked_1(object sender)
         {
             try
             {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace renrovia
 {
@@ -147,22 +146,6 @@ namespace renrovia
             item.UnReadCount = 0;
             Global.SQLiteClient.UpdateMessageCenterRecordUnReadCount(item.Account);
             Global.MainPage.ChangeChatAccount(item.Account, item.Type == 1, item.EnterCode, false, true);
-        }
-
-        private void Record_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            MessageCenterRecord item = (sender as FrameworkElement).DataContext as MessageCenterRecord;
-            if (item != null)
-            {
-                OpenRecord(item);
-            }
-        }
-
-        private void Delete_Click(object sender, RoutedEventArgs e)
-        {
-            string account = (sender as FrameworkElement).Tag as string;
-            Global.SQLiteClient.DeleteMessageCenterRecord(account);
-            RemoveMessageRecord(account);
         }
 
         /// <summary>
