@@ -91,6 +91,7 @@ namespace renrovia
                 Global.HttpClient.RequestUpdateCompanyContact(Global.CurrentUserName, MD5Encode(Global.CurrentPassword), Global.LastCompanyContactUpdateTime);
                 Task.Run(() => { Global.hideContactslist = GetHideList(); });
 
+                Direction.DirectionData.Load();
                 LoadChatroomAndPublicServiceAsync();
                 LoadHomeVideoDeviceAsync();
                 sizeList.Items.Clear();
