@@ -813,7 +813,11 @@ namespace renrovia
 			Global.SQLiteClient.UpdateMessageCenterRecordUnReadCount(account);
 			if (Global.MessageCenterPage != null)
 			{
-				Global.MessageCenterPage.UpdateMessageRecordUnRead(account, 0);
+				MessageCenterRecord record = Global.MessageCenterPage.RecordList.FirstOrDefault(r => r.Account == account);
+				if (record != null)
+				{
+					record.UnReadCount = 0;
+				}
 			}
 			return true;
 		}

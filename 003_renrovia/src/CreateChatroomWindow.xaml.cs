@@ -99,7 +99,7 @@ namespace renrovia
                 // is stored or joined.
                 if (args.RoomJid.IndexOf("@") < 0)
                 {
-                    args.RoomJid = args.RoomJid + "@conference.im.example";
+                    args.RoomJid = args.RoomJid + "@conference.im.chat.example";
                 }
 
                 ChatroomInfo ri = new ChatroomInfo();
@@ -110,7 +110,7 @@ namespace renrovia
                 Global.SQLiteClient.AddChatroom(ri);
 
                 //加入自己创建的圈子
-                Global.XMPPClient.RequestJoinChatroom(ri.RoomJID, Global.CurrentUserName + "@im.example");
+                Global.XMPPClient.RequestJoinChatroom(ri.RoomJID, Global.CurrentUserName + "@im.chat.example");
 
                 this._roomJid = args.RoomJid;
                 string tmpJidString = this._roomJid;

@@ -98,6 +98,10 @@ namespace renrovia
                         {
                             item.UnReadCount = record.UnReadCount;
                         }
+                        if (record.IsVisibileAt)
+                        {
+                            item.IsVisibileAt = true;
+                        }
                         RecordList.Remove(item);
                     }
                     // The open conversation never shows unread messages.

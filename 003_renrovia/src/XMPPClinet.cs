@@ -52,7 +52,7 @@ namespace renrovia
         /// <summary>
         /// IM连接服务端的域名或者IP
         /// </summary>
-        private string _im_server = "im.chat-service.example";
+        private string _im_server = Global.YXDomain;
         public string IM_Server
         {
             get { return _im_server; }
