@@ -87,6 +87,7 @@ namespace renrovia
             try
             {
                 UnReadList.Clear();
+                allUnReadList.Clear();
                 ReadList.Clear();
                 if (_args.unReadList.Count == 0)
                 {
