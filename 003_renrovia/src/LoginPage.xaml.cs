@@ -172,5 +172,15 @@ namespace renrovia
                 return null;
             }
         }
+
+        /// <summary>
+        /// Auto-login switched in the settings (or the password changed there): the saved password
+        /// follows, so the next start can log in.
+        /// </summary>
+        public void SaveAutoLogin(bool isAutoLogin)
+        {
+            autoLogin.IsChecked = isAutoLogin;
+            config.SetSubValue(Global.CurrentUserName, "Password", isAutoLogin ? ProtectPassword(Global.CurrentPassword) : string.Empty);
+        }
     }
 }

@@ -228,6 +228,7 @@ namespace renrovia.ConfigControl
             {
                 Global.SetIsAutoLogin(Global.CurrentUserName, false);
             }
+            Global.LoginPage.SaveAutoLogin(this.AutoLogin.IsChecked == true);
         }
 
         #region 4.7.0.0
@@ -480,8 +481,9 @@ namespace renrovia.ConfigControl
         /// </summary>
         private void SetToolTip()
         {
-            // Only the current chat page is updated. If CurChatPage is null, the exception is
-            // caught and logged by the calling click handler.
+            // Only the current chat page is updated; with no chat open yet there is none, and the
+            // caller still goes on to switch the main window hotkey.
+            if (Global.CurChatPage == null) return;
             Global.CurChatPage.sectionPicBtn.ToolTip = Global.CutScreen ? Application.Current.FindResource("ScreenCapture1").ToString() : Application.Current.FindResource("ScreenCapture").ToString();
             Global.CurChatPage.txt_cutscreen.Text = Global.CurChatPage.sectionPicBtn.ToolTip.ToString();
         }

@@ -50,6 +50,7 @@ namespace renrovia.ConfigControl
                 if (res)
                 {
                     Global.CurrentPassword = newpwd;
+                    Global.LoginPage.SaveAutoLogin(Global.GetIsAutoLogin(Global.CurrentUserName));
                     // In this log call the third argument is 0 on success and 1 on failure. The
                     // other arguments are the same in both calls.
                     Global.log.OperationInfo(4, "256006", 0, "/Setting/Password", "/Setting/Password", (int)DateTime.Now.Subtract(start).TotalMilliseconds);

@@ -153,6 +153,8 @@ namespace renrovia.ConfigControl
                     //更新头像字典
                     if (Global.AvaterManager.LocalAvaterDic.ContainsKey(Global.CurrentUserName))
                         Global.AvaterManager.LocalAvaterDic[Global.CurrentUserName].Path = databaseFilename;
+                    else
+                        Global.AvaterManager.LocalAvaterDic.Add(Global.CurrentUserName, new AvaterInfo() { Account = Global.CurrentUserName, Path = databaseFilename });
                     //本地数据库更新
                     Global.SQLiteClient.InsertAvater(Global.CurrentUserName, databaseFilename);
                     // An existing file at the local path is kept, not overwritten, and the

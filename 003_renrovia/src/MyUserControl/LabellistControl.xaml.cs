@@ -73,8 +73,8 @@ namespace renrovia.MyUserControl
              list = new List<Personlabel>();
             Dispatcher.BeginInvoke(new Action(()=> {
             string labels = Global.HttpClient.GetPersonLabels();
-            // A null reply leaves the list empty and ItemsSource unset.
-            if (labels != null)
+            // GetPersonLabels gives "" for no labels or a failed query: the list stays empty.
+            if (!string.IsNullOrEmpty(labels))
             {
                 // A reply without '\n' is taken as a single label; "a\nb" gives two items.
                 if (labels.Contains('\n'))
