@@ -39,7 +39,7 @@ namespace renrovia
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            VideoConfInvite();
+            InviteVideoMeetingMembers();
         }
 
         private async void VideoConfInvite()

@@ -488,7 +488,7 @@ namespace renrovia.DialControl
                     // The chat page is rebuilt only when MessageCenterPage could not switch to an
                     // existing chat.
                     Global.MainPage.webGrid.Children.Clear();
-                    Global.MainPage.ChatWithBody(chatId + "@conference.im.example", true, "",false, true);
+                    Global.MainPage.ChatWithBody(chatId + "@conference.im.chat.example", true, "",false, true);
                 }
                 
                 Global.CurChatPage.AddConf(true);
