@@ -427,7 +427,7 @@ namespace renrovia
                     if (info.AttrCode == "100")
                     {
                         ThreadDelegate operationDelegate = null;
-                        this.Dispatcher.BeginInvoke(operationDelegate = () =>
+                        this.Dispatcher.Invoke(operationDelegate = () =>
                         {
                             myofficeGrid.Height = double.NaN;
                             //查找是否已经显示，因为定时器会不断刷新
@@ -442,7 +442,7 @@ namespace renrovia
                     else if (info.AttrCode == "101")
                     {
                         ThreadDelegate operationDelegate = null;
-                        this.Dispatcher.BeginInvoke(operationDelegate = () =>
+                        this.Dispatcher.Invoke(operationDelegate = () =>
                         {
                             myShowGrid.Height = double.NaN;
                             //查找是否已经显示，因为定时器会不断刷新

@@ -440,11 +440,11 @@ namespace renrovia
 
         public class VersionInfo
         {
-            public string Appid;
-            public string Version;
-            public string Remark;
-            public string Update_time;
-            public string Update_content;
+            public string Appid { get; set; }
+            public string Version { get; set; }
+            public string Remark { get; set; }
+            public string Update_time { get; set; }
+            public string Update_content { get; set; }
         }
 
         public class VersionInfolist

@@ -489,11 +489,11 @@ namespace renrovia
                                         JObject appclassinfo = JObject.Parse(juary[i].ToString());
                                         AppClassInfo appclass = new AppClassInfo();
                                         if (appclassinfo["app_id"] != null)
-                                            appclass.AppID = appclassinfo["app_id"].ToString();
+                                            appclass.ClassId = appclass.AppID = appclassinfo["app_id"].ToString();
                                         if (appclassinfo["appkey"] != null)
                                             appclass.Appkey = appclassinfo["appkey"].ToString();
                                         if (appclassinfo["logo"] != null)
-                                            appclass.Logo = appclassinfo["logo"].ToString();
+                                            appclass.LogoUrl = appclass.Logo = appclassinfo["logo"].ToString();
                                         if (appclassinfo["platform"] != null)
                                             appclass.Platform = appclassinfo["platform"].ToString();
                                         if (appclassinfo["load_url"] != null)
@@ -505,11 +505,11 @@ namespace renrovia
                                         if (appclassinfo["copyright"] != null)
                                             appclass.Copyright = appclassinfo["copyright"].ToString();
                                         if (appclassinfo["app_name"] != null)
-                                            appclass.AppName = appclassinfo["app_name"].ToString();
+                                            appclass.ClassName = appclass.AppName = appclassinfo["app_name"].ToString();
                                         if (appclassinfo["app_desc"] != null)
                                             appclass.AppDesc = appclassinfo["app_desc"].ToString();
                                         if (appclassinfo["app_level"] != null)
-                                            appclass.AppLevel = appclassinfo["app_level"].ToString();
+                                            appclass.Level = appclass.AppLevel = appclassinfo["app_level"].ToString();
                                         if (appclassinfo["recommend"] != null)
                                             appclass.Recommand = appclassinfo["recommend"].ToString();
                                         if (appclassinfo["packagename"] != null)

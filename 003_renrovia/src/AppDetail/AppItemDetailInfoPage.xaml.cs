@@ -388,9 +388,9 @@ namespace renrovia.AppDetail
         private void ownApp_Click(object sender, RoutedEventArgs e)
         {
             AppStoreListPage pageauth = new AppStoreListPage();
-            // This expects Global.ownAppParams to hold at least four entries and uses the first
-            // four in order.
-            pageauth.ShowOwnApps(Global.ownAppParams[0], Global.ownAppParams[1], Global.ownAppParams[2], Global.ownAppParams[3]);
+            // The first three entries are the category; LoadAppDetails appends each detail page's
+            // developer, so the last one is the app shown here.
+            pageauth.ShowOwnApps(Global.ownAppParams[0], Global.ownAppParams[1], Global.ownAppParams[2], Global.ownAppParams[Global.ownAppParams.Count - 1]);
             // The developer name shown on this page becomes the title of the developer's app list.
             Global.appShowWindow.txt_title.Text = companyName.Text;
             Global.controls.Add(pageauth, Global.appShowWindow.txt_title.Text);

@@ -155,7 +155,7 @@ namespace renrovia.AppDetail
                 }
 
 
-                string orderState = await Global.HttpClient.OrderApp(rightType, Global.CurrentEnterCode, users, appInfo.AppID, appInfo.AppType);
+                string orderState = await Global.HttpClient.putApporder(rightType, Global.CurrentEnterCode, users, appInfo.AppID, appInfo.AppType);
 
                 // "0" is treated as success; any other state shows the OrderAppTip message and
                 // stays on this page.

@@ -38,7 +38,7 @@ namespace renrovia.AppDetail
             try
             {
                 // Asks for at most 10 apps starting at 0; a nonzero status leaves the list empty.
-                var arg = await Global.HttpClient.RequestQueryAllAppList(Global.CurrentEnterCode, empid, Global.CurrentUserName, classname, classlevel, 0, 10);
+                var arg = await Global.HttpClient.getAppList(Global.CurrentEnterCode, empid, Global.CurrentUserName, classname, classlevel, 0, 10);
                 if (arg.status == 0)
                 {
                     // The HTTP result comes back on a pool thread, so additions to the bound
@@ -176,7 +176,7 @@ namespace renrovia.AppDetail
             try
             {
                 // The own-apps query asks for up to 20 apps, twice the store list size.
-                var arg = await Global.HttpClient.RequestQueryOwnAppList(Global.CurrentEnterCode, empid, developer, Global.CurrentUserName, classname, classlevel, 0, 20);
+                var arg = await Global.HttpClient.getDevAppsList(Global.CurrentEnterCode, empid, developer, Global.CurrentUserName, classlevel, 0, 20);
                 if (arg.status == 0)
                 {
                     Dispatcher.BeginInvoke(new ThreadDelegate(() =>
