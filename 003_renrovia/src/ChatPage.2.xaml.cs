@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -280,10 +280,13 @@ namespace renrovia
                 }
                 catch (Exception ex)
                 {
+                    this.Dispatcher.Invoke((Action)(() =>
+                    {
                     Global.MainPage.wait.Stop();
                     Global.MainPage.waitGrid.Visibility = System.Windows.Visibility.Hidden;
                     Global.log.Error("下载失败：" + ex.Message);
                     MyMessageBox.Show(Application.Current.Resources["DownloadFail"].ToString());
+                    }));
                 }
             });
         }

@@ -811,9 +811,10 @@ namespace renrovia
 		{
 			// Opening a conversation marks it read in the store and in the message centre.
 			Global.SQLiteClient.UpdateMessageCenterRecordUnReadCount(account);
-			if (Global.MessageCenterPage != null)
+			MessageCenterRecord item = Global.MessageCenterPage == null ? null : Global.MessageCenterPage.RecordList.FirstOrDefault(r => r.Account == account);
+			if (item != null)
 			{
-				Global.MessageCenterPage.UpdateMessageRecordUnRead(account, 0);
+				item.UnReadCount = 0;
 			}
 			return true;
 		}
@@ -1165,6 +1166,14 @@ namespace renrovia
 		/// </summary>
 		public void SendMessage(string id, string body)
 		{
+			// The row held the local path until now; it keeps the sent body, so a reopened chat
+			// shows the uploaded file instead of uploading it again.
+			MessageData data = MessageList.FirstOrDefault(d => d.ID == id);
+			if (data != null)
+			{
+				data.MessageContent = body;
+				Global.SQLiteClient.updateMessageRecord(CurrentAccount, data, false, true);
+			}
 			SendXmppMessage(id, body, null);
 		}
 

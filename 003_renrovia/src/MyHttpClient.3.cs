@@ -750,7 +750,7 @@ namespace renrovia
                                 }
                                 record.lastMessage = commonMessage.content;
                                 record.lastTime = commonMessage.time;
-                                await Global.SQLiteClient.UpdateMessageCenterRecord(record, true);
+                                await Global.SQLiteClient.UpdateMessageCenter(record, true);
                             }
                         }
                     }
