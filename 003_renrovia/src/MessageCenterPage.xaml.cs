@@ -145,6 +145,12 @@ namespace renrovia
             recordList.SelectedItem = item;
             item.UnReadCount = 0;
             Global.SQLiteClient.UpdateMessageCenterRecordUnReadCount(item.Account);
+            // Service accounts (gz_...) open in their own chat, with the menu.
+            if (item.Account.StartsWith("gz_"))
+            {
+                Global.MainPage.ChatWithBody(item.Account);
+                return;
+            }
             Global.MainPage.ChangeChatAccount(item.Account, item.Type == 1, item.EnterCode, false, true);
         }
 
