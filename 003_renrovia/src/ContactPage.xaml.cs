@@ -370,6 +370,8 @@ namespace renrovia
             {
                 rootList.Clear();
                 contactList.ItemsSource = null;
+                // The next login may be another user with other companies to search.
+                enterCodes = null;
                 GC.Collect();
             }
             catch (Exception ex)
@@ -418,6 +420,26 @@ namespace renrovia
         {
             CreateChatroomWindow window = new CreateChatroomWindow();
             window.ShowDialog();
+        }
+
+        /// <summary>
+        /// 双击联系人、群或服务号（单击已把它设为 Global.CurrentContactData）：在主页打开会话
+        /// </summary>
+        private void contactList_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (Global.CurrentContactData == null || !Global.CurrentContactData.IsMouseOver)
+            {
+                return;
+            }
+            ContactData contact = Global.CurrentContactData.Contact;
+            if (contact.Type == ContactData.ContactType.ServiceAccountInfo)
+            {
+                Global.MainPage.ChatWithBody(contact.Tel);
+            }
+            else
+            {
+                Global.MainPage.ChatWithBody(contact.Mobile, contact.Type == ContactData.ContactType.ChatroomInfo, contact.EnterCode, false, true);
+            }
         }
     }
 }

@@ -656,6 +656,7 @@ namespace renrovia
                 // of closing them twice.
                 if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
                 CompanyInfoSQL = null;
+                _companyList.Clear();
 
                 if (PersonalContactSQL != null) PersonalContactSQL.Close();
                 PersonalContactSQL = null;
@@ -710,6 +711,8 @@ namespace renrovia
                     isNeed = true;
                 }
 
+                // The connection on the user's own folder is let go, so the reloaded files can be copied over it.
+                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
                 CompanyInfoSQL = new SQLiteConnection();
                 SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder();
                 connstr.DataSource = dbPath;

@@ -123,7 +123,8 @@ namespace renrovia.ConfigControl
             {
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(async () =>
                 {
-                    bool result = await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
+                    // A failed request (status not 0) brings no download list: it counts as a failed update.
+                    bool result = e.status == 0 && await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
                     // Example: for user "bob" the backup folder is "...CompanyContact\bob(1)".
                     string contactPath = Global.ResourceDir + "CompanyContact\\" + Global.CurrentUserName;
                     string backupPath = Global.ResourceDir + "CompanyContact\\" + Global.CurrentUserName + "(1)";
