@@ -123,7 +123,8 @@ namespace renrovia.ConfigControl
             {
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(async () =>
                 {
-                    bool result = await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
+                    // A failed request (status not 0) brings no download list: it counts as a failed update.
+                    bool result = e.status == 0 && await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
                     // Example: for user "bob" the backup folder is "...CompanyContact\bob(1)".
                     string contactPath = Global.ResourceDir + "CompanyContact\\" + Global.CurrentUserName;
                     string backupPath = Global.ResourceDir + "CompanyContact\\" + Global.CurrentUserName + "(1)";
@@ -228,6 +229,7 @@ namespace renrovia.ConfigControl
             {
                 Global.SetIsAutoLogin(Global.CurrentUserName, false);
             }
+            Global.LoginPage.SaveAutoLogin(this.AutoLogin.IsChecked == true);
         }
 
         #region 4.7.0.0
@@ -480,8 +482,9 @@ namespace renrovia.ConfigControl
         /// </summary>
         private void SetToolTip()
         {
-            // Only the current chat page is updated. If CurChatPage is null, the exception is
-            // caught and logged by the calling click handler.
+            // Only the current chat page is updated; with no chat open yet there is none, and the
+            // caller still goes on to switch the main window hotkey.
+            if (Global.CurChatPage == null) return;
             Global.CurChatPage.sectionPicBtn.ToolTip = Global.CutScreen ? Application.Current.FindResource("ScreenCapture1").ToString() : Application.Current.FindResource("ScreenCapture").ToString();
             Global.CurChatPage.txt_cutscreen.Text = Global.CurChatPage.sectionPicBtn.ToolTip.ToString();
         }
