@@ -549,7 +549,7 @@ namespace renrovia
                     return;
                 }
                 chatroomPopup.StaysOpen = true;
-                this.RemoveMember(this.CurrentAccount, account);
+                RemoveChatroomMemberAsync(this.CurrentAccount, account);
             }
             catch (Exception ex)
             {
@@ -571,7 +571,7 @@ namespace renrovia
         {
             this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
             {
-                RemoveMemebersAsyn(list);
+                RemoveMemberAsyn(list);
             }));
         }
 

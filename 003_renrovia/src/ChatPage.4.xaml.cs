@@ -68,13 +68,14 @@ namespace renrovia
                     CurrentAccount = account;
                     LoadPersonalInfo(CurrentAccount);
                     LoadHistoryMessage(5);
-                    // The menu is built only once the page is loaded. Otherwise it is left for
-                    // later, and an account missing from PublicAccountInfoList gets no menu.
-                    if (IsLoaded)
+                    // An account missing from PublicAccountInfoList gets no menu; the menu of a
+                    // listed one is asked from the server the first time.
                     {
                         var info = Global.PublicAccountInfoList.FirstOrDefault(d => d.AccountID == account);
                         if (info != null)
                         {
+                            if (info.MenuInfo.Count == 0)
+                                info.MenuInfo = await Global.HttpClient.GetPublicMenu(account, Global.CurrentUserName);
                             await LoadServiceAccountMenu(info.MenuInfo);
                         }
                     }

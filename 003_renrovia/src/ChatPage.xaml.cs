@@ -946,9 +946,13 @@ namespace renrovia
 		/// </summary>
 		public void SetChatroomUI(bool isAdmin)
 		{
-			this.IsEnabled = true;
 			IsOwner = isAdmin;
-			InitHeader();
+			// Called from the message handler's thread: the page is touched on its own.
+			this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+			{
+				this.IsEnabled = true;
+				InitHeader();
+			}));
 		}
 
 		/// <summary>

@@ -164,6 +164,11 @@ namespace renrovia
                     {
                         await page.UpdateMessageCenterRecord(account);
                     }
+                    // The feedback page is taken into the settings window and left without a parent.
+                    if (!dataFrame.Children.Contains(page))
+                    {
+                        dataFrame.Children.Add(page);
+                    }
                 }
                 else
                 {

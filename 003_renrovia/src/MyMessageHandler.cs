@@ -1336,6 +1336,7 @@ namespace renrovia
                                     data.MessageType = MessageData.ClientMessageType.SystemNotify;
                                     Record.Account = chatroomInfo.RoomJID;
                                     Record.Name = Global.SQLiteClient.GetChatroomName(chatroomInfo.RoomJID);
+                                    chatroomInfo.RoomName = Record.Name;
                                     await Global.SQLiteClient.AddChatroom(chatroomInfo);
                                     await Global.SQLiteClient.AddMessageRecord(chatroomInfo.RoomJID, data);
                                     if (Global.MessageCenterPage != null)
