@@ -381,12 +381,16 @@ namespace renrovia
             // ignored here.
             if (this.CurrentAccount == roomjid)
             {
-                Global.MainWindow.chatPage = null;
-                if (Global.MessageCenterPage != null)
+                // Raised on the XMPP reader thread: the page is changed on its own thread.
+                this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                 {
-                    Global.MessageCenterPage.RemoveMessageRecord(CurrentAccount);
-                }
-                this.IsEnabled = false;
+                    Global.MainWindow.chatPage = null;
+                    if (Global.MessageCenterPage != null)
+                    {
+                        Global.MessageCenterPage.RemoveMessageRecord(CurrentAccount);
+                    }
+                    this.IsEnabled = false;
+                }));
             }
         }
         #endregion
