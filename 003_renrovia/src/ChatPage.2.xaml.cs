@@ -384,12 +384,16 @@ namespace renrovia
             // ignored here.
             if (this.CurrentAccount == roomjid)
             {
-                Global.MainWindow.chatPage = null;
-                if (Global.MessageCenterPage != null)
+                // Raised on the XMPP reader thread: the page is changed on its own thread.
+                this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                 {
-                    Global.MessageCenterPage.RemoveMessageRecord(CurrentAccount);
-                }
-                this.IsEnabled = false;
+                    Global.MainWindow.chatPage = null;
+                    if (Global.MessageCenterPage != null)
+                    {
+                        Global.MessageCenterPage.RemoveMessageRecord(CurrentAccount);
+                    }
+                    this.IsEnabled = false;
+                }));
             }
         }
         #endregion
@@ -552,7 +556,7 @@ namespace renrovia
                     return;
                 }
                 chatroomPopup.StaysOpen = true;
-                this.RemoveMember(this.CurrentAccount, account);
+                RemoveChatroomMemberAsync(this.CurrentAccount, account);
             }
             catch (Exception ex)
             {
@@ -574,7 +578,7 @@ namespace renrovia
         {
             this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
             {
-                RemoveMemebersAsyn(list);
+                RemoveMemberAsyn(list);
             }));
         }
 
