@@ -293,7 +293,8 @@ namespace renrovia
                 this.Width = 900;
 
                 Storyboard storyboard = (Storyboard)this.Resources["start"];
-                storyboard.Begin();
+                // The animations name their targets (TargetName): Begin(this) resolves them in this window.
+                storyboard.Begin(this);
                
                 this.txt_load.Visibility = System.Windows.Visibility.Hidden;
                 this.Islogin = true;
@@ -359,6 +360,8 @@ namespace renrovia
                 this.Top = (System.Windows.SystemParameters.WorkArea.Height - this.Height) / 2;
                 this.pageFrame.Navigate(Global.LoginPage);
                 Global.Login_state = false;
+                // The login size is not resizable from the edges (WndProc).
+                this.Islogin = false;
                 this.btnMax.Visibility = System.Windows.Visibility.Hidden;
                 // The maximise button is hidden, so minimise moves into its slot at 31.
                 this.btnMin.Margin = new Thickness(0, 0, 31, 0);
