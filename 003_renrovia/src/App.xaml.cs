@@ -31,7 +31,8 @@ namespace renrovia
                 if (!bRet)
                 {
                     //权限检查
-                    ProcessStartInfo processStartInfo = new ProcessStartInfo(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
+                    // Under .NET the assembly is renrovia.dll; the program to start again is the .exe.
+                    ProcessStartInfo processStartInfo = new ProcessStartInfo(Environment.ProcessPath);
                     //设置启动动作,确保以管理员身份运行
                     processStartInfo.UseShellExecute = true;
                     // The runas verb only takes effect with UseShellExecute set.
