@@ -8,7 +8,7 @@ namespace renrovia.Direction
 {
     /// <summary>
     /// 工作地点和业务方向：程序目录下 Resource\address.json（LocaddressInfo）和 Resource\profession.json
-    /// （Profession）读入 Global 的地址、方向列表；文件不在时列表保持为空，个人资料页随之隐藏工作地点
+    /// （Profession）读入 Global 的地址、方向列表；随程序发布
     /// </summary>
     public static class DirectionData
     {
