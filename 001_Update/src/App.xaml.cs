@@ -12,7 +12,6 @@ namespace Update
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            WriteFile("start " + string.Join(" ", e.Args));
             new MainWindow { URL = e.Args.Length > 0 ? e.Args[0] : "" }.Show();
         }
 

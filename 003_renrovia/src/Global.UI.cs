@@ -159,7 +159,7 @@ namespace renrovia
         public static void OpenApp(string url, string browser)
         {
             if (string.IsNullOrEmpty(url)) return;
-            if (!string.IsNullOrEmpty(replaceKey) && url.IndexOf(replaceKey) >= 0)
+            if (url.IndexOf(replaceKey) >= 0)
             {
                 string str = "{\"mobile\":\"" + CurrentUserName + "\",\"password\":\"" + CurrentPassword + "\",\"entercode\":\"" + CurrentEnterCode + "\"}";
                 url = url.Replace(replaceKey, AESEncode(str));

@@ -98,6 +98,7 @@ namespace renrovia
             {
                 ChatroomInfo info = new ChatroomInfo();
                 info.RoomJID = roomjid;
+                info.RoomName = Global.SQLiteClient.GetChatroomName(roomjid);
                 info.MemberCount = arg.MemberList.Count;
                 await Global.SQLiteClient.UpdateChatroom(info);
             }

@@ -39,7 +39,7 @@ namespace renrovia
         }
 
         /// <summary>
-        /// Sets the affiliation of each account in the room (muc#admin).
+        /// 设置群里各账号的从属关系（muc#admin）
         /// </summary>
         private static YXAsyncOutcome SetAffiliation(string roomjid, List<string> list, string affiliation)
         {
