@@ -237,17 +237,6 @@ namespace renrovia
             }
         }
 
-        /// <summary>
-        /// 通讯录下载的提示文字（Global.DownLoadForm）
-        /// </summary>
-        public void SetTitle(string title)
-        {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                tipText.Text = title;
-            }));
-        }
-
         public void UpdateAvater()
         {
             avater.ImageSource = Global.AvaterManager.GetAvaterImage(Global.CurrentUserName);

@@ -16,7 +16,7 @@ namespace renrovia
         /// <summary>
         /// This is a public field, not a property, so WPF binding cannot reach it.
         /// </summary>
-        public System.Windows.Controls.UserControl MessageRecordControl;
+        public MessageCenterRecordUIControl MessageRecordControl;
         private int _unreadCount;
         private bool _isVideoConf;
         private System.Windows.Media.ImageSource _avaterSource;
