@@ -309,7 +309,6 @@ namespace renrovia
 
         private void btn_showanchorable_Click(object sender, RoutedEventArgs e)
         {
-            btn_showanchorable.Background = System.Windows.Media.Brushes.LightGray;
             btn_showanchorable.Visibility = Visibility.Collapsed;
             anchorable2.Show();
         }
