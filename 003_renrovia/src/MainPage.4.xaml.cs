@@ -112,7 +112,7 @@ namespace renrovia
                 {
                     quitMyselfBtn_Clicked_1(null);
                 }
-                if (Global.RemoteManager != null && Global.RemoteManager.IsRemoting)
+                if (Global.RemoteManager.IsRemoting)
                 {
                     DisConncet();
                 }
