@@ -112,7 +112,7 @@ namespace renrovia
                 {
                     quitMyselfBtn_Clicked_1(null);
                 }
-                if (Global.RemoteManager != null && Global.RemoteManager.IsRemoting)
+                if (Global.RemoteManager.IsRemoting)
                 {
                     DisConncet();
                 }
@@ -237,17 +237,6 @@ namespace renrovia
             }
         }
 
-        /// <summary>
-        /// 通讯录下载的提示文字（Global.DownLoadForm）
-        /// </summary>
-        public void SetTitle(string title)
-        {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                tipText.Text = title;
-            }));
-        }
-
         public void UpdateAvater()
         {
             avater.ImageSource = Global.AvaterManager.GetAvaterImage(Global.CurrentUserName);
@@ -320,7 +309,6 @@ namespace renrovia
 
         private void btn_showanchorable_Click(object sender, RoutedEventArgs e)
         {
-            btn_showanchorable.Background = System.Windows.Media.Brushes.LightGray;
             btn_showanchorable.Visibility = Visibility.Collapsed;
             anchorable2.Show();
         }
