@@ -4,7 +4,7 @@
 # accounts (xmpptest1 / xmpptest1pw, xmpptest2 / xmpptest2pw).
 # `.ci/xmpp-server.sh COMMAND...` runs the command while the server is up, then stops the server and
 # exits with the command's status; without a command the server keeps running in the background
-# until `kill $(cat $XMPP_DIR/prosody.pid)`.
+# until `kill $(cat $XMPP_DIR/prosody.pid)`. While another run's server holds the port, it waits for it.
 set -e
 XMPP_DIR=${XMPP_DIR:-/tmp/renrovia-xmpp}
 if ! command -v prosody >/dev/null 2>&1; then
@@ -33,21 +33,28 @@ CFG
 chmod -R a+rwX "$XMPP_DIR"
 prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest1 localhost xmpptest1pw
 prosodyctl --config "$XMPP_DIR/prosody.cfg.lua" register xmpptest2 localhost xmpptest2pw
+# Another run's server may hold the port: wait (bounded) until it is free.
+for i in $(seq 600); do
+    (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null || break
+    sleep 1
+done
+: > "$XMPP_DIR/prosody.log"
 nohup prosody -F --config "$XMPP_DIR/prosody.cfg.lua" >"$XMPP_DIR/prosody.out" 2>&1 &
 prosody_pid=$!
 up=
-for i in 1 2 3 4 5 6 7 8 9 10; do
+for i in $(seq 60); do
+    if grep -q "Failed to open server port" "$XMPP_DIR/prosody.log"; then break; fi
     if (exec 3<>/dev/tcp/127.0.0.1/5222) 2>/dev/null; then up=1; break; fi
     sleep 1
 done
 if [ -z "$up" ]; then
-    echo "prosody did not start; see $XMPP_DIR/prosody.log" >&2
+    kill $prosody_pid
+    echo "prosody did not start on 127.0.0.1:5222; see $XMPP_DIR/prosody.log" >&2
     exit 1
 fi
 if [ $# -gt 0 ]; then
+    trap 'kill $prosody_pid' EXIT
     set +e
     "$@"
-    status=$?
-    kill $prosody_pid
-    exit $status
+    exit $?
 fi

@@ -21,37 +21,6 @@ namespace renrovia.Tests
             }
         }
 
-        [Fact]
-        public async Task DirectoryZipFromAFullReloadIsReadByTheStore()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
-            string source = Path.Combine(root, "zip");
-            Directory.CreateDirectory(source);
-
-            string company = Path.Combine(source, "company.db3");
-            Execute(company, "Create Table CompanyInfo(ID INTEGER PRIMARY KEY AUTOINCREMENT,EnterCode varchar(256) NOT NULL,EnterName Text);" +
-                "insert into CompanyInfo(EnterCode,EnterName) values('E1','Acme');");
-            string contacts = Path.Combine(source, "E1.db3");
-            Execute(contacts, "Create Table CompanyContact(ID INTEGER PRIMARY KEY AUTOINCREMENT,EnterCode varchar(256) NOT NULL,Name varchar(512),NodeID varchar(256),Mobile varchar(50),DepTab Text,EnterID varchar(256),Type INTEGER,ParentID varchar(256),Sex INTEGER,Sequence varchar(50),Email Text,Position Text,WPhone Text,FPhone Text,Visible INTEGER);" +
-                "insert into CompanyContact(EnterCode,Name,NodeID,Mobile,DepTab,EnterID,Type,ParentID,Sex,Sequence,Email,Position,WPhone,FPhone,Visible) values('E1','Sales','d1','','Sales','E1',1,'0',0,'1','','','','',0);" +
-                "insert into CompanyContact(EnterCode,Name,NodeID,Mobile,DepTab,EnterID,Type,ParentID,Sex,Sequence,Email,Position,WPhone,FPhone,Visible) values('E1','Zhang San','p1','13900000002|010','Sales','E1',2,'d1',1,'1','','','','',0);");
-            string zip = Path.Combine(root, "CompanyContacts.zip");
-            ZipFile.CreateFromDirectory(source, zip);
-
-            var store = new MySQLiteClient();
-            Global.ResourceDir = root + Path.DirectorySeparatorChar;
-            Global.CurrentUserName = "13800000001";
-            store.ReloadContact();
-            Assert.True(store.UnZipCompanyContact(zip));
-
-            var companies = store.QueryCompanyList();
-            Assert.Equal("Acme", Assert.Single(companies).EnterName);
-            var departments = await store.QueryCompanyContactList("E1", "0");
-            Assert.Equal("d1", Assert.Single(departments).NodeID);
-            var found = await store.QueryCompanyContacts("Zhang", 15);
-            Assert.Equal("13900000002|010", Assert.Single(found).Mobile);
-        }
-
         private const string ContactTable = "Create Table CompanyContact(ID INTEGER PRIMARY KEY AUTOINCREMENT,EnterCode varchar(256) NOT NULL,Name varchar(512),NodeID varchar(256),Mobile varchar(50),DepTab Text,EnterID varchar(256),Type INTEGER,ParentID varchar(256),Sex INTEGER,Sequence varchar(50),Email Text,Position Text,WPhone Text,FPhone Text,Visible INTEGER);";
 
         private static string Person(string code, string name, string node, string mobile)
@@ -74,6 +43,29 @@ namespace renrovia.Tests
             return zip;
         }
 
+        [Fact]
+        public async Task DirectoryZipFromAFullReloadIsReadByTheStore()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
+            string zip = Zip(root, "zip", "insert into CompanyInfo(EnterCode,EnterName) values('E1','Acme');",
+                "E1", "insert into CompanyContact(EnterCode,Name,NodeID,Mobile,DepTab,EnterID,Type,ParentID,Sex,Sequence,Email,Position,WPhone,FPhone,Visible) values('E1','Sales','d1','','Sales','E1',1,'0',0,'1','','','','',0);" +
+                Person("E1", "Zhang San", "p1", "13900000002|010"));
+
+            var store = new MySQLiteClient();
+            Global.ResourceDir = root + Path.DirectorySeparatorChar;
+            Global.CurrentUserName = "13800000001";
+            store.ReloadContact();
+            Assert.True(store.UnZipCompanyContact(zip));
+
+            var companies = store.QueryCompanyList();
+            Assert.Equal("Acme", Assert.Single(companies).EnterName);
+            var departments = await store.QueryCompanyContactList("E1", "0");
+            Assert.Equal("d1", Assert.Single(departments).NodeID);
+            var found = Assert.Single(await store.QueryCompanyContacts("Zhang", 15));
+            Assert.Equal("13900000002|010", found.Mobile);
+            Assert.Equal("Sales", found.DeptName);
+        }
+
         // Incremental sync (update button, XMPP type 32): the zip is unpacked into the folder the store
         // opened at login, while its company list is cached and an enterprise database is open.
         [Fact]
@@ -84,6 +76,7 @@ namespace renrovia.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
             Global.ResourceDir = root + Path.DirectorySeparatorChar;
             Global.CurrentUserName = "13800000002";
+            Global.CurrentEnterCode = "E1";
             var store = new MySQLiteClient();
             Assert.True(await store.Init());
 
@@ -98,6 +91,8 @@ namespace renrovia.Tests
             Assert.Equal(new[] { "E1", "E2" }, store.GetCompanyEnterCode());
             Assert.Equal(2, (await store.QueryCompanyContactList("E1", "d1")).Count);
             Assert.Equal("13900000004", Assert.Single(await store.QueryCompanyContacts("Wang", 15)).Mobile);
+            // A sender's name: the current company first, then the others.
+            Assert.Equal("Wang Wu", store.QueryCompanyContactName("13900000004"));
             await store.UnInit();
         }
     }

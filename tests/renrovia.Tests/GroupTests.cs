@@ -3,44 +3,27 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace renrovia.Tests
 {
-    // The server settings and Global's store are shared statics: these tests run alone.
-    [CollectionDefinition("Groups", DisableParallelization = true)]
-    public class GroupsCollection { }
-
     /// <summary>
     /// Group and service-account requests (MyHttpClient against a loopback listener the settings
     /// point at) and what the store keeps of them, called as the windows and pages call them.
     /// </summary>
-    [Collection("Groups")]
     public class GroupTests : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<JObject> requests = new List<JObject>();
+        private readonly LoopbackServer server = new LoopbackServer();
         private readonly string dir = Path.Combine(Path.GetTempPath(), "groups-" + Guid.NewGuid().ToString("N"));
         private readonly MySQLiteClient store = new MySQLiteClient();
         private readonly MyHttpClient client;
-        private Func<string, JObject, string> reply;
 
         public GroupTests()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + port + "/apis/{0}/v{1}";
+            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + server.Port + "/apis/{0}/v{1}";
             client = new MyHttpClient();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task.Run(Serve);
 
             Directory.CreateDirectory(dir);
             Global.ResourceDir = dir + Path.DirectorySeparatorChar;
@@ -52,34 +35,19 @@ namespace renrovia.Tests
 
         public void Dispose()
         {
-            listener.Close();
+            server.Dispose();
             store.UnInit().Wait();
             Directory.Delete(dir, true);
-        }
-
-        private async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch { return; }
-                JObject json = JObject.Parse(new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd());
-                lock (requests) { requests.Add(json); }
-                byte[] data = Encoding.UTF8.GetBytes(reply(ctx.Request.Url.AbsolutePath, json) ?? "");
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-            }
         }
 
         [Fact]
         public async Task InviteSendsTheMembersToTheRoom()
         {
-            reply = (path, req) => path == "/apis/osgroup_addrealmemeber/v1.0" && (string)req["account_chatroom"] == "r1@conference.im.chat.example"
+            server.Reply = (path, req) => path == "/apis/osgroup_addrealmemeber/v1.0" && (string)req["account_chatroom"] == "r1@conference.im.chat.example"
                 ? "{\"status\":0}" : "{\"status\":1}";
 
             Assert.Equal(0, await client.RequestAddChatroomMember("r1@conference.im.chat.example", "13800000001", new List<string> { "13900000001", "13900000002" }));
-            JObject sent = requests.Single();
+            JObject sent = server.Requests.Single().Item2;
             Assert.Equal("13800000001", (string)sent["account_owner"]);
             Assert.Equal(new[] { "13900000001", "13900000002" }, sent["users"].Select(u => (string)u));
             Assert.NotEqual(0, await client.RequestAddChatroomMember("r2@conference.im.chat.example", "13800000001", new List<string> { "13900000001" }));
@@ -90,11 +58,11 @@ namespace renrovia.Tests
         {
             string room = "r1@conference.im.chat.example";
             Assert.True(await store.AddChatroom(new ChatroomInfo { RoomJID = room, RoomName = "team" }));
-            reply = (path, req) => path == "/apis/m1_chatroom_quit/v1.0" || path == "/apis/m1_chatroom_dissolution/v1.0" ? "{\"status\":0}" : "{\"status\":1}";
+            server.Reply = (path, req) => path == "/apis/m1_chatroom_quit/v1.0" || path == "/apis/m1_chatroom_dissolution/v1.0" ? "{\"status\":0}" : "{\"status\":1}";
 
             // ChatPage.RemoveChatroomMemberAsync: the server first, then the store when it was oneself.
             Assert.Equal(0, await client.RequestQuitChatroom(room, "13800000001", "13800000001@im.chat.example"));
-            JObject quit = requests.Last();
+            JObject quit = server.Requests.Last().Item2;
             Assert.Equal(room, (string)quit["roomjid"]);
             Assert.Equal("13800000001", (string)quit["op_account"]);
             Assert.Equal("13800000001@im.chat.example", (string)quit["remove_account"]);
@@ -103,17 +71,17 @@ namespace renrovia.Tests
 
             // ChatPage.ChatrootDissolution sends the room without its domain.
             Assert.True(client.RequestQueryChatroomdissolution("r1", "13800000001"));
-            Assert.Equal("r1", (string)requests.Last()["roomname"]);
-            Assert.Equal("13800000001", (string)requests.Last()["owner"]);
+            Assert.Equal("r1", (string)server.Requests.Last().Item2["roomname"]);
+            Assert.Equal("13800000001", (string)server.Requests.Last().Item2["owner"]);
         }
 
         [Fact]
         public void RoleSetIsAcceptedOnlyOnStatusZero()
         {
-            reply = (path, req) => path == "/apis/m1_chatroom_role_set/v1.0" && (string)req["role"] == "owner" ? "{\"status\":\"0\"}" : "{\"status\":\"1\"}";
+            server.Reply = (path, req) => path == "/apis/m1_chatroom_role_set/v1.0" && (string)req["role"] == "owner" ? "{\"status\":\"0\"}" : "{\"status\":\"1\"}";
 
             Assert.True(client.SetChatroomRole("r1@conference.im.chat.example", "13800000001", "13900000001", "owner"));
-            JObject sent = requests.Single();
+            JObject sent = server.Requests.Single().Item2;
             Assert.Equal("r1@conference.im.chat.example", (string)sent["roomJID"]);
             Assert.Equal("13900000001", (string)sent["user"]);
             Assert.True((bool)sent["sysflag"]);
@@ -124,9 +92,9 @@ namespace renrovia.Tests
         public async Task RenameIsSentAndTheSubjectPushRenamesTheStoredRoom()
         {
             string room = "r1@conference.im.chat.example";
-            reply = (path, req) => path == "/apis/m1_group_update/v1.0" && (string)req["roomJID"] == room ? "{\"status\":0}" : "{\"status\":1}";
+            server.Reply = (path, req) => path == "/apis/m1_group_update/v1.0" && (string)req["roomJID"] == room ? "{\"status\":0}" : "{\"status\":1}";
             Assert.True(await client.UpdateChatroomName(room, "新名字"));
-            Assert.Equal("新名字", (string)requests.Single()["subject"]);
+            Assert.Equal("新名字", (string)server.Requests.Single().Item2["subject"]);
 
             Assert.True(await store.AddChatroom(new ChatroomInfo { RoomJID = room, RoomName = "旧名字" }));
             XMPPClinet xmpp = new XMPPClinet();
@@ -145,7 +113,7 @@ namespace renrovia.Tests
         [Fact]
         public async Task ServiceAccountListAndItsMenu()
         {
-            reply = (path, req) =>
+            server.Reply = (path, req) =>
                 path == "/apis/public_account_industryquery/v1.0" && (string)req["username"] == "13800000001"
                     ? "{\"status\":0,\"data\":[{\"pubaccount_id\":\"gz_news\",\"pubaccount_name\":\"新闻\",\"is_auth\":1,\"is_attend\":1}]}"
                 : path == "/apis/public_account_menuquery/v1.0" && (string)req["pubaccountid"] == "gz_news" && (string)req["mobile"] == "13800000001"
@@ -173,7 +141,7 @@ namespace renrovia.Tests
         [Fact]
         public async Task FeedbackAccountNameIsAskedOnceAndKept()
         {
-            reply = (path, req) => path == "/apis/public_account_getdetail/v1.0" && (string)req["pubaccount_id"] == "gz_feedback_service"
+            server.Reply = (path, req) => path == "/apis/public_account_getdetail/v1.0" && (string)req["pubaccount_id"] == "gz_feedback_service"
                 ? "{\"status\":0,\"pubaccount_id\":\"gz_feedback_service\",\"pubaccount_name\":\"意见反馈\",\"pubaccount_desc\":\"\",\"is_auth\":1,\"is_receive\":1}"
                 : "{\"status\":1}";
 

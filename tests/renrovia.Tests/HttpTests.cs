@@ -1,11 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using renrovia;
@@ -16,70 +10,25 @@ namespace renrovia.Tests
     // MyHttpClient against a loopback listener; the settings it reads point at the listener.
     public class HttpTests : IDisposable
     {
-        private static readonly int port = FreePort();
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<JObject> requests = new List<JObject>();
-        private Func<string, JObject, string> reply;
-        private int statusCode = 200;
-
-        static HttpTests()
-        {
-            SetHosts(port);
-        }
+        private readonly LoopbackServer server = new LoopbackServer();
 
         public HttpTests()
         {
-            SetHosts(port);
-            Global.HttpClient = new MyHttpClient();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task.Run(Serve);
+            ConfigurationManager.AppSettings["HostName"] = "127.0.0.1";
+            ConfigurationManager.AppSettings["Port"] = server.Port.ToString();
+            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + server.Port + "/apis/{0}/v{1}";
+            SoftConfig.uploadUrl = "http://127.0.0.1:" + server.Port + "/upload?domain={0}";
         }
 
         public void Dispose()
         {
-            listener.Close();
-        }
-
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int p = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return p;
-        }
-
-        private static void SetHosts(int p)
-        {
-            ConfigurationManager.AppSettings["HostName"] = "127.0.0.1";
-            ConfigurationManager.AppSettings["Port"] = p.ToString();
-            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + p + "/apis/{0}/v{1}";
-            SoftConfig.uploadUrl = "http://127.0.0.1:" + p + "/upload?domain={0}";
-        }
-
-        private async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch { return; }
-                string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                JObject json = null;
-                try { json = JObject.Parse(body); } catch { }
-                lock (requests) { requests.Add(json); }
-                byte[] data = Encoding.UTF8.GetBytes(reply(ctx.Request.Url.PathAndQuery, json) ?? "");
-                ctx.Response.StatusCode = statusCode;
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-            }
+            server.Dispose();
         }
 
         [Fact]
         public async Task LoginRaisesEventWithImAndSipAccounts()
         {
-            reply = (path, req) => path == "/apis/m1_contact_login/v2.0" && (string)req["username"] == "13800000001"
+            server.Reply = (path, req) => path == "/apis/m1_contact_login/v2.0" && (string)req["username"] == "13800000001"
                 ? "{\"type\":\"m1_contact_login\",\"status\":0,\"username\":\"13800000001\",\"sessionId\":\"s1\",\"isBinding\":1,\"isUploadImg\":0," +
                   "\"im_username\":\"im1\",\"im_pwd\":\"imp\",\"sip_username\":\"sip1\",\"sip_pwd\":\"sipp\",\"nickname\":\"Wang\"}"
                 : null;
@@ -102,7 +51,7 @@ namespace renrovia.Tests
         [Fact]
         public void NicknameQuery()
         {
-            reply = (path, req) => (string)req["type"] == "m1_contact_nickname_query" && (string)req["username"] == "13800000002"
+            server.Reply = (path, req) => (string)req["type"] == "m1_contact_nickname_query" && (string)req["username"] == "13800000002"
                 ? "{\"status\":0,\"nickname\":\"Li\"}" : null;
 
             MyHttpClient.RequestNicknameEventArgs args = new MyHttpClient().RequestQueryNicknameAsyn("13800000002");
@@ -114,7 +63,7 @@ namespace renrovia.Tests
         [Fact]
         public async Task CreateGroupGivesStatusAndRoomJid()
         {
-            reply = (path, req) => path == "/apis/osgroup_createroom/v1.0" && (string)req["chatroom_subject"] == "team"
+            server.Reply = (path, req) => path == "/apis/osgroup_createroom/v1.0" && (string)req["chatroom_subject"] == "team"
                 ? "{\"status\":0,\"desc\":\"ok\",\"chatroomjid\":\"r1@conference\"}" : null;
 
             MyHttpClient.RequestCreateChatroomEventArgs args = await new MyHttpClient().RequestCreateChatroom("13800000001", "team", "50", "0", "");
@@ -126,7 +75,7 @@ namespace renrovia.Tests
         [Fact]
         public async Task CompanyDirectoryRaisesUpdateEventWithDownloadList()
         {
-            reply = (path, req) => (string)req["mobile"] == "13800000001" && (string)req["lasttime"] == "0"
+            server.Reply = (path, req) => (string)req["mobile"] == "13800000001" && (string)req["lasttime"] == "0"
                 ? "{\"status\":0,\"version\":\"1.1\",\"nowtime\":\"20260101\",\"sendnum\":2,\"filedir\":\"http://h/a.zip|http://h/b.zip\",\"filesize\":2048}"
                 : null;
             MyHttpClient client = new MyHttpClient();
@@ -146,7 +95,7 @@ namespace renrovia.Tests
         [Fact]
         public async Task FileUploadReturnsServerFileId()
         {
-            reply = (path, req) => path.StartsWith("/upload") ? "group1/M00/00/00/file.png" : null;
+            server.Reply = (path, req) => path.StartsWith("/upload") ? "group1/M00/00/00/file.png" : null;
 
             string fileId = await new MyHttpClient().RequestUploadFile("file.png", new byte[] { 1, 2, 3 });
 
@@ -156,7 +105,7 @@ namespace renrovia.Tests
         [Fact]
         public void ChangePassword()
         {
-            reply = (path, req) => path == "/apis/m1_contact_updatepwd/v2.0" && (string)req["password"] == "old" && (string)req["new_password"] == "new"
+            server.Reply = (path, req) => path == "/apis/m1_contact_updatepwd/v2.0" && (string)req["password"] == "old" && (string)req["new_password"] == "new"
                 ? "{\"status\":\"0\"}" : "{\"status\":\"1\"}";
 
             Assert.True(new MyHttpClient().RequestModifyPassword("old", "new"));
@@ -166,13 +115,13 @@ namespace renrovia.Tests
         [Fact]
         public async Task RefusedConnectionOrNon200GivesFailureResult()
         {
-            reply = (path, req) => "{\"status\":0,\"nickname\":\"X\",\"type\":\"m1_contact_login\"}";
-            statusCode = 500;
+            server.Reply = (path, req) => "{\"status\":0,\"nickname\":\"X\",\"type\":\"m1_contact_login\"}";
+            server.StatusCode = 500;
             MyHttpClient client = new MyHttpClient();
             Assert.Equal(1, client.RequestQueryNicknameAsyn("13800000002").status);
             Assert.False(client.RequestModifyPassword("old", "new"));
 
-            listener.Close();
+            server.Dispose();
             TaskCompletionSource<MyHttpClient.RequestLoginEventArgs> login = new TaskCompletionSource<MyHttpClient.RequestLoginEventArgs>();
             TaskCompletionSource<MyHttpClient.CompanyContactUpdatingEventArgs> directory = new TaskCompletionSource<MyHttpClient.CompanyContactUpdatingEventArgs>();
             client.RequestLoginEvent += (s, e) => login.TrySetResult(e);

@@ -5,11 +5,6 @@ using Xunit;
 
 namespace renrovia.Tests
 {
-    // Tests that change the working folder run alone, after the parallel ones.
-    [CollectionDefinition("WorkingFolder", DisableParallelization = true)]
-    public class WorkingFolderCollection { }
-
-    [Collection("WorkingFolder")]
     public class LogLibTests : IDisposable
     {
         private readonly string oldFolder = Directory.GetCurrentDirectory();

@@ -3,7 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
@@ -13,8 +12,7 @@ namespace renrovia.Tests
     // The 7-day download of a one-to-one chat, step by step as ChatPage.Btn_getP2PMsg_Click runs it:
     // the record URL from a loopback listener and the zip it names, unzipped. The next step,
     // ParseRecordFile, stores through MySQLiteClient.UpdateMessage, which touches WPF's Application
-    // and so cannot run here. The settings are shared, so this runs alone.
-    [Collection("WorkingFolder")]
+    // and so cannot run here.
     public class MessageRecordTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "msgrecord-" + Guid.NewGuid().ToString("N"));
@@ -25,10 +23,7 @@ namespace renrovia.Tests
 
         public MessageRecordTests()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            port = LoopbackServer.FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             Task.Run(Serve);

@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using renrovia;
 using renrovia.BaseClass;
@@ -14,72 +9,34 @@ using Xunit;
 
 namespace renrovia.Tests
 {
-    // Process-wide settings (app settings, the config folder, Global.ResourceDir) are changed here,
-    // so these tests run alone, after the parallel ones.
-    [CollectionDefinition("Settings", DisableParallelization = true)]
-    public class SettingsCollection { }
-
     // The settings window's calls (ConfigControl pages, EduExp/Labellist controls, the feed cards)
     // against a loopback listener, and the settings it saves through MyConfig, under a temporary folder.
-    [Collection("Settings")]
     public class SettingsTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<Tuple<string, JObject>> requests = new List<Tuple<string, JObject>>();
-        private Func<string, JObject, string> reply = (path, req) => null;
+        private readonly LoopbackServer server = new LoopbackServer();
 
         public SettingsTests()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + port + "/apis/{0}/v{1}";
-            ConfigurationManager.AppSettings["api2"] = "http://127.0.0.1:" + port + "/api2";
+            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + server.Port + "/apis/{0}/v{1}";
+            ConfigurationManager.AppSettings["api2"] = "http://127.0.0.1:" + server.Port + "/api2";
             Global.HttpClient = new MyHttpClient();
             Global.CurrentUserName = "13800000001";
             Global.CurrentNickName = "Wang";
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "cfg"));
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task.Run(Serve);
         }
 
         public void Dispose()
         {
-            listener.Close();
+            server.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        private async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch { return; }
-                string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                JObject json = null;
-                try { json = JObject.Parse(body); } catch { }
-                string path = ctx.Request.Url.PathAndQuery;
-                lock (requests) { requests.Add(Tuple.Create(path, json)); }
-                byte[] data = Encoding.UTF8.GetBytes(reply(path, json) ?? "");
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-            }
-        }
-
-        private JObject Sent(string type)
-        {
-            lock (requests) { return requests.Last(r => r.Item2 != null && (string)r.Item2["type"] == type).Item2; }
         }
 
         [Fact]
         public void PersonalCardEducationAndLabels()
         {
-            reply = (path, req) =>
+            server.Reply = (path, req) =>
             {
                 switch ((string)req["type"])
                 {
@@ -93,7 +50,7 @@ namespace renrovia.Tests
             MyHttpClient client = Global.HttpClient;
 
             Assert.True(client.SetPerInfo(new PersonInfo { Name = "Li", Sex = "2", Direction = "IT,Dev", WorkAddress = "110000", Email = "li@example.com" }));
-            JObject set = Sent("account_baseinfo_set");
+            JObject set = server.Sent("account_baseinfo_set");
             Assert.Equal("13800000001", (string)set["mobile"]);
             Assert.Equal("Li", (string)set["name"]);
             Assert.Equal("2", (string)set["sex"]);
@@ -105,16 +62,16 @@ namespace renrovia.Tests
 
             Assert.Equal("a\nb", client.GetPersonLabels());
             Assert.True(client.SetPersonLabel("a\nb\nc"));
-            Assert.Equal("a\nb\nc", (string)Sent("m1_contact_label")["label_content"]);
+            Assert.Equal("a\nb\nc", (string)server.Sent("m1_contact_label")["label_content"]);
         }
 
         [Fact]
         public void AvatarUploadSendsTypeAndBase64Content()
         {
-            reply = (path, req) => path == "/apis/m1_contact_photo_upload/v1.0" ? "{\"status\":\"0\"}" : "{\"status\":\"1\"}";
+            server.Reply = (path, req) => path == "/apis/m1_contact_photo_upload/v1.0" ? "{\"status\":\"0\"}" : "{\"status\":\"1\"}";
 
             Assert.True(Global.HttpClient.RequestUploadAvater("png", "AQID"));
-            JObject sent = Sent("m1_contact_photo_upload");
+            JObject sent = server.Sent("m1_contact_photo_upload");
             Assert.Equal("13800000001", (string)sent["username"]);
             Assert.Equal("png", (string)sent["photo_type"]);
             Assert.Equal("AQID", (string)sent["photo_content"]);
@@ -123,14 +80,14 @@ namespace renrovia.Tests
         [Fact]
         public void CloudSwitchQueryAndTurn()
         {
-            reply = (path, req) => (string)req["type"] == "m1_switch_query"
+            server.Reply = (path, req) => (string)req["type"] == "m1_switch_query"
                 ? "{\"status\":\"0\",\"switch_status\":\"" + ((string)req["switch_type"] == "2" ? "1" : "0") + "\"}"
                 : "{\"status\":\"0\"}";
 
             Assert.True(Global.HttpClient.QueryMessageSwitch("13800000001", 2));
             Assert.False(Global.HttpClient.QueryMessageSwitch("13800000001", 1));
             Assert.True(Global.HttpClient.SetMessageSwitch("13800000001", 1, 1));
-            JObject turn = Sent("m1_switch_turn");
+            JObject turn = server.Sent("m1_switch_turn");
             Assert.Equal("1", (string)turn["switch_type"]);
             Assert.Equal("1", (string)turn["turn_type"]);
         }
@@ -177,7 +134,7 @@ namespace renrovia.Tests
                 store.UnInit().Wait();
             }
 
-            reply = (path, req) => path.StartsWith("/api2/comment/addComment.json")
+            server.Reply = (path, req) => path.StartsWith("/api2/comment/addComment.json")
                 ? "{\"response\":{\"result\":\"0\",\"object\":{\"id\":\"c2\",\"createTime\":5}}}"
                 : path.StartsWith("/api2/") ? "{\"response\":{\"result\":\"0\"}}" : null;
             MyHttpClient client = Global.HttpClient;
@@ -187,10 +144,10 @@ namespace renrovia.Tests
             Assert.Equal("c2", comment.Id);
             Assert.True(client.DelComment("c2"));
             Assert.True(client.DelFeedFollowers("f1"));
-            lock (requests)
+            lock (server.Requests)
             {
-                Assert.Contains(requests, r => r.Item1.StartsWith("/api2/like/feedLike.json?phone=13800000001&") && r.Item1.Contains("feedId=f1"));
-                Assert.Contains(requests, r => r.Item1.StartsWith("/api2/comment/addComment.json") && r.Item1.Contains("resId=7"));
+                Assert.Contains(server.Requests, r => r.Item1.StartsWith("/api2/like/feedLike.json?phone=13800000001&") && r.Item1.Contains("feedId=f1"));
+                Assert.Contains(server.Requests, r => r.Item1.StartsWith("/api2/comment/addComment.json") && r.Item1.Contains("resId=7"));
             }
         }
     }

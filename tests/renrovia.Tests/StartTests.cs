@@ -52,7 +52,7 @@ namespace renrovia.Tests
 
             MyHttpClient.UpdateCheckedEventArgs args = await new MyHttpClient().CheckUpdate();
 
-            await server;
+            Assert.Same(server, await Task.WhenAny(server, Task.Delay(TimeSpan.FromSeconds(10))));
             Assert.Equal("/webapi/imservice?profile=m1_update_query", path);
             Assert.Contains("\"type\":\"m1_update_query\"", Encoding.UTF8.GetString(body));
             Assert.Equal(1, args.isUpdate);
@@ -69,7 +69,7 @@ namespace renrovia.Tests
 
             bool ok = await Task.Run(() => new MyHttpClient().UploadLogFile("1_u_20260101.zip", zip));
 
-            await server;
+            Assert.Same(server, await Task.WhenAny(server, Task.Delay(TimeSpan.FromSeconds(10))));
             Assert.True(ok);
             Assert.StartsWith("/apis/upload_file_userlog/v", path);
             Assert.Contains("filename=1_u_20260101.zip", path);

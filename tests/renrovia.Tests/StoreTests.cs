@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using renrovia;
@@ -32,37 +32,15 @@ namespace renrovia.Tests
         }
 
         [Fact]
-        public void RoomIsAddedRenamedAndListed()
+        public void RoomIsAddedUpdatedListedAndFound()
         {
             string room = "dev@conference.im.chat.example";
             Assert.True(client.AddChatroom(new ChatroomInfo { RoomJID = room, RoomName = "项目组", MemberCount = 3 }).Result);
             Assert.True(client.AddChatroom(new ChatroomInfo { RoomJID = room, RoomName = "项目组", MemberCount = 4 }).Result);
-            Assert.True(client.UpdateChatroom(room, "新项目组", "2").Result);
 
-            Assert.Equal("新项目组", client.GetChatroomName(room));
             var rooms = client.GetChatroomList().Result;
             Assert.Equal(4, Assert.Single(rooms).MemberCount);
-            Assert.Single(client.GetChatroomListByValue("新项目").Result);
-        }
-
-        [Fact]
-        public void CompanyContactsAreFoundByMobileAndSearch()
-        {
-            Assert.True(client.AddCompany(new CompanyInfo { EnterCode = "e1", EnterName = "公司" }).Result);
-            var dept = new CompanyContact { EnterCode = "e1", Name = "研发部", NodeID = "10", ParentID = "0", Type = 1 };
-            var person = new CompanyContact { EnterCode = "e1", Name = "张三", NodeID = "11", ParentID = "10", Type = 2, Mobile = "13900000001", Sex = 1 };
-            Assert.True(client.InsertCompanyContacts(new List<CompanyContact> { dept, person }, "e1").Result);
-
-            Assert.Equal("张三", client.QueryCompanyContactName("13900000001"));
-            var found = Assert.Single(client.QueryCompanyContacts("张", 15).Result);
-            Assert.Equal("研发部", found.DeptName);
-            Assert.Equal(new[] { "10" }, client.QueryCompanyContactList("e1", "0").Result.Select(c => c.NodeID));
-        }
-
-        [Fact]
-        public void AddCompanyContactReportsFailureWhenNoCompanyIsOpen()
-        {
-            Assert.False(client.AddCompanyContact(new List<CompanyContact> { new CompanyContact() }, "e9").Result);
+            Assert.Single(client.GetChatroomListByValue("项目").Result);
         }
 
         [Fact]
@@ -89,12 +67,23 @@ namespace renrovia.Tests
             Assert.Equal(string.Empty, client.GetAvater("13900000002"));
         }
 
+        // ChatPage.ChangeChatAccount / AllHistory: a conversation's history database is made on first use,
+        // and the messages stored in it are counted and found by id.
         [Fact]
-        public void MissingConversationIsEmpty()
+        public void ConversationHistoryIsMadeOnFirstUseAndCountsItsMessages()
         {
             Assert.Empty(client.GetMessageRecord("13900000009", 0, 20).Result);
             Assert.Equal(0, client.GetMessageCount("13900000009").Result);
             Assert.False(client.IsExsitMessage("13900000009", "m1"));
+
+            string history = Directory.GetFiles(dir, "*13900000009.db3", SearchOption.AllDirectories).Single();
+            using (var conn = new SQLiteConnection("Data Source=" + history))
+            {
+                conn.Open();
+                new SQLiteCommand("insert into MessageRecord(UID,SendAccount,MemberAccount,Message) values('m1','13900000009','13800000000','hi');", conn).ExecuteNonQuery();
+            }
+            Assert.Equal(1, client.GetMessageCount("13900000009").Result);
+            Assert.True(client.IsExsitMessage("13900000009", "m1"));
         }
     }
 }

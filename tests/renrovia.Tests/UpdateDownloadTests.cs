@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Update;
@@ -18,7 +17,7 @@ namespace renrovia.Tests
 
         public UpdateDownloadTests()
         {
-            url = "http://127.0.0.1:" + FreePort() + "/setup.exe";
+            url = "http://127.0.0.1:" + LoopbackServer.FreePort() + "/setup.exe";
             listener.Prefixes.Add(url.Substring(0, url.LastIndexOf('/') + 1));
         }
 
@@ -26,15 +25,6 @@ namespace renrovia.Tests
         {
             listener.Close();
             File.Delete(file);
-        }
-
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         // Serves one request: the given bytes, or only the first half and then holds the line open.

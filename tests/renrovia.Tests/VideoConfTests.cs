@@ -1,11 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using renrovia;
@@ -17,50 +12,26 @@ namespace renrovia.Tests
     // video server, KickUserAsync and SetMode go to the API), against a loopback listener.
     public class VideoConfTests : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<string> requests = new List<string>();
+        private readonly LoopbackServer server = new LoopbackServer();
 
         public VideoConfTests()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            ConfigurationManager.AppSettings["VideoServer"] = "http://127.0.0.1:" + port + "/webapi/video_conference?";
-            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + port + "/apis/{0}/v{1}";
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task.Run(Serve);
+            ConfigurationManager.AppSettings["VideoServer"] = "http://127.0.0.1:" + server.Port + "/webapi/video_conference?";
+            ConfigurationManager.AppSettings["JKPTService"] = "http://127.0.0.1:" + server.Port + "/apis/{0}/v{1}";
         }
 
         public void Dispose()
         {
-            listener.Close();
-        }
-
-        private async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch { return; }
-                string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                string query = Uri.UnescapeDataString(ctx.Request.Url.Query);
-                lock (requests) { requests.Add(ctx.Request.Url.AbsolutePath + query + " " + body); }
-                string reply = query == "?8001 json_list"
-                    ? "{\"ret\":0,\"errcode\":\"\",\"errmsg\":\"\",\"data\":{\"confno\":\"8001\",\"mode\":\"1\",\"count\":2,\"memlist\":[" +
-                      "{\"mobile\":\"13900000001\",\"memberid\":\"5\",\"speak\":1,\"floor\":1},{\"mobile\":\"13900000002\",\"memberid\":\"6\",\"speak\":0,\"floor\":0}]}}"
-                    : "{\"status\":0}";
-                byte[] data = Encoding.UTF8.GetBytes(reply);
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-            }
+            server.Dispose();
         }
 
         [Fact]
         public async Task QueryFillsConfAndItsMemberIdsDriveKickAndModeChange()
         {
+            server.Reply = (path, req) => Uri.UnescapeDataString(path) == "/webapi/video_conference?8001 json_list"
+                ? "{\"ret\":0,\"errcode\":\"\",\"errmsg\":\"\",\"data\":{\"confno\":\"8001\",\"mode\":\"1\",\"count\":2,\"memlist\":[" +
+                  "{\"mobile\":\"13900000001\",\"memberid\":\"5\",\"speak\":1,\"floor\":1},{\"mobile\":\"13900000002\",\"memberid\":\"6\",\"speak\":0,\"floor\":0}]}}"
+                : "{\"status\":0}";
             MyHttpClient client = new MyHttpClient();
 
             MyHttpClient.QueryVideoConfArgs args = await client.QueryVideoConf("8001");
@@ -79,10 +50,10 @@ namespace renrovia.Tests
             Assert.Equal(0, await client.ReuqestSetVideoConf("8001", MyHttpClient.VideoConfMode.AdminMode));
 
             JObject kick, mode;
-            lock (requests)
+            lock (server.Requests)
             {
-                kick = JObject.Parse(requests.Single(r => r.StartsWith("/apis/m1_video_member_manager/v1.0 ")).Split(new[] { ' ' }, 2)[1]);
-                mode = JObject.Parse(requests.Single(r => r.StartsWith("/apis/m1_video_mode/v1.0 ")).Split(new[] { ' ' }, 2)[1]);
+                kick = server.Requests.Single(r => r.Item1 == "/apis/m1_video_member_manager/v1.0").Item2;
+                mode = server.Requests.Single(r => r.Item1 == "/apis/m1_video_mode/v1.0").Item2;
             }
             Assert.Equal("m1_video_kicked_member", (string)kick["type"]);
             Assert.Equal("8001", (string)kick["confno"]);

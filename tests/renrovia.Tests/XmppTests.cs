@@ -13,7 +13,7 @@ namespace renrovia.Tests
     /// </summary>
     public class XmppTests
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
         private static XMPPClinet NewClient(BlockingCollection<Tuple<int, bool>> loginEvents)
         {
@@ -27,19 +27,20 @@ namespace renrovia.Tests
         [Fact]
         public void ConnectLogsInAndSentMessageReachesOtherAccount()
         {
-            // The other account listens with a plain connection.
+            // The other account listens with a plain connection; it can receive once the server has
+            // its presence (which the server reflects back to it).
             BlockingCollection<Message> received = new BlockingCollection<Message>();
-            BlockingCollection<bool> otherLogin = new BlockingCollection<bool>();
+            BlockingCollection<bool> otherAvailable = new BlockingCollection<bool>();
             XmppClientConnection other = new XmppClientConnection();
             other.Server = "localhost";
             other.Username = "xmpptest2";
             other.Password = "xmpptest2pw";
             other.Resource = "test";
             other.UseStartTLS = true;
-            other.OnLogin += sender => otherLogin.Add(true);
+            other.OnPresence += (sender, presence) => { if (presence.From != null && presence.From.User == "xmpptest2") otherAvailable.Add(true); };
             other.OnMessage += (sender, msg) => received.Add(msg);
             other.Open();
-            Assert.True(otherLogin.TryTake(out _, Wait));
+            Assert.True(otherAvailable.TryTake(out _, Wait));
 
             BlockingCollection<Tuple<int, bool>> loginEvents = new BlockingCollection<Tuple<int, bool>>();
             XMPPClinet client = NewClient(loginEvents);
