@@ -7,8 +7,15 @@ using Xunit;
 
 namespace renrovia.Tests
 {
-    public class ContactSyncTests
+    public class ContactSyncTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
         private static void Execute(string dbPath, string sql)
         {
             using (var conn = new SQLiteConnection("Data Source=" + dbPath))
@@ -46,7 +53,6 @@ namespace renrovia.Tests
         [Fact]
         public async Task DirectoryZipFromAFullReloadIsReadByTheStore()
         {
-            string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
             string zip = Zip(root, "zip", "insert into CompanyInfo(EnterCode,EnterName) values('E1','Acme');",
                 "E1", "insert into CompanyContact(EnterCode,Name,NodeID,Mobile,DepTab,EnterID,Type,ParentID,Sex,Sequence,Email,Position,WPhone,FPhone,Visible) values('E1','Sales','d1','','Sales','E1',1,'0',0,'1','','','','',0);" +
                 Person("E1", "Zhang San", "p1", "13900000002|010"));
@@ -71,9 +77,8 @@ namespace renrovia.Tests
         [Fact]
         public async Task IncrementalZipIsReadByTheStoreOpenedAtLogin()
         {
-            string root = Path.Combine(Path.GetTempPath(), "contactsync" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "cfg"));
             Global.ResourceDir = root + Path.DirectorySeparatorChar;
             Global.CurrentUserName = "13800000002";
             Global.CurrentEnterCode = "E1";

@@ -26,6 +26,7 @@ namespace renrovia.Tests
             client = new MyHttpClient();
 
             Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "cfg"));
             Global.ResourceDir = dir + Path.DirectorySeparatorChar;
             Global.CurrentUserName = "13800000001";
             Global.CurrentEnterCode = "e1";

@@ -18,7 +18,7 @@ namespace renrovia.Tests
         public StoreTests()
         {
             Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "cfg"));
             Global.ResourceDir = dir + Path.DirectorySeparatorChar;
             Global.CurrentUserName = "13800000000";
             Global.CurrentEnterCode = "e1";
