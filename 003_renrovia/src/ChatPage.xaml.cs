@@ -699,29 +699,7 @@ namespace renrovia
 					string message = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=12|||pubaccount=" + CurrentAccount + "|||key=" + menuInfo.key;
 					string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					string id = GenerateUUid();
-					agsXMPP.protocol.client.Message msg = new agsXMPP.protocol.client.Message();
-					msg.Id = id;
-					// A group sends as a room occupant of the account. Otherwise the message goes
-					// to the account on the IM server.
-					if (IsChatroom)
-					{
-						msg.From = new Jid(CurrentAccount + "/" + Global.CurrentUserName + "_" + Global.ResourceKey);
-						msg.To = new Jid(CurrentAccount);
-						msg.Type = MessageType.groupchat;
-					}
-					else
-					{
-						msg.From = new Jid(Global.CurrentUserName + "@" + Global.XMPPClient.IM_Server);
-						msg.To = new Jid(CurrentAccount + "@" + Global.XMPPClient.IM_Server);
-						msg.Type = MessageType.chat;
-					}
-
-					msg.Body = message;
-					// Tags the message with a device type value that the server reads.
-					agsXMPP.Xml.Dom.Element devicetype = new agsXMPP.Xml.Dom.Element("x", "", "jabber:x:quadatec_devicetype");
-					devicetype.SetAttribute("value", "2");
-					msg.AddChild(devicetype);
-					Global.XMPPClient.SendMessage(msg);
+					SendXmppMessage(id, message, null);
 
 				}
 			}
@@ -1193,6 +1171,8 @@ namespace renrovia
 		{
 			agsXMPP.protocol.client.Message msg = new agsXMPP.protocol.client.Message();
 			msg.Id = id;
+			// A group sends as a room occupant of the account. Otherwise the message goes
+			// to the account on the IM server.
 			if (IsChatroom)
 			{
 				msg.From = new Jid(CurrentAccount + "/" + Global.CurrentUserName + "_" + Global.ResourceKey);
@@ -1206,6 +1186,7 @@ namespace renrovia
 				msg.Type = MessageType.chat;
 			}
 			msg.Body = body;
+			// Tags the message with a device type value that the server reads.
 			agsXMPP.Xml.Dom.Element devicetype = new agsXMPP.Xml.Dom.Element("x", "", "jabber:x:quadatec_devicetype");
 			devicetype.SetAttribute("value", "2");
 			msg.AddChild(devicetype);
