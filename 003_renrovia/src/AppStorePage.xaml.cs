@@ -594,6 +594,18 @@ namespace renrovia
             }
         }
 
+        /// <summary>
+        /// Change of account: the next user's company, apps and categories load when the page is shown again.
+        /// </summary>
+        public void UnInit()
+        {
+            isLoaded = false;
+            _myappList.Clear();
+            _myShowAppList.Clear();
+            _myappClassList.Clear();
+            Global.MessageHandler.UpdateAppCenterEvent -= MessageHandler_UpdateAppCenterEvent;
+        }
+
         private void MessageHandler_UpdateAppCenterEvent(object sender, EventArgs e)
         {
             try

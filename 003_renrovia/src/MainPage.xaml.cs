@@ -53,6 +53,18 @@ namespace renrovia
                     {
                         Global.CurrentEnterCode = args.enter_code;
                         Global.CurrentEnterName = args.enter_name;
+                        // The logs now carry the logged-in user and enterprise (the first call ran before log-in).
+                        Task.Run(() =>
+                        {
+                            try
+                            {
+                                Global.log.InitBaseInfo();
+                            }
+                            catch (Exception ex)
+                            {
+                                Global.log.Info("初始化日志错误" + ex.StackTrace);
+                            }
+                        });
                     }
 
                     ContentFrame.Navigate(Global.ContactPage);

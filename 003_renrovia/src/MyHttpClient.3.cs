@@ -751,6 +751,8 @@ namespace renrovia
                                 record.lastMessage = commonMessage.content;
                                 record.lastTime = commonMessage.time;
                                 await Global.SQLiteClient.UpdateMessageCenter(record, true);
+                                if (Global.MessageCenterPage != null)
+                                    Global.MessageCenterPage.AddNewMessageRecord(record);
                             }
                         }
                     }

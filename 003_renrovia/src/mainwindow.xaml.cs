@@ -348,6 +348,7 @@ namespace renrovia
                 if (Global.ContactPage != null) Global.ContactPage.UnInit();
                 if (Global.CurChatPage != null) Global.CurChatPage.UnInit();
                 if (Global.MessageCenterPage != null) Global.MessageCenterPage.UnInit();                
+                if (Global.AppStorePage != null) Global.AppStorePage.UnInit();
                 if (Global.MainPage != null) await Global.MainPage.UnInit();
                 if (Global.XMPPClient != null) Global.XMPPClient.Close();
 
@@ -360,6 +361,9 @@ namespace renrovia
                 this.Top = (System.Windows.SystemParameters.WorkArea.Height - this.Height) / 2;
                 this.pageFrame.Navigate(Global.LoginPage);
                 Global.Login_state = false;
+                // The directory sync state belongs to the user who logged out.
+                Global.LastCompanyContactUpdateTime = "0";
+                Global.reloadAgain = false;
                 // The login size is not resizable from the edges (WndProc).
                 this.Islogin = false;
                 this.btnMax.Visibility = System.Windows.Visibility.Hidden;
