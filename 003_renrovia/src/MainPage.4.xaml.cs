@@ -628,9 +628,13 @@ namespace renrovia
         #endregion
 
         #region 一对一视频
+        /// <summary>
+        /// The black area shows only while it holds the picture SetSingleVideo put in it, so audio
+        /// and conference calls leave the chat and the conference bar uncovered.
+        /// </summary>
         public void SingleVideoVisibility(Visibility visibility)
         {
-            singleVideoGrid.Visibility = visibility;
+            singleVideoGrid.Visibility = singleVideoGrid.Children.Count > 0 ? visibility : Visibility.Collapsed;
         }
 
         /// <summary>
