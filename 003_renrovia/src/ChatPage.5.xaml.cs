@@ -302,7 +302,7 @@ namespace renrovia
         /// Room ids without a domain are completed with the conference domain so they can be
         /// compared with CurrentAccount; updates for other rooms are ignored.
         /// </summary>
-        private async System.Threading.Tasks.Task UpdateVideoConfNotifyGrid(string account, int count)
+        public async System.Threading.Tasks.Task UpdateVideoConfNotifyGrid(string account, int count)
         {
             // 根据当前会议成员数来合理应置会议成员按钮的值
 

@@ -408,7 +408,13 @@ namespace renrovia
                 string account = confno + "@conference.im.chat.example";
                 if (Global.ChatPageDic.ContainsKey(account))
                 {
-                    Global.ChatPageDic[account].UpdateConfMemberCount(confno, count);
+                    // The handler runs on a worker thread; the button and the banner are set on the page's.
+                    ChatPage page = Global.ChatPageDic[account];
+                    page.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        page.UpdateConfMemberCount(confno, count);
+                        page.UpdateVideoConfNotifyGrid(account, count);
+                    }));
                 }
                 if (Global.MessageCenterPage != null)
                 {
@@ -478,13 +484,15 @@ namespace renrovia
                         direction = MessageData.SendDirection.Outing;
                     }
                     string statusString = confSponsor + (string)Application.Current.FindResource("Video_Start");
+                    // Chat pages and history are keyed by the room JID, not the bare conference number.
                     if (Global.ChatPageDic.ContainsKey(account))
                     {
-                        Global.ChatPageDic[account].ShowSystemStatus(confno, statusString, e.sendtime, direction);
+                        ChatPage page = Global.ChatPageDic[account];
+                        page.Dispatcher.BeginInvoke(new Action(() => page.ShowSystemStatus(account, statusString, e.sendtime, direction)));
                     }
                     else
                     {
-                        ChatPage.SaveSystemStatus(confno, statusString, e.sendtime, direction);
+                        ChatPage.SaveSystemStatus(account, statusString, e.sendtime, direction);
                     }
                 }
                 Global.MainPage.UpdateConf(conf);
