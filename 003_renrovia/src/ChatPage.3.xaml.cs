@@ -39,6 +39,11 @@ namespace renrovia
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            VideoConfInvite();
+        }
+
+        private void inviteConfBtn_Click(object sender, RoutedEventArgs e)
+        {
             InviteVideoMeetingMembers();
         }
 
