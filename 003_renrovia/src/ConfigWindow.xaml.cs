@@ -142,6 +142,13 @@ namespace renrovia
             curPage = "/Setting/Operation";
         }
 
+        private void autoAccept_Click(object sender, RoutedEventArgs e)
+        {
+            serFrame.Visibility = Visibility.Hidden;
+            frame.Visibility = Visibility.Visible;
+            frame.Navigate(new SetConfigPage());
+        }
+
         private void aboutYX_Click(object sender, RoutedEventArgs e)
         {
             serFrame.Visibility = Visibility.Hidden;

@@ -1596,6 +1596,12 @@ namespace renrovia
                             if (data.MessageContent.IndexOf("1b5764c3687efbdf") >= 0)
                             {
                                 data.MessageType = MessageData.ClientMessageType.ConfInvite;
+                                // Auto-accept setting (SetConfigPage): join the room the invitation names, read as MessageDataUI reads it.
+                                if (Global.GetIsAutoAccept(Global.CurrentUserName) && data.Direction == MessageData.SendDirection.Incoming)
+                                {
+                                    string room = data.MessageContent.Substring(data.MessageContent.IndexOf("=") + 1);
+                                    Application.Current.Dispatcher.BeginInvoke(new Action(() => Global.MainPage.AutoAcceptVideoConf(room)));
+                                }
                             }
                             else
                             {
