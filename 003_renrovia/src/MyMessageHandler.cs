@@ -408,7 +408,13 @@ namespace renrovia
                 string account = confno + "@conference.im.chat.example";
                 if (Global.ChatPageDic.ContainsKey(account))
                 {
-                    Global.ChatPageDic[account].UpdateConfMemberCount(confno, count);
+                    // The handler runs on a worker thread; the button and the banner are set on the page's.
+                    ChatPage page = Global.ChatPageDic[account];
+                    page.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        page.UpdateConfMemberCount(confno, count);
+                        page.UpdateVideoConfNotifyGrid(account, count);
+                    }));
                 }
                 if (Global.MessageCenterPage != null)
                 {
@@ -478,13 +484,15 @@ namespace renrovia
                         direction = MessageData.SendDirection.Outing;
                     }
                     string statusString = confSponsor + (string)Application.Current.FindResource("Video_Start");
+                    // Chat pages and history are keyed by the room JID, not the bare conference number.
                     if (Global.ChatPageDic.ContainsKey(account))
                     {
-                        Global.ChatPageDic[account].ShowSystemStatus(confno, statusString, e.sendtime, direction);
+                        ChatPage page = Global.ChatPageDic[account];
+                        page.Dispatcher.BeginInvoke(new Action(() => page.ShowSystemStatus(account, statusString, e.sendtime, direction)));
                     }
                     else
                     {
-                        ChatPage.SaveSystemStatus(confno, statusString, e.sendtime, direction);
+                        ChatPage.SaveSystemStatus(account, statusString, e.sendtime, direction);
                     }
                 }
                 Global.MainPage.UpdateConf(conf);
@@ -1588,6 +1596,12 @@ namespace renrovia
                             if (data.MessageContent.IndexOf("1b5764c3687efbdf") >= 0)
                             {
                                 data.MessageType = MessageData.ClientMessageType.ConfInvite;
+                                // Auto-accept setting (SetConfigPage): join the room the invitation names, read as MessageDataUI reads it.
+                                if (Global.GetIsAutoAccept(Global.CurrentUserName) && data.Direction == MessageData.SendDirection.Incoming)
+                                {
+                                    string room = data.MessageContent.Substring(data.MessageContent.IndexOf("=") + 1);
+                                    Application.Current.Dispatcher.BeginInvoke(new Action(() => Global.MainPage.AutoAcceptVideoConf(room)));
+                                }
                             }
                             else
                             {
