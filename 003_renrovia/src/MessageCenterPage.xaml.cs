@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace renrovia
 {
@@ -167,6 +168,17 @@ namespace renrovia
             {
                 teamGrid.Visibility = Visibility.Visible;
             }));
+        }
+
+        /// <summary>
+        /// 打开同事圈：在主页面的 webGrid 中显示，新动态一栏隐藏
+        /// </summary>
+        private void teamGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            teamGrid.Visibility = Visibility.Collapsed;
+            Global.MainPage.webGrid.Visibility = Visibility.Visible;
+            Global.MainPage.webGrid.Children.Clear();
+            Global.MainPage.webGrid.Children.Add(new TeamChatPage());
         }
 
         /// <summary>
