@@ -150,5 +150,18 @@ namespace renrovia.Tests
                 Assert.Contains(server.Requests, r => r.Item1.StartsWith("/api2/comment/addComment.json") && r.Item1.Contains("resId=7"));
             }
         }
+
+        [Fact]
+        public void FeedPageAndOnePostAreParsed()
+        {
+            const string post = "{\"id\":\"f1\",\"commentNum\":0,\"likeNum\":\"\",\"detail\":\"hello\",\"mobile\":\"13800000002\",\"nickName\":\"Li\",\"postType\":\"1\",\"resType\":\"1\","
+                + "\"icon\":\"\",\"link\":\"\",\"location\":\"\",\"path\":\"\",\"shareContent\":\"\",\"shareType\":\"\",\"singer\":\"\",\"source\":\"\",\"title\":\"\",\"type\":\"1\"}";
+            server.Reply = (path, req) => path.StartsWith("/api2/feed/list4followerByPhone.json?phone=13800000001&") && path.Contains("&pageNo=2&")
+                ? "{\"response\":{\"object\":{\"result\":[" + post + "]}}}"
+                : path.StartsWith("/api2/feed/findById.json") && path.Contains("&feedId=f1&") ? "{\"response\":{\"result\":\"0\",\"object\":" + post + "}}" : null;
+            FeedFollower feed = Global.HttpClient.GetFriendsCircleList(2).Single();
+            Assert.Equal("hello", feed.Detail);
+            Assert.Equal("13800000002", Global.HttpClient.GetFeedFollower("f1").Mobile);
+        }
     }
 }
