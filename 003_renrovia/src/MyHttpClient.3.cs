@@ -1194,7 +1194,7 @@ namespace renrovia
                         Action<String, String, String> halfMethod = (remotefilepath, filepath, localfilename) =>
                         {
 
-                            FilesUnit.DownloadHttpRemoteFile(Global.bAdministrator, remotefilepath, filepath, localfilename);
+                            if (!FilesUnit.DownloadHttpRemoteFile(Global.bAdministrator, remotefilepath, filepath, localfilename)) flag = false;
                             Interlocked.Decrement(ref Complete_number);
                         };
                         for (int i = 0; i < urls.Length; i++)
