@@ -41,6 +41,15 @@ namespace renrovia.Tests
             Directory.Delete(dir, true);
         }
 
+        // The group-creation window's location picker: the shipped provinces, each keyed to its cities.
+        [Fact]
+        public void LocationPickerListsComeFromTheShippedAddresses()
+        {
+            Direction.DirectionData.Load();
+            Assert.NotEmpty(Global.provinceList);
+            Assert.All(Global.provinceList, province => Assert.NotEmpty(Global.cityList[province.ID]));
+        }
+
         [Fact]
         public async Task InviteSendsTheMembersToTheRoom()
         {
