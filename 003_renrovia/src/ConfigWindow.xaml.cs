@@ -38,6 +38,12 @@ namespace renrovia
 
         void ConfigWindow_Closed(object sender, EventArgs e)
         {
+            // Detaches the hosted service chat page, however the window closes. An element can have
+            // only one parent panel, so this lets the page be added again in a later window.
+            if (serFrame.Children.Count != 0)
+            {
+                serFrame.Children.Clear();
+            }
             Global.configWindow = null;
         }
 
@@ -84,12 +90,6 @@ namespace renrovia
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            // Detaches the hosted service chat page. An element can have only one parent panel, so
-            // this lets the page be added again in a later window.
-            if (serFrame.Children.Count != 0)
-            {
-                serFrame.Children.Clear();
-            }
             Global.log.OperationInfo(1, "250086", 0, "/Setting", "/Setting", null);
             Close();
         }
