@@ -59,8 +59,9 @@ namespace renrovia.ConfigControl
             }
         }
         /// <summary>
-        /// Builds the local copy path under ResourceDir\avaterImage from the chosen file's name and
-        /// shows the image in the preview. For a 250x200 image, sizeRate is 2.5, which gives a
+        /// Builds the local copy path under ResourceDir\avaterImage and the shrunk upload copy's path
+        /// under ResourceDir\ImageCach\small from the chosen file's name and shows the image in the
+        /// preview. For a 250x200 image, sizeRate is 2.5, which gives a
         /// scaled size of 100x80.
         /// </summary>
         private void init_avater()
@@ -74,9 +75,12 @@ namespace renrovia.ConfigControl
                 if (avaterFilename.LastIndexOf("\\") >= 0)
                     strFileName = avaterFilename.Substring(avaterFilename.LastIndexOf("\\") + 1);
                 databaseFilename = strLocalPath + "avaterImage\\" + strFileName;
+                smallFilename = strLocalPath + "ImageCach\\small\\" + strFileName;
                 BitmapImage imgSource = Global.GetImageSource(avaterFilename, -1, -1);
                 if (imgSource.PixelWidth > 100)
                     sizeRate = imgSource.PixelWidth / 100.0;
+                else
+                    sizeRate = 1;
                 dstWidth = imgSource.PixelWidth / sizeRate;
                 dstHeight = imgSource.PixelHeight;
                 dstHeight /= sizeRate;
@@ -189,7 +193,13 @@ namespace renrovia.ConfigControl
         {
             if (flag)
             {
-                BeginToUpLoad(avaterFilename);
+                // BeginToUpLoad refuses more than 20 KB, so the picture goes up shrunk to the size
+                // init_avater worked out, in its own format.
+                string type = avaterFilename.Substring(avaterFilename.LastIndexOf(".") + 1).ToUpper();
+                if (Global.CompressImage(avaterFilename, smallFilename, dstHeight, dstWidth, type, 100))
+                {
+                    BeginToUpLoad(smallFilename);
+                }
             }
             else
             {
