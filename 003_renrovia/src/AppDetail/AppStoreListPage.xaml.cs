@@ -179,10 +179,16 @@ namespace renrovia.AppDetail
                 var arg = await Global.HttpClient.getDevAppsList(Global.CurrentEnterCode, empid, developer, Global.CurrentUserName, classlevel, 0, 20);
                 if (arg.status == 0)
                 {
-                    Dispatcher.BeginInvoke(new ThreadDelegate(() =>
+                    Dispatcher.BeginInvoke(new ThreadDelegate(async () =>
                     {
                         foreach (AppInfo appInfo in arg.AppList)
                         {
+                            // As in LoadApps: ordering an app that is not installed needs to know
+                            // whether the user may manage it.
+                            if (appInfo.InstallStatus == 0)
+                            {
+                                appInfo.IsAdmin = await Global.HttpClient.GetPersonalRole(appInfo.AppID, Global.CurrentUserName, Global.CurrentEnterCode, "");
+                            }
                             this._applist.Add(appInfo);
                         }
 
