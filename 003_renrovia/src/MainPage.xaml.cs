@@ -31,14 +31,15 @@ namespace renrovia
                     if (e.status == 0)
                     {
                         Global.log.Info("开始同步通信录!");
+                        bool updated = false;
                         await Task.Run(async () =>
                         {
-                            await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
+                            updated = await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
                         });
                         Global.log.Info("结束同步通信录!");
-                        // An empty nowtime keeps the previous update time rather than overwriting
-                        // it.
-                        if (!string.IsNullOrEmpty(e.nowtime))
+                        // A failed update or an empty nowtime keeps the previous update time, so the
+                        // next request asks for the changes again.
+                        if (updated && !string.IsNullOrEmpty(e.nowtime))
                         {
                             Global.LastCompanyContactUpdateTime = e.nowtime;
                         }

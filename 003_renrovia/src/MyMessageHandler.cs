@@ -609,13 +609,13 @@ namespace renrovia
                 {
                     task = async () =>
                     {
-                        Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize);
+                        // Only a successful update moves the base for the next incremental request forward.
+                        if (await Global.HttpClient.UpdateCompanyContact(e.downloadList, e.totalSize) && !string.IsNullOrEmpty(e.nowtime))
+                        {
+                            Global.LastCompanyContactUpdateTime = e.nowtime;
+                        }
                     };
                     Task.Run(task);
-                    if (!string.IsNullOrEmpty(e.nowtime))
-                    {
-                        Global.LastCompanyContactUpdateTime = e.nowtime;
-                    }
                     Global.HttpClient.CompanyContactUpdateEvent -= new MyHttpClient.CompanyContactUpdateEventHandler(CompanyContactUpdate);
                 }
             }

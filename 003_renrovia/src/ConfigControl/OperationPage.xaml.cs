@@ -175,9 +175,9 @@ namespace renrovia.ConfigControl
                     this.updateBtn.IsEnabled = true;
                     Global.MainPage.ContentFrame.Navigate(Global.ContactPage);
                     Global.MainPage.Tab1.IsChecked = true;
-                    // Only a non-empty server time moves the base for the next incremental request
-                    // forward.
-                    if (!string.IsNullOrEmpty(e.nowtime))
+                    // Only a successful update with a non-empty server time moves the base for the
+                    // next incremental request forward.
+                    if (result && !string.IsNullOrEmpty(e.nowtime))
                     {
                         Global.LastCompanyContactUpdateTime = e.nowtime;
                     }
