@@ -305,7 +305,11 @@ namespace renrovia
                 Element delay = message.SelectSingleElement("delay", "urn:xmpp:delay");
                 if (delay != null)
                 {
-                    e.sendtime = delay.Attribute("stamp").ToString();
+                    e.sendtime = DateTime.Parse(delay.Attribute("stamp")).ToString("yyyy-MM-dd HH:mm:ss");
+                }
+                else
+                {
+                    e.sendtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 Element deviceElement = message.SelectSingleElement("x", "jabber:x:quadatec_devicetype");
                 if (deviceElement != null)
