@@ -890,6 +890,10 @@ namespace renrovia
                     await UpdateSendStatus_FeedBackProtocol2(data, e);
                     return true;
                 }
+                else if (msg.StartsWith(ClientFeedBackMessage))//回执（群里会回显给所有人）不再回执
+                {
+                    return true;
+                }
                 else
                 {
                     if (Global.SQLiteClient.IsExsitMessage(account, e.id))//判断message id是否重复
