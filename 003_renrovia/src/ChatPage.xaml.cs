@@ -1031,13 +1031,14 @@ namespace renrovia
 		}
 
 		/// <summary>
-		/// 发送输入框中的文字（含@和复制的图片）
+		/// 发送输入框中的文字（含@和复制的图片），截图、粘贴或拖入的图片随后各自作为图片发送
 		/// </summary>
 		private void SendAsyn()
 		{
 			try
 			{
 				atDic.Clear();
+				List<string> photos = new List<string>();
 				StringBuilder sb = new StringBuilder();
 				foreach (Block block in input.Document.Blocks)
 				{
@@ -1080,6 +1081,10 @@ namespace renrovia
 								{
 									sb.Append("[" + _copyDic[key][1] + "$" + _copyDic[key][0] + "]");
 								}
+								else
+								{
+									photos.Add(key);
+								}
 							}
 						}
 					}
@@ -1087,6 +1092,7 @@ namespace renrovia
 				string content = sb.ToString();
 				if (string.IsNullOrEmpty(content.Trim()))
 				{
+					photos.ForEach(SendPhoto);
 					return;
 				}
 				this.input.Document.Blocks.Clear();
@@ -1136,6 +1142,7 @@ namespace renrovia
 				}
 				scrolltoEnd();
 				SendXmppMessage(data.ID, content, at);
+				photos.ForEach(SendPhoto);
 			}
 			catch (Exception ex)
 			{
