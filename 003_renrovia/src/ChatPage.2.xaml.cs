@@ -926,7 +926,7 @@ namespace renrovia
                 ispic = IsPhoto();
             }
             // The picture path is taken only when the whole input is a single picture. Anything
-            // else is sent as text by SendAsyn.
+            // else goes to SendAsyn: the text, then each picture of the input on its own.
             if (ispic)
             {
                 if (!string.IsNullOrEmpty(PhotoPath))
