@@ -162,7 +162,7 @@ namespace renrovia
                             long nSize = 0;
                             while (true)
                             {
-                                if (response.ContentLength - nSize < osize)
+                                if (response.ContentLength >= 0 && response.ContentLength - nSize < osize)
                                 {
                                     osize = response.ContentLength - nSize;
                                 }
@@ -242,7 +242,7 @@ namespace renrovia
                             long nSize = 0;
                             while (true)
                             {
-                                if (response.ContentLength - nSize < osize)
+                                if (response.ContentLength >= 0 && response.ContentLength - nSize < osize)
                                 {
                                     osize = response.ContentLength - nSize;
                                 }
@@ -308,7 +308,7 @@ namespace renrovia
                             long nSize = 0;
                             while (true)
                             {
-                                if (response.ContentLength - nSize < osize)
+                                if (response.ContentLength >= 0 && response.ContentLength - nSize < osize)
                                 {
                                     osize = response.ContentLength - nSize;
                                 }
