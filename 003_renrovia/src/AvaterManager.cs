@@ -93,7 +93,7 @@ namespace renrovia
             // Every path out of the try reaches the decrement below, since all exceptions are
             // caught and logged; without that balance the loop would stop dispatching once ten
             // failures were counted.
-            _taskCount++;
+            System.Threading.Interlocked.Increment(ref _taskCount);
             try
             {
                 string timeStamp = null;
@@ -147,7 +147,7 @@ namespace renrovia
             {
                 Global.log.Error("UpdateAvater error:" + ex.StackTrace);
             }
-            _taskCount--;
+            System.Threading.Interlocked.Decrement(ref _taskCount);
         }
 
         //收到聊天消息，根据更新时间戳时间更新头像
