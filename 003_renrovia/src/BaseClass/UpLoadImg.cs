@@ -108,6 +108,11 @@ namespace renrovia.BaseClass
             double rate = this.GetRate(stream, sizeRate);
             string imgType = this.GetImgType(name);
 
+            if (File.Exists(smallFilename))
+            {
+                File.Delete(smallFilename);
+            }
+
             if (!File.Exists(smallFilename))
             {
                 retResult = Global.CompressImage(imgPath, smallFilename, dstHeight, dstWidth, imgType, (int)rate);
