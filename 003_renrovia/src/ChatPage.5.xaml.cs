@@ -43,9 +43,9 @@ namespace renrovia
 
                         string ujid = account;
 
-                        // A bare account gets the chat domain appended for the server request, but
-                        // the local lookup of the member below still compares against the
-                        // unmodified account.
+                        // A bare account gets the chat domain appended for the server request, and
+                        // the local lookup of the member below compares against the same completed
+                        // JID.
                         if (ujid.IndexOf("@") < 0)
 
                             ujid = ujid + "@im.chat.example";
@@ -73,7 +73,7 @@ namespace renrovia
                                 string name = string.Empty;
 
 
-                                ChatroomMemberInfo _member = Members.FirstOrDefault(d => d.UserJID == account);
+                                ChatroomMemberInfo _member = Members.FirstOrDefault(d => d.UserJID == ujid);
 
                                 if (_member != null) name = _member.Nick;
 
@@ -139,6 +139,8 @@ namespace renrovia
                                 }
 
 
+                                ChatPage leftPage = Global.ChatPageDic.ContainsKey(roomjid) ? Global.ChatPageDic[roomjid] : Global.CurChatPage;
+
                                 if (Global.ChatPageDic.ContainsKey(roomjid))
 
                                 {
@@ -147,9 +149,8 @@ namespace renrovia
 
                                 }
 
-                                // Removes whatever page is current, which is assumed to be this
-                                // room's page.
-                                Global.MainPage.dataFrame.Children.Remove(Global.CurChatPage);
+                                // Removes the left room's page from the frame.
+                                Global.MainPage.dataFrame.Children.Remove(leftPage);
 
                                 Global.CurChatPage = null;
 
