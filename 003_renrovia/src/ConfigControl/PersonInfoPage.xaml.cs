@@ -292,6 +292,7 @@ namespace renrovia.ConfigControl
                 List<string> provinceList = Global.provincelist.Where(province => province.Parent_code == countryAreacode).Select(province => province.Name_zh_cn).ToList();
                 if (provinceList.Count > 0)
                 {
+                    this.provinceCB.Visibility = Visibility.Visible;
                     this.provinceCB.ItemsSource = provinceList;
                     this.provinceCB.SelectedIndex = 0;
                     ProvinceChanged();
@@ -301,8 +302,7 @@ namespace renrovia.ConfigControl
                     // A country with no provinces is the final level, so its own code becomes
                     // WorkAddress.
                     WorkAddress = countryAreacode;
-                    // Levels hidden here are never made visible again while the page is open, even
-                    // if a later country has provinces.
+                    // Levels hidden here are shown again when a later choice has deeper levels.
                     this.provinceCB.Visibility = Visibility.Collapsed;
                     this.cityPCB.Visibility = Visibility.Collapsed;
                     this.cityCB.Visibility = Visibility.Collapsed;
@@ -342,6 +342,7 @@ namespace renrovia.ConfigControl
            addressText = provinceName;
             if (cityPList.Count > 0)
             {
+                this.cityPCB.Visibility = Visibility.Visible;
                 this.cityPCB.ItemsSource = cityPList;
                 this.cityPCB.SelectedIndex = 0;
                 // Called directly as well, because setting SelectedIndex to 0 fires no
@@ -377,6 +378,7 @@ namespace renrovia.ConfigControl
             addressText = provinceName+","+cityPName;
             if (cityList.Count > 0)
             {
+                this.cityCB.Visibility = Visibility.Visible;
                 this.cityCB.ItemsSource = cityList;
                 this.cityCB.SelectedIndex = 0;
                 // The first area is already selected, so addressText includes it without waiting
