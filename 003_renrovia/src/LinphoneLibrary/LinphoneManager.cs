@@ -75,18 +75,14 @@ namespace LinphoneLibrary{
             {
                 Marshal.PtrToStringAnsi(fmt);
 
-                // The argument list is walked until a null entry, reading pointers 4 bytes apart
-                // as in GetVideoDevices.
-                int i = 0;
-                while(true)
+                // The argument list is read as the format string describes, by formatting the
+                // message from it.
+                int len = _vscprintf(fmt, args);
+                if(len >= 0)
                 {
-                    IntPtr arg = Marshal.ReadIntPtr(args,(4 * i));
-                    if(arg == IntPtr.Zero)
-                    {
-                        break;
-                    }
-                    Marshal.PtrToStringAnsi(arg);
-                    i++;
+                    byte[] buf = new byte[len + 1];
+                    vsprintf(buf, fmt, args);
+                    System.Text.Encoding.Default.GetString(buf, 0, len);
                 }
             }else if(lev == OrtpLogLevel.ORTP_WARNING)
             {
@@ -399,6 +395,10 @@ namespace LinphoneLibrary{
 		private static extern int linphone_core_update(IntPtr lc, bool enableDisplay, bool enableCapture);
 		[DllImport("libsipua3.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern int linphone_core_set_preferred_video_size_by_name(IntPtr lc, string name);
+        [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int _vscprintf(IntPtr format, IntPtr args);
+        [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int vsprintf(byte[] buffer, IntPtr format, IntPtr args);
         #endregion
 
 		/// <summary>
