@@ -56,14 +56,17 @@ namespace renrovia
             if (_contextHistory != null)
             {
                 _contextHistory.MessageList.Clear();
+                _contextHistory = null;
             }
             if (_dateHistory != null)
             {
                 _dateHistory.MessageList.Clear();
+                _dateHistory = null;
             }
             if (_searchHistory != null)
             {
                 _searchHistory.MessageList.Clear();
+                _searchHistory = null;
             }
             // Removes every view, including AllHistory, so the index-0 lookups in Button_Click
             // need Loaded to run again first.
@@ -485,6 +488,11 @@ namespace renrovia
             {
                 this.listGrid.Children.Remove(_searchHistory);
                 _searchHistory = null;
+                if (_contextHistory != null)
+                {
+                    this.listGrid.Children.Remove(_contextHistory);
+                    _contextHistory = null;
+                }
                 if (_dateHistory != null)
                 {
                     _dateHistory.Visibility = Visibility.Visible;
