@@ -563,8 +563,8 @@ namespace renrovia
         }
 
         /// <summary>
-        /// Returns true as soon as any non-empty response arrives. The reply's status is not read,
-        /// so a rejected review still reports true.
+        /// Returns true only when the reply carries status "0", so a rejected review reports
+        /// false.
         /// </summary>
         private async Task<bool> AddAppDiscussAsync(string enterCode, DiscussInfo info)
         {
@@ -632,7 +632,8 @@ namespace renrovia
                     var responeRaw = textResult;
                     if (!string.IsNullOrEmpty(responeRaw))
                     {
-                        stat = true;
+                        var BackJson = JObject.Parse(responeRaw); //返回的对象
+                        stat = BackJson["status"] != null && BackJson["status"].ToString() == "0";
                     }
                 }
             }

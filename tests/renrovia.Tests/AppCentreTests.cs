@@ -60,6 +60,9 @@ namespace renrovia.Tests
             Assert.Equal("好用", (string)sent["content"]);
             Assert.Equal(4, (int)sent["grade"]);
             Assert.Equal("0", (string)sent["isanonymous"]);
+
+            server.Reply = (path, req) => "{\"status\":\"1\"}";
+            Assert.False(await client.AddAppDiscuss("e1", new DiscussInfo { AppId = "a1", Content = "好用" }));
         }
 
         // UIAppItemInfoControl.OpApp(1): the install reply's status and install_status decide the button.
