@@ -1777,8 +1777,8 @@ namespace renrovia
         }
 
         /// <summary>
-        /// opt is sent as a JSON number. Outside the catch, the returned args keep their default
-        /// status.
+        /// opt is sent as a JSON number. Outside the catch, the returned args carry the server
+        /// status when the reply has one, and otherwise keep their default status.
         /// </summary>
         public async Task<OperatorAppArgs> RequestOperatorApp(string enterCode, string empid, string mobile, string appid, string appType, int opt)
         {
@@ -1820,6 +1820,14 @@ namespace renrovia
                 sw.Close();
                 String sURL = string.Format(this.JKPTService, "app_operation", MyHttpClient.Version);
                 String sRet = await GetHttpResponseSyncAsync(sURL, sData);
+                if (!String.IsNullOrEmpty(sRet))
+                {
+                    JObject o = JObject.Parse(sRet);
+                    if (o["status"] != null)
+                    {
+                        arg.status = int.Parse(o["status"].ToString());
+                    }
+                }
                 return arg;
             }
             catch (Exception ex)
