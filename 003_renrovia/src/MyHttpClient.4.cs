@@ -132,7 +132,7 @@ namespace renrovia
             if (string.IsNullOrEmpty(host))
                 return null;
 
-            Uri address = new Uri(string.Format("{0}://{1}:{2}{3}", "HTTP/1.0", host, port, path));
+            Uri address = new Uri(string.Format("{0}://{1}:{2}{3}", "http", host, port, path));
             // Create and initialize the web request
             HttpWebRequest request;
             try
@@ -186,9 +186,16 @@ namespace renrovia
             {
                 // On a WebException the error body is read and folded into the returned text, so
                 // callers receive an error description string instead of null. ex.Response is null
-                // when no response arrived, such as on a timeout or DNS failure, and then this
-                // line throws.
-                string content = ((new StreamReader(ex.Response.GetResponseStream())).ReadToEnd());
+                // when no response arrived, such as on a timeout or DNS failure, and then the
+                // content is left empty.
+                string content = string.Empty;
+                if (ex.Response != null)
+                {
+                    using (StreamReader errorReader = new StreamReader(ex.Response.GetResponseStream()))
+                    {
+                        content = errorReader.ReadToEnd();
+                    }
+                }
                 string msg = ex.Message;
                 result = string.Format("{0}: {1}, error content:{2}", "get", address, content);
 
@@ -314,10 +321,14 @@ namespace renrovia
 
             try
             {
-                // PostData is never written to the stream, so the server receives an empty body
-                // whatever array is passed.
+                // PostData is written to the stream as the request body; a null array sends an
+                // empty body.
                 using (System.IO.Stream post = request.GetRequestStream())
                 {
+                    if (PostData != null)
+                    {
+                        post.Write(PostData, 0, PostData.Length);
+                    }
                     using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     {
                         Global.log.Info(string.Format("get response from url:{0},response status is:{1},reason is:{2}", request.Address.ToString(), response.StatusCode.ToString(), response.StatusDescription.ToString()));
@@ -572,8 +583,8 @@ namespace renrovia
             {
                 using (System.IO.Stream post = request.GetRequestStream())
                 {
-                    // Unlike the byte[] overload of GetHttpResponse, this method does write the
-                    // body; a null PostData throws and gives a null return.
+                    // This method writes the body; a null PostData throws and gives a null
+                    // return.
                     post.Write(PostData, 0, PostData.Length);
                 }
 
