@@ -347,7 +347,7 @@ namespace renrovia
                                         c.ToMobile = comment["toMobile"].ToString();
                                     }
                                     c.TopicId = comment["topicId"].ToString();
-                                    if (comment["toUserId"] != null)
+                                    if (comment["toUserId"] != null && comment["toUserId"].ToString() != "")
                                     {
                                         c.ToUserId = Convert.ToInt64(comment["toUserId"]);
                                     }

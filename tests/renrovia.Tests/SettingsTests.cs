@@ -162,6 +162,10 @@ namespace renrovia.Tests
             FeedFollower feed = Global.HttpClient.GetFriendsCircleList(2).Single();
             Assert.Equal("hello", feed.Detail);
             Assert.Equal("13800000002", Global.HttpClient.GetFeedFollower("f1").Mobile);
+            // A pushed comment with no recipient carries toUserId null and is still listed.
+            FeedFollower commented = Global.HttpClient.GetFeedFollowerByComment("{\"object\":" + post.Replace("\"commentNum\":0",
+                "\"commentList\":[{\"id\":\"c1\",\"content\":\"hi\",\"dynamicType\":\"1\",\"feedId\":\"f1\",\"mobile\":\"13800000001\",\"resType\":\"1\",\"source\":\"\",\"topicId\":\"\",\"toUserId\":null,\"type\":1}]") + "}");
+            Assert.Equal("c1", Assert.Single(commented.CommentList).Id);
         }
     }
 }
