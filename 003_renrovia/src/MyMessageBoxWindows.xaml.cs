@@ -88,8 +88,11 @@ namespace renrovia
                 timer.Stop();
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                 {
-                    DialogResult = true;
-                    Close();
+                    if (this.IsLoaded)
+                    {
+                        DialogResult = true;
+                        Close();
+                    }
                 }), System.Windows.Threading.DispatcherPriority.Send);
             }
             catch (Exception ex)
