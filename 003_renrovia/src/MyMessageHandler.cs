@@ -71,7 +71,10 @@ namespace renrovia
             try
             {
                 CurrentAccount = string.Empty;
-                MessageQueue.Clear();
+                lock (MessageQueue)
+                {
+                    MessageQueue.Clear();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -161,7 +164,10 @@ namespace renrovia
 
         private void OnReceiveMessage(object sender, XMPPClinet.MessageEventArgs e)
         {
-            MessageQueue.Enqueue(e);
+            lock (MessageQueue)
+            {
+                MessageQueue.Enqueue(e);
+            }
             AutoRest.Set();
         }
 
@@ -180,13 +186,16 @@ namespace renrovia
                     while (IsRun)
                     {
                         MessageEventArgs e = null;
-                        if (MessageQueue.Count > 0)
+                        lock (MessageQueue)
                         {
-                            e = MessageQueue.Dequeue();
+                            if (MessageQueue.Count > 0)
+                            {
+                                e = MessageQueue.Dequeue();
+                            }
                         }
                         if (e != null)
                         {
-                            HandlerMessage(e);
+                            await HandlerMessage(e);
                         }
                         if (MessageQueue.Count <= 0)
                         {
