@@ -309,8 +309,8 @@ namespace renrovia
             try
             {
                 // _companyList acts as a cache. Once it holds any company, the database is not
-                // read again here. AddCompany writes only to the table and does not touch this
-                // list. The shared list instance itself is returned, so changes made by a caller
+                // read again here. AddCompany empties this list after inserting, so the next call
+                // reloads it. The shared list instance itself is returned, so changes made by a caller
                 // show up in later calls.
                 if (_companyList.Count != 0)
                 {
@@ -333,10 +333,9 @@ namespace renrovia
                             CompanyInfo company = new CompanyInfo();
                             company.ID = reader.GetInt32(0);
                             company.EnterCode = reader.GetString(1);
-                            // GetString throws if EnterName is NULL. The schema allows that, and
-                            // in that case loading stops at that row and the rows read so far stay
-                            // cached.
-                            company.EnterName = reader.GetString(2);
+                            // The schema allows a NULL EnterName, which is read as an empty
+                            // string.
+                            company.EnterName = reader.IsDBNull(2) ? string.Empty : reader.GetString(2);
                             _companyList.Add(company);
                         }
                     }
@@ -345,6 +344,7 @@ namespace renrovia
             catch (Exception ex)
             {
                 Global.log.Error("get company info list failed,the reason is:" + ex.Message);
+                _companyList.Clear();
             }
             return _companyList;
         }
@@ -375,7 +375,7 @@ namespace renrovia
                             CompanyInfo company = new CompanyInfo();
                             company.ID = reader.GetInt32(0);
                             company.EnterCode = reader.GetString(1);
-                            company.EnterName = reader.GetString(2);
+                            company.EnterName = reader.IsDBNull(2) ? string.Empty : reader.GetString(2);
                             _companyList.Add(company);
                         }
                     }
@@ -384,6 +384,7 @@ namespace renrovia
             catch (Exception ex)
             {
                 Global.log.Error("get company info list failed,the reason is:" + ex.Message);
+                _companyList.Clear();
             }
             return _companyList;
         }
@@ -948,12 +949,13 @@ namespace renrovia
                 }
                 using (SQLiteCommand command = new SQLiteCommand(CompanyInfoSQL))
                 {
-                    // The new row is not added to _companyList. Once that cache has been filled,
-                    // QueryCompanyList will not return this company.
+                    // After the insert _companyList is emptied, so the next QueryCompanyList
+                    // reloads it and includes this company.
                     command.CommandText = "Insert into CompanyInfo(EnterCode,EnterName) values(@EnterCode,@EnterName);";
                     command.Parameters.Add(new SQLiteParameter("@EnterCode", company.EnterCode));
                     command.Parameters.Add(new SQLiteParameter("@EnterName", company.EnterName));
                     command.ExecuteNonQuery();
+                    _companyList.Clear();
                 }
             }
             catch (Exception ex)
