@@ -553,6 +553,12 @@ namespace renrovia
                             SQLiteConnection.CreateFile(appPath);
                             isNeed = true;
                         }
+                        else
+                        {
+                            reader.Close();
+                            cmd.Dispose();
+                            appSQL.Close();
+                        }
                     }
                     // This opens the final connection on either the kept file or the freshly
                     // recreated one. The App table is created only when isNeed was set, either for
@@ -694,6 +700,8 @@ namespace renrovia
             CompanyContactPath = oldCompanyContactPath;//企业通讯录路径(当前用户——用户名)
             try
             {
+                // The open connection is let go first, so the folder can be deleted and the reloaded files copied over it.
+                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
                 if (Directory.Exists(oldCompanyContactPath))
                 {
                     Directory.Delete(oldCompanyContactPath, true);
@@ -711,8 +719,6 @@ namespace renrovia
                     isNeed = true;
                 }
 
-                // The connection on the user's own folder is let go, so the reloaded files can be copied over it.
-                if (CompanyInfoSQL != null) CompanyInfoSQL.Close();
                 CompanyInfoSQL = new SQLiteConnection();
                 SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder();
                 connstr.DataSource = dbPath;
@@ -819,7 +825,9 @@ namespace renrovia
                             var result = Convert.ToInt32(cmdNew.ExecuteScalar());
                             if (1 == result)
                             {
-                                cmdNew.CommandText = "Alter Table MessageRecord add FileName varchar(512),FileState INTEGER";
+                                cmdNew.CommandText = "Alter Table MessageRecord add FileName varchar(512)";
+                                cmdNew.ExecuteNonQuery();
+                                cmdNew.CommandText = "Alter Table MessageRecord add FileState INTEGER";
                             }
                             cmdNew.ExecuteNonQuery();
                         }
