@@ -238,7 +238,7 @@ namespace renrovia.MyUserControl
                     // Save-as always copies from the cache directory, using the name taken from
                     // the Uri, and not from CurrentFilename.
                     sourFile = Global.ResourceDir + "ImageCach\\big\\" + filename;
-                    if (!File.Exists(sourFile))
+                    if (!File.Exists(sourFile) && File.Exists(Uri))
                     {
                         File.Copy(Uri, sourFile, true);
                     }
