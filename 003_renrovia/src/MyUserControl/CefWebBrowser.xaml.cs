@@ -74,6 +74,7 @@ namespace renrovia.MyUserControl
 
                 this.wait.Stop();
                 this.waitGrid.Visibility = Visibility.Collapsed;
+                this._view.Visibility = Visibility.Visible;
 
                 //调用JS
                 this._view.EvaluateScript("var PrilalixJSBridge = { invoke: function (fname,data,fun) { var e = new Object(); e.err_msg = PrilalixJS.runWindowJs(fname,data); fun(e); }}");
