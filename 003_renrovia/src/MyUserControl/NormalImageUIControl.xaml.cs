@@ -145,6 +145,16 @@ namespace renrovia.MyUserControl
             }), System.Windows.Threading.DispatcherPriority.Send, null);
         }
 
+        private void UploadFail()
+        {
+            this.Dispatcher.BeginInvoke(new ThreadDelegate(delegate
+            {
+                wait.Stop();
+                waitGrid.Visibility = System.Windows.Visibility.Hidden;
+                MyMessageBox.Show("上传图片异常，请检测网络！", "", "");
+            }));
+        }
+
         //里面是线程，如果在这里调用UI控件，要用dispatch否则就报错
         private async System.Threading.Tasks.Task BeginToUpLoad()
         {
@@ -163,6 +173,7 @@ namespace renrovia.MyUserControl
                     {
                         fileStream.Close();
                         fileStream.Dispose();
+                        UploadFail();
                         return;
                     }
                     FileStream smallStream = new FileStream(smallFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
@@ -222,6 +233,7 @@ namespace renrovia.MyUserControl
             catch (Exception ex)
             {
                 Global.log.Error("上传图像异常：" + ex.Message);
+                UploadFail();
             }
         }
 
@@ -587,9 +599,9 @@ namespace renrovia.MyUserControl
                     tmpFilename = GetNameFromUrl(BigImageURL);
                     bigFilename = dir + @"big\" + tmpFilename;
                 }
-                // The clipboard bitmap is built from the thumbnail file. The big image is only
-                // passed along as a path and URL.
-                System.Drawing.Image originalImage = System.Drawing.Image.FromFile(smallFilename);
+                // The clipboard bitmap is built from the thumbnail file, or from the original when
+                // the thumbnail is gone. The big image is only passed along as a path and URL.
+                System.Drawing.Image originalImage = System.Drawing.Image.FromFile(File.Exists(smallFilename) ? smallFilename : sendFilename);
                 Global.CurClipImage.ImageObject = new DataObject(DataFormats.Bitmap, originalImage);
                 Global.CurClipImage.SmallImagePath = smallFilename;
                 Global.CurClipImage.SmallImageUrl = SmallImageURL;
