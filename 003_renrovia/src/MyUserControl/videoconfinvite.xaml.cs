@@ -48,8 +48,10 @@ namespace renrovia.MyUserControl
         {
             try
             {
-                // A custom image URL that is not absolute makes the Uri constructor throw, and the
-                // catch then skips the title and content as well.
+                // A custom image URL that is not absolute makes the Uri constructor throw, so the
+                // title and content are set first and still show.
+                title.Text = titleStr;
+                content.Text = contentStr;
                 if (!string.IsNullOrEmpty(imageUrl))
                 {
                     image.Source = new BitmapImage(new Uri(imageUrl));
@@ -58,8 +60,6 @@ namespace renrovia.MyUserControl
                 {
                     image.Source = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/VideoConf/videoInvite.png"));
                 }                
-                title.Text = titleStr;
-                content.Text = contentStr;
             }
             catch (Exception z)
             {
