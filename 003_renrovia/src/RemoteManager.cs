@@ -124,9 +124,9 @@ namespace renrovia
                 else  //被控端
                 {
 
-                    // The sharing server starts on a thread-pool task, so vs is assigned later; a
-                    // Close called before that finishes can still find vs null.
-                    System.Threading.Tasks.Task.Run(() => VncServerStart());
+                    // The sharing server starts on a thread-pool task, so vs is assigned later;
+                    // Close closes it once that task has finished.
+                    _serverTask = System.Threading.Tasks.Task.Run(() => VncServerStart());
                 }
             }
             catch (Exception ex)
@@ -155,8 +155,18 @@ namespace renrovia
                 }
                 else  //被控端
                 {
-                    vs.Close();
-                    vs.VncServerDevice -= vs_VncServerDevice;
+                    _serverTask.ContinueWith(t =>
+                    {
+                        try
+                        {
+                            vs.Close();
+                            vs.VncServerDevice -= vs_VncServerDevice;
+                        }
+                        catch (Exception ex)
+                        {
+                            Global.log.Error("释放VNC异常：" + ex.Message);
+                        }
+                    });
                 }
 
                 IsStart = false;
@@ -195,6 +205,8 @@ namespace renrovia
         }
 
         YXRemoteAssistServer.VncServer vs;
+
+        System.Threading.Tasks.Task _serverTask;
 
         /// <summary>
         /// 启动被控端
