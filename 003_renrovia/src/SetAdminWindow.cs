@@ -211,6 +211,11 @@ namespace renrovia
                 // Any role other than owner or member leaves flag false and shows the failure tip.
                 if (info.UserRole.Equals("owner"))
                 {
+                    if (admins.Count < 2)
+                    {
+                        MyMessageBox.Show("您是圈子的唯一管理员，在取消之前请指定该圈子的管理员", "", "");
+                        return;
+                    }
                     flag = Global.HttpClient.SetChatroomRole(GroupID, Global.CurrentUserName, jid.Substring(0, jid.IndexOf('@')), "member");
                     if (flag)
                     {
