@@ -145,7 +145,7 @@ namespace renrovia
         /// </summary>
         public string SenderName { get; set; }
 
-        // 旧版消息中心表的字段（MySQLiteClient.4）
+        // 旧版消息中心表的字段（MySQLiteClient.MessageCenterAndHistory）
         public string MCID { get; set; }
         public string MessageContent { get; set; }
         public string MsgId { get; set; }
