@@ -33,7 +33,6 @@ namespace renrovia
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 return System.Windows.Visibility.Collapsed;
             }
         }
