@@ -31,7 +31,6 @@ namespace renrovia
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 return System.Windows.Visibility.Visible;
             }
         }
