@@ -42,7 +42,6 @@ namespace renrovia.MyUserControl
 
             object value = scrollBar.GetValue(ScrollBar.ValueProperty);
             object maximum = scrollBar.GetValue(ScrollBar.MaximumProperty);
-            object minimum = scrollBar.GetValue(ScrollBar.MinimumProperty);
 
             if (value != null && maximum != null)
             {
