@@ -366,13 +366,13 @@ namespace renrovia.MyUserControl
                 else
                 {
                     img.Source = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/voiceloading1.png"));//正在加载的图片
-                    Func<Task> cameraFunc = async () =>
+                    Func<Task> downloadFunc = async () =>
                     {
                         await BeginToLoad();
                     };
                     // Download is started without awaiting, so Loaded returns at once and the
                     // loading icon stays until BeginToLoad posts a result.
-                    Task.Run(cameraFunc);
+                    Task.Run(downloadFunc);
                 }
             }
             catch (Exception ex)
