@@ -77,7 +77,7 @@ namespace renrovia.MyUserControl
         /// Tick counter for the speaker animation; reset to 0 on start and stop so each playback
         /// begins on voice1.
         /// </summary>
-        private int i = 0;
+        private int animationTick = 0;
 
         /// <summary>
         /// 执行外部程序并等待其结束
@@ -118,16 +118,16 @@ namespace renrovia.MyUserControl
             this.Dispatcher.BeginInvoke(new ThreadDelegate(
                     () =>
                     {
-                        i++;
-                        if (i % 3 == 1)
+                        animationTick++;
+                        if (animationTick % 3 == 1)
                         {
                             img.Source = voice1;
                         }
-                        else if (i % 3 == 2)
+                        else if (animationTick % 3 == 2)
                         {
                             img.Source = voice2;
                         }
-                        else if (i % 3 == 0)
+                        else if (animationTick % 3 == 0)
                         {
                             img.Source = voice3;
                         }
@@ -138,14 +138,14 @@ namespace renrovia.MyUserControl
         //开始播放动画
         private void start_paly_animation()
         {
-            i = 0;
+            animationTick = 0;
             animation_timer.Start();
         }
 
         //停止播放动画
         private void stop_paly_animation()
         {
-            i = 0;
+            animationTick = 0;
             animation_timer.Stop();
             // Marshalled to the dispatcher because stop can be reached from MediaPlayer events as
             // well as the UI.
