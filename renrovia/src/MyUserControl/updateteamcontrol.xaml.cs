@@ -129,14 +129,6 @@ namespace renrovia.MyUserControl
                 
                 string URLPattern =@"((www\.\w)|((https|http|ftp|rtsp|igmp|file|rtspt|rtspu)://))([0-9a-zA-Z_!~*'()\-\/\?+=&:@%#$]*\.?)+";
                 Regex ContentRegex = new Regex(URLPattern);
-                // These bracket matches and the font values below are computed but never applied
-                // to the paragraph.
-                Regex facelib = new Regex(@"\[([^\[\]]*)\]");
-
-                MatchCollection matchstext = facelib.Matches(textblock);
-                double phight = rtb.FontSize;  //保证表情与文本高度一致
-                string pfont = rtb.FontFamily.ToString();
-
 
                 //找到含有网址的内容
                 MatchCollection matches = ContentRegex.Matches(textblock);
