@@ -85,8 +85,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("文本加载异常：" + v.Message);
+                                Global.log.Error("文本加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -123,8 +122,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("动态表情加载异常：" + v.Message);
+                                Global.log.Error("动态表情加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -193,8 +191,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("图片加载异常：" + v.Message);
+                                Global.log.Error("图片加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -240,8 +237,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("链接加载异常：" + v.Message);
+                                Global.log.Error("链接加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -258,8 +254,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("CompanyInfo加载异常：" + v.Message);
+                                Global.log.Error("CompanyInfo加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -280,8 +275,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("ConfInvite加载异常：" + v.Message);
+                                Global.log.Error("ConfInvite加载异常：" + val.Message);
                             }
                             break;
                         }
@@ -320,8 +314,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("语音加载异常：" + v.Message);
+                                Global.log.Error("语音加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -366,8 +359,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("视频加载异常：" + v.Message);
+                                Global.log.Error("视频加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -437,8 +429,7 @@ namespace renrovia.MyUserControl
                             }
                             catch (Exception val)
                             {
-                                Exception v = val;
-                                Global.log.Error("文件加载异常：" + v.Message);
+                                Global.log.Error("文件加载异常：" + val.Message);
                                 break;
                             }
                         }
@@ -453,8 +444,7 @@ namespace renrovia.MyUserControl
             {
                 // This catches failures outside the per-type handlers, such as a null Message.
                 // Only the exception text is logged.
-                Exception v = val;
-                Global.log.Error("UserControl_Loaded_1异常：" + v.Message);
+                Global.log.Error("UserControl_Loaded_1异常：" + val.Message);
             }
         }
 
