@@ -83,9 +83,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(normalMsg);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("文本加载异常：" + val.Message);
+                                Global.log.Error("文本加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -120,9 +120,9 @@ namespace renrovia.MyUserControl
                                 }
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("动态表情加载异常：" + val.Message);
+                                Global.log.Error("动态表情加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -189,9 +189,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(img);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("图片加载异常：" + val.Message);
+                                Global.log.Error("图片加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -235,9 +235,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(linkMsg);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("链接加载异常：" + val.Message);
+                                Global.log.Error("链接加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -252,9 +252,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(appContent);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("CompanyInfo加载异常：" + val.Message);
+                                Global.log.Error("CompanyInfo加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -273,9 +273,9 @@ namespace renrovia.MyUserControl
                                 // sees them.
                                 ConfInivte(roomjid);
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("ConfInvite加载异常：" + val.Message);
+                                Global.log.Error("ConfInvite加载异常：" + ex.Message);
                             }
                             break;
                         }
@@ -312,9 +312,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(voice);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("语音加载异常：" + val.Message);
+                                Global.log.Error("语音加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -357,9 +357,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(video);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("视频加载异常：" + val.Message);
+                                Global.log.Error("视频加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -427,9 +427,9 @@ namespace renrovia.MyUserControl
                                 contentGrid.Children.Add(fileMsg);
                                 break;
                             }
-                            catch (Exception val)
+                            catch (Exception ex)
                             {
-                                Global.log.Error("文件加载异常：" + val.Message);
+                                Global.log.Error("文件加载异常：" + ex.Message);
                                 break;
                             }
                         }
@@ -440,11 +440,11 @@ namespace renrovia.MyUserControl
                         break;
                 }
             }
-            catch (Exception val)
+            catch (Exception ex)
             {
                 // This catches failures outside the per-type handlers, such as a null Message.
                 // Only the exception text is logged.
-                Global.log.Error("UserControl_Loaded_1异常：" + val.Message);
+                Global.log.Error("UserControl_Loaded_1异常：" + ex.Message);
             }
         }
 
