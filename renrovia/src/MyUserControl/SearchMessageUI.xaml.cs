@@ -99,7 +99,6 @@ namespace renrovia.MyUserControl
                                 // with StringSplitOptions.None keeps empty fields.
                                 string[] allContent = Message.MessageContent.Split(splitStr, StringSplitOptions.None);
                                 String name = String.Empty;
-                                String md5 = String.Empty;
                                 foreach (String single in allContent)
                                 {
                                     // Only a field starting with "name=" counts, and the first
@@ -286,7 +285,6 @@ namespace renrovia.MyUserControl
                                 string[] splitStr = new string[1] { "|||" };
                                 string[] allContent = Message.MessageContent.Split(splitStr, StringSplitOptions.None);
                                 String originVoicefile = String.Empty;
-                                String voiceMD5 = String.Empty;
                                 String voiceFileid = String.Empty;
                                 foreach (String single in allContent)
                                 {
@@ -324,8 +322,6 @@ namespace renrovia.MyUserControl
                             {
                                 String[] splitStr = new string[1] { "|||" };
                                 string[] allContent = Message.MessageContent.Split(splitStr, StringSplitOptions.None);
-                                String originVideo = String.Empty;
-                                String smallVer = String.Empty;
                                 String origin_file_id = String.Empty;
                                 String smallfileid = String.Empty;
                                 foreach (String single in allContent)
