@@ -109,7 +109,7 @@ namespace renrovia.MyUserControl
                                 {
                                     // This runs later on the UI thread and reads the fields as
                                     // they are then, so it may show a figure past this chunk.
-                                    double percentage = (double)(totalRead / totalSize) * 100;
+                                    double percentage = (totalRead / totalSize) * 100;
                                     percent.Text = ((int)percentage).ToString() + "%";
                                 }), System.Windows.Threading.DispatcherPriority.Input, null);
                                 fs.Write(reader, 0, read);
