@@ -161,8 +161,7 @@ namespace LinphoneLibrary{
         {
             // The caller address becomes the current call id; old and new state are both reported
             // as CALL_IN_INVITE because no prior state is known here.
-            string str2 = Marshal.PtrToStringAnsi(from);
-            currentCall = str2;
+            currentCall = Marshal.PtrToStringAnsi(from);
             this.OnCallStateChanged(gstate.GSTATE_CALL_IN_INVITE, gstate.GSTATE_CALL_IN_INVITE, currentCall);
         }
 
@@ -580,8 +579,7 @@ namespace LinphoneLibrary{
                 return string.Empty;
             }
 
-            IntPtr intPtr =linphone_core_get_video_device(linphoneCore);
-			return Marshal.PtrToStringAnsi(intPtr);
+			return Marshal.PtrToStringAnsi(linphone_core_get_video_device(linphoneCore));
 		}
         public int SetVideoDevice(string str)
         {
