@@ -529,8 +529,8 @@ namespace LinphoneLibrary{
 
                 linphone_proxy_config_set_identity(cfg, System.Text.Encoding.UTF8.GetBytes(sipAccount));
                 IntPtr addrdomain = linphone_address_get_domain(from);
-                string sadddr = Marshal.PtrToStringAnsi(addrdomain);
-                linphone_proxy_config_set_server_addr(cfg, System.Text.Encoding.UTF8.GetBytes(sadddr));
+                string serverAddr = Marshal.PtrToStringAnsi(addrdomain);
+                linphone_proxy_config_set_server_addr(cfg, System.Text.Encoding.UTF8.GetBytes(serverAddr));
                 linphone_proxy_config_enable_register(cfg, true);
                 // Registration expiry is 240 seconds, so the core re-registers at roughly that
                 // interval while Iterator keeps running.
