@@ -630,9 +630,8 @@ namespace renrovia
             string jabberDomain = HostName;
             if ((NetworkInterface.GetIsNetworkAvailable()))
             {
-                string test_ping_host = jabberDomain;
                 Ping ping = new Ping();
-                PingReply pingResult = ping.Send(test_ping_host);
+                PingReply pingResult = ping.Send(jabberDomain);
                 if ((pingResult.Status == IPStatus.Success))
                 {
                     jabberDomain = pingResult.Address.ToString();
@@ -673,8 +672,7 @@ namespace renrovia
                     content.Add(new StringContent(metadata), "metadata");//参数
                     content.Add(new ByteArrayContent(data), "content", filename);//文件流
                     HttpResponseMessage response = await client.PostAsync(string.Format(SoftConfig.uploadUrl, Global.domain), content);
-                    string result = await response.Content.ReadAsStringAsync();
-                    return result;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }
