@@ -644,8 +644,8 @@ namespace renrovia
             innerJson += "\"action\":\"request\",";//action
             innerJson += "\"platform\":\"" + 0 + "\"";//平台：PC端
             innerJson += "}";
-            string xmppDomain = $"http://{jabberDomain}:8088/webapi/{SoftConfig.serviceName}?profile=m1_update_query";
-            string content = await GetHttpResponseAsync(xmppDomain, innerJson);
+            string updateUrl = $"http://{jabberDomain}:8088/webapi/{SoftConfig.serviceName}?profile=m1_update_query";
+            string content = await GetHttpResponseAsync(updateUrl, innerJson);
             if (!string.IsNullOrEmpty(content))
             {
                 return JsonConvert.DeserializeObject<UpdateCheckedEventArgs>(content);
