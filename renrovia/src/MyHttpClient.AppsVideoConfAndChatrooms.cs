@@ -547,8 +547,7 @@ namespace renrovia
                         // The integer is cast directly to VideoConfMode. In C# a number with no
                         // matching enum member is still stored as that numeric value, and a
                         // non-integer throws and is caught below.
-                        VideoConfMode mode = (VideoConfMode)int.Parse(o["mode"].ToString());
-                        arg.mode = mode;
+                        arg.mode = (VideoConfMode)int.Parse(o["mode"].ToString());
                     }
                 }
             }
@@ -1584,8 +1583,7 @@ namespace renrovia
                 String sData = sb.ToString();
                 sw.Close();
                 String sURL = string.Format(this.JKPTService, "client_do_order", MyHttpClient.Version);
-                String sRet = await GetHttpResponseSyncAsync(sURL, sData);
-                return sRet;
+                return await GetHttpResponseSyncAsync(sURL, sData);
             }
             catch (Exception e)
             {
@@ -1722,8 +1720,7 @@ namespace renrovia
                 String sData = sb.ToString();
                 sw.Close();
                 String sURL = string.Format(this.JKPTService, "get_order_appstate", MyHttpClient.Version);
-                String sRet = await GetHttpResponseSyncAsync(sURL, sData);
-                return sRet;
+                return await GetHttpResponseSyncAsync(sURL, sData);
             }
             catch (Exception e)
             {
@@ -1767,8 +1764,7 @@ namespace renrovia
                 String sData = sb.ToString();
                 sw.Close();
                 String sURL = string.Format(this.JKPTService, "do_order", MyHttpClient.Version);
-                String sRet = await GetHttpResponseSyncAsync(sURL, sData);
-                return sRet;
+                return await GetHttpResponseSyncAsync(sURL, sData);
             }
             catch (Exception e)
             {
@@ -1810,9 +1806,7 @@ namespace renrovia
                     jw.WriteValue(appid);
                     jw.WritePropertyName("opt");
                     jw.WriteValue(opt);
-                    // The variable holds the property name "app_type", not a platform tag.
-                    String platform = "app_type";
-                    jw.WritePropertyName(platform);
+                    jw.WritePropertyName("app_type");
                     jw.WriteValue(appType);
                     jw.WriteEndObject();
                 }
