@@ -316,13 +316,13 @@ namespace renrovia.MyUserControl
                 request_file.Abort();
                 // Reading the duration runs GetPath, so the ffmpeg conversion happens here, off
                 // the UI thread, right after download.
-                var cts = GetCTS();
+                var seconds = GetCTS();
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(
                                 () =>
                                 {
                                     percent.Text = "";
                                     percent.Visibility = Visibility.Hidden;
-                                    duration.Text = cts.ToString();
+                                    duration.Text = seconds.ToString();
                                     img.Source = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/P2PVoice.png"));
                                 }
                             ), DispatcherPriority.Input);
@@ -358,8 +358,8 @@ namespace renrovia.MyUserControl
             {
                 if (File.Exists(Filename))
                 {
-                    var cts = GetCTS();
-                    duration.Text = cts.ToString();
+                    var seconds = GetCTS();
+                    duration.Text = seconds.ToString();
                     img.Source = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/P2PVoice.png"));
                     return;
                 }
