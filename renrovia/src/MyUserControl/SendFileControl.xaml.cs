@@ -180,10 +180,10 @@ namespace renrovia.MyUserControl
                     {
                         wait.Stop();
                         waitGrid.Visibility = Visibility.Hidden;
-                        var sb = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=8|||url=" + url + "|||name=" + this.fileName + "|||size=" + Size + "";
+                        var messageText = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=8|||url=" + url + "|||name=" + this.fileName + "|||size=" + Size + "";
                         if (Global.ChatPageDic.ContainsKey(this.CurAccount))
                         {
-                            Global.ChatPageDic[this.CurAccount].SendMessage(this.ID, sb);
+                            Global.ChatPageDic[this.CurAccount].SendMessage(this.ID, messageText);
                         }
                     }));
                 }
