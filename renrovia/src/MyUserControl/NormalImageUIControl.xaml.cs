@@ -95,11 +95,11 @@ namespace renrovia.MyUserControl
                             return;
                         }
                         int read = 0;
-                        byte[] reader = new byte[1024];
+                        byte[] chunk = new byte[1024];
 
                         // The first chunk is read before the cache file is created, so a failure
                         // here leaves no file behind.
-                        read = stream.Read(reader, 0, 1024);
+                        read = stream.Read(chunk, 0, 1024);
                         using (FileStream fs = new FileStream(smallFilename, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
                         {
                             while (read > 0)
@@ -112,8 +112,8 @@ namespace renrovia.MyUserControl
                                     double percentage = (totalRead / totalSize) * 100;
                                     percent.Text = ((int)percentage).ToString() + "%";
                                 }), System.Windows.Threading.DispatcherPriority.Input, null);
-                                fs.Write(reader, 0, read);
-                                read = stream.Read(reader, 0, 1024);
+                                fs.Write(chunk, 0, read);
+                                read = stream.Read(chunk, 0, 1024);
                             }
                         }
                     }
