@@ -383,8 +383,8 @@ namespace renrovia
                                     }
                                 }
                                 // The same mobile cannot be added to the selection twice.
-                                var flag = selectedList.FirstOrDefault(c => c.Mobile == _contact.Mobile);
-                                if (flag != null)
+                                var alreadySelected = selectedList.FirstOrDefault(c => c.Mobile == _contact.Mobile);
+                                if (alreadySelected != null)
                                 {
                                     return;
                                 }
