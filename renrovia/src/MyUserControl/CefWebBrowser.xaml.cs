@@ -64,7 +64,7 @@ namespace renrovia.MyUserControl
             base.OnPreviewTextInput(e);
         }
 
-        void _view_LoadCompleted(object sender, LoadCompletedEventArgs url)
+        void _view_LoadCompleted(object sender, LoadCompletedEventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
