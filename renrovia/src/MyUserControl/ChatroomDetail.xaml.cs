@@ -174,7 +174,7 @@ namespace renrovia.MyUserControl
         }
 
         /// <summary>
-        /// 19、修改群聊组名
+        /// 修改群聊组名
         /// </summary>
         async void UpdatechatroomName()
         {
