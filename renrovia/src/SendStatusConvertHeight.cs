@@ -32,9 +32,8 @@ namespace renrovia
                     height = Visibility.Hidden;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return height;
             }
             return height;
