@@ -23,9 +23,8 @@ namespace renrovia
                     tmp = System.Windows.Visibility.Collapsed;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 tmp = System.Windows.Visibility.Collapsed;
             }
 
