@@ -30,9 +30,8 @@ namespace renrovia
                     return System.Windows.Visibility.Hidden;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return System.Windows.Visibility.Hidden;
             }
         }
