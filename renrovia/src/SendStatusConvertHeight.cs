@@ -16,27 +16,27 @@ namespace renrovia
         {
             // Any status not listed below, as well as null or unreadable values, leaves the
             // indicator visible.
-            Visibility height = Visibility.Visible;
+            Visibility visibility = Visibility.Visible;
             if (value == null)
             {
-                return height;
+                return visibility;
             }
             try
             {
-                MessageData.SendStatus type = (MessageData.SendStatus)value;
-                if (type == MessageData.SendStatus.HasReceived
-                    || type == MessageData.SendStatus.HasSended
-                    || type == MessageData.SendStatus.HasRead
-                    || type == MessageData.SendStatus.None)
+                MessageData.SendStatus status = (MessageData.SendStatus)value;
+                if (status == MessageData.SendStatus.HasReceived
+                    || status == MessageData.SendStatus.HasSended
+                    || status == MessageData.SendStatus.HasRead
+                    || status == MessageData.SendStatus.None)
                 {
-                    height = Visibility.Hidden;
+                    visibility = Visibility.Hidden;
                 }
             }
             catch (Exception)
             {
-                return height;
+                return visibility;
             }
-            return height;
+            return visibility;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo language)
