@@ -13,22 +13,22 @@ namespace renrovia
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo language)
         {
-            System.Windows.Visibility tmp = System.Windows.Visibility.Visible;
+            System.Windows.Visibility visibility = System.Windows.Visibility.Visible;
 
             try
             {
                 int count = (int)value;
                 if (count <= 0)
                 {
-                    tmp = System.Windows.Visibility.Collapsed;
+                    visibility = System.Windows.Visibility.Collapsed;
                 }
             }
             catch (Exception)
             {
-                tmp = System.Windows.Visibility.Collapsed;
+                visibility = System.Windows.Visibility.Collapsed;
             }
 
-            return tmp;
+            return visibility;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo language)
