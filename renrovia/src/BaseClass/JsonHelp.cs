@@ -62,9 +62,7 @@ namespace renrovia.BaseClass
                 // A null objModel is written as the JSON text null.
                 serializer.Serialize(sw, objModel);
 
-                string sRet = sw.ToString();
-
-                return sRet;
+                return sw.ToString();
             }
             catch (Exception ex)
             {
