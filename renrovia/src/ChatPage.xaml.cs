@@ -305,9 +305,9 @@ namespace renrovia
 				this._isReturn = false;
 				// A snapshot is taken, so filtering works on a copy while Members may change.
 				members = new List<ChatroomMemberInfo>(Members.ToList());
-				List<TextChange> ddd = e.Changes.ToList();
+				List<TextChange> changes = e.Changes.ToList();
 				// Only the first change in the batch is examined.
-				TextChange tc = ddd[0];
+				TextChange tc = changes[0];
 				if (tc.AddedLength > 0)
 				{
 					// Reads the single character just before the caret to detect a freshly typed
