@@ -624,9 +624,9 @@ namespace renrovia
 				}
 				// Re-wraps the text as plain Unicode only, so formatting from the source is
 				// dropped.
-				DataObject sdd = new DataObject();
-				sdd.SetData(DataFormats.UnicodeText, ss);
-				e.DataObject = sdd;
+				DataObject plainTextData = new DataObject();
+				plainTextData.SetData(DataFormats.UnicodeText, ss);
+				e.DataObject = plainTextData;
 				return;
 
 			}
