@@ -697,7 +697,6 @@ namespace renrovia
 				if (menuInfo.type.ToLower() == "click")
 				{
 					string message = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=12|||pubaccount=" + CurrentAccount + "|||key=" + menuInfo.key;
-					string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					string id = GenerateUUid();
 					SendXmppMessage(id, message, null);
 
