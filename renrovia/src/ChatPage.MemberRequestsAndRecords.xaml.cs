@@ -114,9 +114,9 @@ namespace renrovia
 
                             {
 
-                                bool ret1 = await Global.SQLiteClient.ClearMessageRecord(roomjid);
+                                await Global.SQLiteClient.ClearMessageRecord(roomjid);
 
-                                bool ret2 = await Global.SQLiteClient.RemoveChatroom(roomjid);
+                                await Global.SQLiteClient.RemoveChatroom(roomjid);
 
                                 Global.SQLiteClient.DeleteMessageCenterRecord(roomjid);
 
