@@ -161,15 +161,15 @@ namespace renrovia
 
                                 {
 
-                                    ChatPage vipage = Global.ChatPageDic.Values.ToList()[0];
+                                    ChatPage nextPage = Global.ChatPageDic.Values.ToList()[0];
 
-                                    vipage.Visibility = Visibility.Visible;
+                                    nextPage.Visibility = Visibility.Visible;
 
-                                    Global.CurChatPage = vipage;
-                                    Global.MessageHandler.CurrentAccount = vipage.CurrentAccount;
-                                    if (this != vipage)
+                                    Global.CurChatPage = nextPage;
+                                    Global.MessageHandler.CurrentAccount = nextPage.CurrentAccount;
+                                    if (this != nextPage)
                                     {
-                                        UpdateMessageCenterRecord(vipage.CurrentAccount);
+                                        UpdateMessageCenterRecord(nextPage.CurrentAccount);
                                     }
                                 }
                                 Global.log.OperationInfo(1, "252010", 0,
