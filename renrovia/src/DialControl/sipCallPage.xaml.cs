@@ -109,7 +109,7 @@ namespace renrovia.DialControl
                         acceptBtn.Visibility = System.Windows.Visibility.Visible;
                         // The ring tone starts on a worker task so the state handler is not held
                         // up. The sound file is named relative to the application folder.
-                        Task.Run(() => xs());
+                        Task.Run(() => PlayIncomingRingTone());
                     }
                     break;
                 case gstate.GSTATE_CALL_IN_CONNECTED:
@@ -213,7 +213,7 @@ namespace renrovia.DialControl
                     break;
                 case gstate.GSTATE_CALL_OUT_RINGING:
                     {
-                        Task.Run(() => xt());
+                        Task.Run(() => PlayRingbackTone());
                     }
                     break;
                 case gstate.GSTATE_CALL_END:
@@ -512,7 +512,7 @@ namespace renrovia.DialControl
             }
         }
 
-        private void xs()
+        private void PlayIncomingRingTone()
         {
             string path = AppDomain.CurrentDomain.BaseDirectory;
 
@@ -520,7 +520,7 @@ namespace renrovia.DialControl
             sp.Play();
         }
 
-        private void xt()
+        private void PlayRingbackTone()
         {
             string path = AppDomain.CurrentDomain.BaseDirectory;
 
