@@ -648,8 +648,8 @@ namespace renrovia.DialControl
             // first "*". The Length check keeps Substring(1, 2) in range.
             if (!string.IsNullOrEmpty(callid) && callid.Length > 3 && callid.Substring(1, 2) == "3*")
             {
-                string[] spindata = callid.Split('"');
-                chatId = spindata[1].Split('*')[1];
+                string[] callidParts = callid.Split('"');
+                chatId = callidParts[1].Split('*')[1];
                 _isVideoConf = true;
             }
             isVideoDisabled = false;
