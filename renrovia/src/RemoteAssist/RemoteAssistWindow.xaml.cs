@@ -30,7 +30,7 @@ namespace renrovia.RemoteAssist
         private String _sender;
         private String _recipient;
 
-        private WindowInteropHelper MainWindowHandle;
+        private WindowInteropHelper WindowHandleHelper;
 
         /// <summary>
         /// 是否是最大化窗口
@@ -51,11 +51,11 @@ namespace renrovia.RemoteAssist
         {
             Global.log.Info("VNC Client Windows Loaded");
 
-            MainWindowHandle = new WindowInteropHelper(this);
+            WindowHandleHelper = new WindowInteropHelper(this);
 
             // The handle exists only once the window is loaded, so border removal cannot happen in
             // the constructor.
-            Global.SetWindowNoBorder(MainWindowHandle.Handle);
+            Global.SetWindowNoBorder(WindowHandleHelper.Handle);
 
             // With no host the window stays open but never connects and never raises
             // VncClientDevice.
