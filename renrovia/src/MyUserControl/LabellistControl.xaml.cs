@@ -102,7 +102,7 @@ namespace renrovia.MyUserControl
         private void saveBtn_Click(object sender, RoutedEventArgs e)
         {
             // Start time for the elapsed milliseconds logged below.
-            DateTime n = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             string add = labelContent.Text;
             
             if (string.IsNullOrEmpty(add))
@@ -143,12 +143,12 @@ namespace renrovia.MyUserControl
                 labelContent.Text = "";
                 // Status 0 logs success and 1 logs failure under the same operation code and page
                 // path, with elapsed milliseconds.
-                Global.log.OperationInfo(1, "256004", 0, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(n).TotalMilliseconds);
+                Global.log.OperationInfo(1, "256004", 0, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(startTime).TotalMilliseconds);
                 
             }
             else
             {
-                Global.log.OperationInfo(1, "256004", 1, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(n).TotalMilliseconds);
+                Global.log.OperationInfo(1, "256004", 1, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(startTime).TotalMilliseconds);
                 MyMessageBox.Show(Application.Current.FindResource("Label_AddFail").ToString(), "", "");
             }
         }
