@@ -103,9 +103,9 @@ namespace renrovia.MyUserControl
         {
             // Start time for the elapsed milliseconds logged below.
             DateTime startTime = DateTime.Now;
-            string add = labelContent.Text;
+            string newLabel = labelContent.Text;
             
-            if (string.IsNullOrEmpty(add))
+            if (string.IsNullOrEmpty(newLabel))
             {
                 return;
             }
@@ -120,12 +120,12 @@ namespace renrovia.MyUserControl
                         sblabel.Append(list[i].LabelContent);
                         sblabel.Append('\n');
                     }
-                    sblabel.Append(add);
+                    sblabel.Append(newLabel);
                     labels = sblabel.ToString();
                 }
                 else
                 {
-                   labels = add;
+                   labels = newLabel;
                 }
 
 
@@ -135,7 +135,7 @@ namespace renrovia.MyUserControl
                 editGrid.Visibility = Visibility.Collapsed;
                 addGrid.Visibility = Visibility.Visible;
                 Personlabel item = new Personlabel();
-                item.LabelContent = add;
+                item.LabelContent = newLabel;
                 // The item is added locally only after the server accepts it.
                 list.Add(item);
                 labelist.ItemsSource = null;
