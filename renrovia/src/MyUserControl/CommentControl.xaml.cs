@@ -222,8 +222,8 @@ namespace renrovia.MyUserControl
 
         private void send_Click(object sender, RoutedEventArgs e)
         {
-            var pl = this.txtComment.Text;
-            if (string.IsNullOrEmpty(pl))
+            var replyText = this.txtComment.Text;
+            if (string.IsNullOrEmpty(replyText))
             {
                 return;
             }
@@ -232,7 +232,7 @@ namespace renrovia.MyUserControl
             send.IsEnabled = false;
             // This comment's Id is passed last, so the new comment is posted as a reply to this
             // one.
-            var ce = Global.HttpClient.AddComment(CommentEntitys.FeedId, CommentEntitys.ResType, CommentEntitys.ResId, pl, CommentEntitys.Id);
+            var ce = Global.HttpClient.AddComment(CommentEntitys.FeedId, CommentEntitys.ResType, CommentEntitys.ResId, replyText, CommentEntitys.Id);
             if (ce != null)
             {
                 // Listeners get the comment the server returned, and the reply box is then cleared
