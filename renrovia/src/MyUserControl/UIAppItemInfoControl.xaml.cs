@@ -175,7 +175,6 @@ namespace renrovia.MyUserControl
                 // proxy.
                 request.Proxy= new System.Net.WebProxy();
                 request.Method = "GET";
-                string responseText = string.Empty;
                 using (HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync()))
                 {
 
@@ -292,7 +291,7 @@ namespace renrovia.MyUserControl
                         btn.Content = Application.Current.FindResource("Btn_Open").ToString();
                         btn.IsChecked = true;
                     }
-                    string results = Global.SQLiteClient.GetAvater(this.MyAppInfo.AppID);
+                    Global.SQLiteClient.GetAvater(this.MyAppInfo.AppID);
                     // The URL is read here on the UI thread because a dependency property can't be
                     // read from the worker thread.
                     string url = MyAppInfo.AppLogo;
