@@ -106,13 +106,13 @@ namespace renrovia.MyUserControl
                 MyAppInfo.InstallStatus = args.installStatus;
                 MyAppInfo.Transact_Key = args.transact_key;
                 if (MyAppInfo.InstallStatus == 1)
-                    this.Dispatcher.BeginInvoke(new ThreadDelegate(ThreadDo));
+                    this.Dispatcher.BeginInvoke(new ThreadDelegate(AddAppToStorePage));
             }
             catch (Exception)
             {
             }
         }
-        private void ThreadDo()
+        private void AddAppToStorePage()
         {
             Global.AppStorePage.AddNewApp(MyAppInfo);
         }
