@@ -297,9 +297,9 @@ namespace renrovia.AppDetail
                 info.Transact_Key = result.transact_key;
                 if (info.InstallStatus == 1)
                 {
-                    // up touches controls and the shared store page, so it is run through the
+                    // ShowAppAdded touches controls and the shared store page, so it is run through the
                     // dispatcher.
-                    Dispatcher.BeginInvoke(new ThreadDelegate(up));
+                    Dispatcher.BeginInvoke(new ThreadDelegate(ShowAppAdded));
                 }
             }
             catch (Exception e)
@@ -307,7 +307,7 @@ namespace renrovia.AppDetail
                 Global.log.Error("安装异常：" + e.Message);
             }
         }
-        void up()
+        void ShowAppAdded()
         {
             openOrInstall.Content = Application.Current.FindResource("Btn_Open").ToString();
             statusText.Text = Application.Current.FindResource("Status_Added").ToString();
