@@ -172,10 +172,10 @@ namespace renrovia.AppDetail
                 wait.Visibility = Visibility.Visible;
                 wait.Active();
                 nameText.Text = info.AppName;
-                string tmp = Global.SQLiteClient.GetAvater(info.AppID);
-                if (!string.IsNullOrEmpty(tmp))
+                string avatarPath = Global.SQLiteClient.GetAvater(info.AppID);
+                if (!string.IsNullOrEmpty(avatarPath))
                 {
-                    pic.Source = Global.GetImageSource(tmp, -1, -1);
+                    pic.Source = Global.GetImageSource(avatarPath, -1, -1);
                 }
                 // InstallStatus 1 means installed (Open), 2 means Install, and 0 means Free. Any
                 // other value leaves the button text unchanged.
