@@ -19,7 +19,7 @@ namespace renrovia
         private string api2 = ConfigurationManager.AppSettings["api2"];
         private int id = 0;
         private object mutex = new object();
-        private SetAdminEventHandler acy;
+        private SetAdminEventHandler setAdminHandler;
         private CloseSetAdminWindowEventHandler acz;
 
         public event ChatRoomVideoConfInvitationEventHandler ChatRoomVideoConfInvitationEvent;

@@ -471,8 +471,8 @@ namespace renrovia
         /// </summary>
         public event SetAdminEventHandler SetAdminEvent
         {
-            add { acy += value; }
-            remove { acy -= value; }
+            add { setAdminHandler += value; }
+            remove { setAdminHandler -= value; }
         }
         public event CloseSetAdminWindowEventHandler CloseSetAdminWindow
         {
@@ -482,9 +482,9 @@ namespace renrovia
         public void OnSetAdminEvent(ChatroomMemberInfo member)
         {
             // The null check skips the call when no handler is attached.
-            if (acy != null)
+            if (setAdminHandler != null)
             {
-                acy(member);
+                setAdminHandler(member);
             }
         }
         public void OnCloseSetAdminWindow()
