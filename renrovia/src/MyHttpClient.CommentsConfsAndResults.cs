@@ -20,7 +20,7 @@ namespace renrovia
         private int id = 0;
         private object mutex = new object();
         private SetAdminEventHandler setAdminHandler;
-        private CloseSetAdminWindowEventHandler acz;
+        private CloseSetAdminWindowEventHandler closeSetAdminWindowHandler;
 
         public event ChatRoomVideoConfInvitationEventHandler ChatRoomVideoConfInvitationEvent;
         public delegate void ChatRoomVideoConfInvitationEventHandler(string roomAccount, string url, string confNo);

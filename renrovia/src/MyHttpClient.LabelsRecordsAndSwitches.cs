@@ -476,8 +476,8 @@ namespace renrovia
         }
         public event CloseSetAdminWindowEventHandler CloseSetAdminWindow
         {
-            add { acz += value; }
-            remove { acz -= value; }
+            add { closeSetAdminWindowHandler += value; }
+            remove { closeSetAdminWindowHandler -= value; }
         }
         public void OnSetAdminEvent(ChatroomMemberInfo member)
         {
@@ -489,9 +489,9 @@ namespace renrovia
         }
         public void OnCloseSetAdminWindow()
         {
-            if (acz != null)
+            if (closeSetAdminWindowHandler != null)
             {
-                acz();
+                closeSetAdminWindowHandler();
             }
         }
         /// <summary>
