@@ -481,12 +481,12 @@ namespace renrovia
                                 queryAppclassInfoArgs.count = int.Parse(jo1["count"].ToString());
                             if (jo1["applist"] != null)
                             {
-                                JArray juary = JArray.Parse(jo1["applist"].ToString());
-                                for (int i = 0; i < juary.Count(); i++)
+                                JArray appArray = JArray.Parse(jo1["applist"].ToString());
+                                for (int i = 0; i < appArray.Count(); i++)
                                 {
                                     try
                                     {
-                                        JObject appclassinfo = JObject.Parse(juary[i].ToString());
+                                        JObject appclassinfo = JObject.Parse(appArray[i].ToString());
                                         AppClassInfo appclass = new AppClassInfo();
                                         if (appclassinfo["app_id"] != null)
                                             appclass.ClassId = appclass.AppID = appclassinfo["app_id"].ToString();
