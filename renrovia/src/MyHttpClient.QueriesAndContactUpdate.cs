@@ -1193,7 +1193,7 @@ namespace renrovia
                     Global.log.Info("給公司通訊錄數據庫下載str=" + modpath + "CompanyContacts.zip");
                     Action updateFileAction = () =>
                     {
-                        Action<String, String, String> halfMethod = (remotefilepath, filepath, localfilename) =>
+                        Action<String, String, String> downloadFile = (remotefilepath, filepath, localfilename) =>
                         {
 
                             if (!FilesUnit.DownloadHttpRemoteFile(Global.bAdministrator, remotefilepath, filepath, localfilename)) flag = false;
@@ -1201,7 +1201,7 @@ namespace renrovia
                         };
                         for (int i = 0; i < urls.Length; i++)
                         {
-                            halfMethod(urls[i], Global.startPath + "\\db", i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip");
+                            downloadFile(urls[i], Global.startPath + "\\db", i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip");
                         }
                     };
                     Task temptask = new Task(updateFileAction);
