@@ -393,11 +393,11 @@ namespace renrovia
                             HideInfo info=null;
                             // A department row is matched by its own NodeID, a person row by its
                             // parent department's ID; only the first matching rule applies.
-                            if (contact.Type == 1)
+                            if (contact.Type == (int)ContactType.Department)
                             {
                                 info = hideinfo.FirstOrDefault(d => d.NodeId.ToString() == contact.NodeID);
                             }
-                            else if (contact.Type == 2)
+                            else if (contact.Type == (int)ContactType.CompanyContact)
                             {
                                 info = hideinfo.FirstOrDefault(d => d.NodeId.ToString() == contact.ParentID);
                             }
@@ -425,7 +425,7 @@ namespace renrovia
                                 {
                                     // NodeType 2 keeps only the matching person in that department
                                     // and drops all other people there.
-                                    if (contact.Type == 2 && info.Mobile != contact.Mobile)
+                                    if (contact.Type == (int)ContactType.CompanyContact && info.Mobile != contact.Mobile)
                                     {
                                         continue;
                                     } 
