@@ -333,11 +333,7 @@ namespace renrovia
 
 
 
-                    string str = string.Format(Application.Current.FindResource("CurrentMember").ToString(), count.ToString());
-
-
-
-                    videoConfTip.Text = str;
+                    videoConfTip.Text = string.Format(Application.Current.FindResource("CurrentMember").ToString(), count.ToString());
 
                 }
 
