@@ -114,9 +114,9 @@ namespace renrovia
 
                             {
 
-                                bool ret1 = await Global.SQLiteClient.ClearMessageRecord(roomjid);
+                                await Global.SQLiteClient.ClearMessageRecord(roomjid);
 
-                                bool ret2 = await Global.SQLiteClient.RemoveChatroom(roomjid);
+                                await Global.SQLiteClient.RemoveChatroom(roomjid);
 
                                 Global.SQLiteClient.DeleteMessageCenterRecord(roomjid);
 
@@ -161,15 +161,15 @@ namespace renrovia
 
                                 {
 
-                                    ChatPage vipage = Global.ChatPageDic.Values.ToList()[0];
+                                    ChatPage nextPage = Global.ChatPageDic.Values.ToList()[0];
 
-                                    vipage.Visibility = Visibility.Visible;
+                                    nextPage.Visibility = Visibility.Visible;
 
-                                    Global.CurChatPage = vipage;
-                                    Global.MessageHandler.CurrentAccount = vipage.CurrentAccount;
-                                    if (this != vipage)
+                                    Global.CurChatPage = nextPage;
+                                    Global.MessageHandler.CurrentAccount = nextPage.CurrentAccount;
+                                    if (this != nextPage)
                                     {
-                                        UpdateMessageCenterRecord(vipage.CurrentAccount);
+                                        UpdateMessageCenterRecord(nextPage.CurrentAccount);
                                     }
                                 }
                                 Global.log.OperationInfo(1, "252010", 0,
@@ -333,11 +333,7 @@ namespace renrovia
 
 
 
-                    string str = string.Format(Application.Current.FindResource("CurrentMember").ToString(), count.ToString());
-
-
-
-                    videoConfTip.Text = str;
+                    videoConfTip.Text = string.Format(Application.Current.FindResource("CurrentMember").ToString(), count.ToString());
 
                 }
 

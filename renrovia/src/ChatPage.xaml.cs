@@ -305,9 +305,9 @@ namespace renrovia
 				this._isReturn = false;
 				// A snapshot is taken, so filtering works on a copy while Members may change.
 				members = new List<ChatroomMemberInfo>(Members.ToList());
-				List<TextChange> ddd = e.Changes.ToList();
+				List<TextChange> changes = e.Changes.ToList();
 				// Only the first change in the batch is examined.
-				TextChange tc = ddd[0];
+				TextChange tc = changes[0];
 				if (tc.AddedLength > 0)
 				{
 					// Reads the single character just before the caret to detect a freshly typed
@@ -624,9 +624,9 @@ namespace renrovia
 				}
 				// Re-wraps the text as plain Unicode only, so formatting from the source is
 				// dropped.
-				DataObject sdd = new DataObject();
-				sdd.SetData(DataFormats.UnicodeText, ss);
-				e.DataObject = sdd;
+				DataObject plainTextData = new DataObject();
+				plainTextData.SetData(DataFormats.UnicodeText, ss);
+				e.DataObject = plainTextData;
 				return;
 
 			}
@@ -697,7 +697,6 @@ namespace renrovia
 				if (menuInfo.type.ToLower() == "click")
 				{
 					string message = "m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=12|||pubaccount=" + CurrentAccount + "|||key=" + menuInfo.key;
-					string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					string id = GenerateUUid();
 					SendXmppMessage(id, message, null);
 

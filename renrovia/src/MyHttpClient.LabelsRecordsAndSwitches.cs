@@ -471,27 +471,27 @@ namespace renrovia
         /// </summary>
         public event SetAdminEventHandler SetAdminEvent
         {
-            add { acy += value; }
-            remove { acy -= value; }
+            add { setAdminHandler += value; }
+            remove { setAdminHandler -= value; }
         }
         public event CloseSetAdminWindowEventHandler CloseSetAdminWindow
         {
-            add { acz += value; }
-            remove { acz -= value; }
+            add { closeSetAdminWindowHandler += value; }
+            remove { closeSetAdminWindowHandler -= value; }
         }
         public void OnSetAdminEvent(ChatroomMemberInfo member)
         {
             // The null check skips the call when no handler is attached.
-            if (acy != null)
+            if (setAdminHandler != null)
             {
-                acy(member);
+                setAdminHandler(member);
             }
         }
         public void OnCloseSetAdminWindow()
         {
-            if (acz != null)
+            if (closeSetAdminWindowHandler != null)
             {
-                acz();
+                closeSetAdminWindowHandler();
             }
         }
         /// <summary>

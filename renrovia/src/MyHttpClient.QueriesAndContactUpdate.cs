@@ -481,12 +481,12 @@ namespace renrovia
                                 queryAppclassInfoArgs.count = int.Parse(jo1["count"].ToString());
                             if (jo1["applist"] != null)
                             {
-                                JArray juary = JArray.Parse(jo1["applist"].ToString());
-                                for (int i = 0; i < juary.Count(); i++)
+                                JArray appArray = JArray.Parse(jo1["applist"].ToString());
+                                for (int i = 0; i < appArray.Count(); i++)
                                 {
                                     try
                                     {
-                                        JObject appclassinfo = JObject.Parse(juary[i].ToString());
+                                        JObject appclassinfo = JObject.Parse(appArray[i].ToString());
                                         AppClassInfo appclass = new AppClassInfo();
                                         if (appclassinfo["app_id"] != null)
                                             appclass.ClassId = appclass.AppID = appclassinfo["app_id"].ToString();
@@ -1193,7 +1193,7 @@ namespace renrovia
                     Global.log.Info("給公司通訊錄數據庫下載str=" + modpath + "CompanyContacts.zip");
                     Action updateFileAction = () =>
                     {
-                        Action<String, String, String> halfMethod = (remotefilepath, filepath, localfilename) =>
+                        Action<String, String, String> downloadFile = (remotefilepath, filepath, localfilename) =>
                         {
 
                             if (!FilesUnit.DownloadHttpRemoteFile(Global.bAdministrator, remotefilepath, filepath, localfilename)) flag = false;
@@ -1201,7 +1201,7 @@ namespace renrovia
                         };
                         for (int i = 0; i < urls.Length; i++)
                         {
-                            halfMethod(urls[i], Global.startPath + "\\db", i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip");
+                            downloadFile(urls[i], Global.startPath + "\\db", i == 0 ? "CompanyContacts.zip" : "CompanyContacts" + i + ".zip");
                         }
                     };
                     Task temptask = new Task(updateFileAction);

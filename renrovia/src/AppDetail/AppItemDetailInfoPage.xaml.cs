@@ -172,10 +172,10 @@ namespace renrovia.AppDetail
                 wait.Visibility = Visibility.Visible;
                 wait.Active();
                 nameText.Text = info.AppName;
-                string tmp = Global.SQLiteClient.GetAvater(info.AppID);
-                if (!string.IsNullOrEmpty(tmp))
+                string avatarPath = Global.SQLiteClient.GetAvater(info.AppID);
+                if (!string.IsNullOrEmpty(avatarPath))
                 {
-                    pic.Source = Global.GetImageSource(tmp, -1, -1);
+                    pic.Source = Global.GetImageSource(avatarPath, -1, -1);
                 }
                 // InstallStatus 1 means installed (Open), 2 means Install, and 0 means Free. Any
                 // other value leaves the button text unchanged.
@@ -297,9 +297,9 @@ namespace renrovia.AppDetail
                 info.Transact_Key = result.transact_key;
                 if (info.InstallStatus == 1)
                 {
-                    // up touches controls and the shared store page, so it is run through the
+                    // ShowAppAdded touches controls and the shared store page, so it is run through the
                     // dispatcher.
-                    Dispatcher.BeginInvoke(new ThreadDelegate(up));
+                    Dispatcher.BeginInvoke(new ThreadDelegate(ShowAppAdded));
                 }
             }
             catch (Exception e)
@@ -307,7 +307,7 @@ namespace renrovia.AppDetail
                 Global.log.Error("安装异常：" + e.Message);
             }
         }
-        void up()
+        void ShowAppAdded()
         {
             openOrInstall.Content = Application.Current.FindResource("Btn_Open").ToString();
             statusText.Text = Application.Current.FindResource("Status_Added").ToString();

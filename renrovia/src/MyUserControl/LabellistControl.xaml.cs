@@ -102,10 +102,10 @@ namespace renrovia.MyUserControl
         private void saveBtn_Click(object sender, RoutedEventArgs e)
         {
             // Start time for the elapsed milliseconds logged below.
-            DateTime n = DateTime.Now;
-            string add = labelContent.Text;
+            DateTime startTime = DateTime.Now;
+            string newLabel = labelContent.Text;
             
-            if (string.IsNullOrEmpty(add))
+            if (string.IsNullOrEmpty(newLabel))
             {
                 return;
             }
@@ -120,12 +120,12 @@ namespace renrovia.MyUserControl
                         sblabel.Append(list[i].LabelContent);
                         sblabel.Append('\n');
                     }
-                    sblabel.Append(add);
+                    sblabel.Append(newLabel);
                     labels = sblabel.ToString();
                 }
                 else
                 {
-                   labels = add;
+                   labels = newLabel;
                 }
 
 
@@ -135,7 +135,7 @@ namespace renrovia.MyUserControl
                 editGrid.Visibility = Visibility.Collapsed;
                 addGrid.Visibility = Visibility.Visible;
                 Personlabel item = new Personlabel();
-                item.LabelContent = add;
+                item.LabelContent = newLabel;
                 // The item is added locally only after the server accepts it.
                 list.Add(item);
                 labelist.ItemsSource = null;
@@ -143,12 +143,12 @@ namespace renrovia.MyUserControl
                 labelContent.Text = "";
                 // Status 0 logs success and 1 logs failure under the same operation code and page
                 // path, with elapsed milliseconds.
-                Global.log.OperationInfo(1, "256004", 0, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(n).TotalMilliseconds);
+                Global.log.OperationInfo(1, "256004", 0, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(startTime).TotalMilliseconds);
                 
             }
             else
             {
-                Global.log.OperationInfo(1, "256004", 1, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(n).TotalMilliseconds);
+                Global.log.OperationInfo(1, "256004", 1, "/Setting/Personal", "/Setting/Personal", (int)DateTime.Now.Subtract(startTime).TotalMilliseconds);
                 MyMessageBox.Show(Application.Current.FindResource("Label_AddFail").ToString(), "", "");
             }
         }
