@@ -60,7 +60,7 @@ namespace renrovia
 
         private void LoadAvater(MessageCenterRecord record)
         {
-            if (record.Type == 0)
+            if (record.Type == (int)MessageCenterRecord.LastMessageType.Normal)
             {
                 string account = record.Account.IndexOf("@") > 0 ? record.Account.Substring(0, record.Account.IndexOf("@")) : record.Account;
                 record.AvaterSource = Global.AvaterManager.GetAvaterImage(account);
@@ -156,7 +156,7 @@ namespace renrovia
                 Global.MainPage.ChatWithBody(item.Account);
                 return;
             }
-            Global.MainPage.ChangeChatAccount(item.Account, item.Type == 1, item.EnterCode, false, true);
+            Global.MainPage.ChangeChatAccount(item.Account, item.Type == (int)MessageCenterRecord.LastMessageType.Chatroom, item.EnterCode, false, true);
         }
 
         /// <summary>
