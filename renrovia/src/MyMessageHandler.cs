@@ -1003,7 +1003,7 @@ namespace renrovia
                                 await Global.SQLiteClient.AddChatroom(chatroomInfo);
                                 await Global.SQLiteClient.AddMessageRecord(account, data);
                                 Record.lastMessage = data.MessageContent;
-                                Record.Type = 1;
+                                Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                 if (Global.MessageCenterPage != null)
                                     await Global.MessageCenterPage.AddNewMessageRecord(Record);
                                 Global.XMPPClient.RequestJoinChatroom(account, Global.CurrentUserName + "@im.chat.example");
@@ -1055,7 +1055,7 @@ namespace renrovia
                             }
                         }
                         Record.lastMessage = data.MessageContent;
-                        Record.Type = 1;
+                        Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                     }
                     else if (msg.StartsWith(ExtendProtocol))
                     {
@@ -1194,7 +1194,7 @@ namespace renrovia
                                             Record.Account = confno;
                                             Record.Name = Global.SQLiteClient.GetChatroomName(confno);
                                             Record.lastMessage = data.SenderName + (string)Application.Current.Resources["VoiceIntercomTip2"];
-                                            Record.Type = 1;
+                                            Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                         }
                                         SendQuadatecCallback(e.account, e.id, false);
                                     }
@@ -1226,7 +1226,7 @@ namespace renrovia
                             {
                                 data.MessageType = MessageData.ClientMessageType.ChatroomNotify;
                                 string userJID = recv_list[2];
-                                Record.Type = 1;
+                                Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                             }
                             else if (op == "type=10")//关注
                             {
@@ -1303,7 +1303,7 @@ namespace renrovia
                                 {
                                     data.MessageContent = (string)Application.Current.FindResource("Msg_YCCircle");
                                     Record.lastMessage = data.MessageContent;
-                                    Record.Type = 1;
+                                    Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                     ChatroomInfo chatroomInfo = new ChatroomInfo();
                                     chatroomInfo.RoomJID = gourpId + "@conference.im.chat.example";
                                     var roomName = Global.SQLiteClient.GetChatroomName(chatroomInfo.RoomJID);
@@ -1348,7 +1348,7 @@ namespace renrovia
                                         data.MessageContent = member + (string)Application.Current.FindResource("Msg_CancelAdmin");
                                     }
                                     Record.lastMessage = data.MessageContent;
-                                    Record.Type = 1;
+                                    Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                     ChatroomInfo chatroomInfo = new ChatroomInfo();
                                     chatroomInfo.RoomJID = gourpId + "@conference.im.chat.example";
                                     data.SendAccount = chatroomInfo.RoomJID;
