@@ -1449,13 +1449,13 @@ namespace renrovia
                             else if (op == "type=24")
                             {
                                 var sentence = (string)Application.Current.Resources["Tip_Title"];
-                                var chinfo = (string)Application.Current.Resources["Btn_Yes"];
+                                var yesText = (string)Application.Current.Resources["Btn_Yes"];
                                 // The box and the log-out touch windows: they run on the UI thread.
                                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
                                 MyMessageBox.Show((string)Application.Current.FindResource("PhoneNumChange"),
                                     sentence,
-                                    chinfo);
+                                    yesText);
                                 Global.MainWindow.ChangeAccount();
                                 }));
                                 SendQuadatecCallback(e.account, e.id, false);
