@@ -1494,18 +1494,18 @@ namespace renrovia
                                 var content = Convert.FromBase64String(recvHtmlMsg);
                                 var contentStr = Encoding.UTF8.GetString(content);
                                 contentStr = contentStr.Replace("&", "%26");
-                                string content1 = "";
+                                string showContent = "";
                                 try
                                 {
                                     var tagContent = contentStr;
                                     var index = contentStr.IndexOf('<');
                                     if (index != 0)
                                     {
-                                        content1 = contentStr.Substring(0, index);
+                                        showContent = contentStr.Substring(0, index);
                                         tagContent = contentStr.Substring(index);
                                     }
                                     var innerXml = XElement.Parse(tagContent);
-                                    content1 += innerXml.Value.ToString();
+                                    showContent += innerXml.Value.ToString();
                                 }
                                 catch (Exception ex)
                                 {
@@ -1516,7 +1516,7 @@ namespace renrovia
                                     contentStr += "|||" + image;
                                 }
                                 data.MessageContent = contentStr;
-                                Record.lastMessage = content1;
+                                Record.lastMessage = showContent;
                             }
                             else if (op == "type=31")//催办到达处理
                             {
