@@ -854,8 +854,7 @@ namespace renrovia
                 {
                     data.HasRead = 0;
                 }
-                string messageId = e.id;
-                data.ID = messageId;
+                data.ID = e.id;
                 data.Direction = MessageData.SendDirection.Incoming;
                 if (e.account == Global.CurrentUserName && !e.isChatroom)
                 {
