@@ -550,8 +550,7 @@ namespace renrovia.MyUserControl
         {
             try
             {
-                var result = await Global.HttpClient.RequestGetVideoConfInviteInfo(roomjid, "default", "zh-cn");
-                var args = result;
+                var args = await Global.HttpClient.RequestGetVideoConfInviteInfo(roomjid, "default", "zh-cn");
                 if (args.status == 0)
                 {
                     var view = new videoConfInvite();
@@ -649,8 +648,7 @@ namespace renrovia.MyUserControl
                 var tempjid = roomjid;
                 if (tempjid.IndexOf("@") >= 0)
                     tempjid = tempjid.Substring(0, tempjid.IndexOf("@"));
-                var results = await Global.HttpClient.RequestQueryChatroomMessageSendStatus(tempjid, msgjid);
-                var unreadReceiveMemberList = results;
+                var unreadReceiveMemberList = await Global.HttpClient.RequestQueryChatroomMessageSendStatus(tempjid, msgjid);
                 // A non-zero status shows the failure text and stops, so no window opens.
                 if (unreadReceiveMemberList.status != 0)
                 {
