@@ -607,8 +607,8 @@ namespace renrovia.MyUserControl
 
                     if (tempMessageContent.Length <= 1)
                     {
-                        var imageUI = contentGrid.Children[0] as SendFileControl;
-                        imageUI.ReUploadFiles();
+                        var fileUI = contentGrid.Children[0] as SendFileControl;
+                        fileUI.ReUploadFiles();
 
                         CheckSendStatus();
                         return;
