@@ -101,7 +101,7 @@ namespace renrovia.MyUserControl
                         // later chunks. Example: 512 of 2048 bytes shows "25%".
                         this.Dispatcher.BeginInvoke(new ThreadDelegate(delegate()
                         {
-                            double result = (double)(totalRead / totalSize) * 100.0;//下载总大小和文件总大小进行对比，获得当前下载的百分比
+                            double result = (totalRead / totalSize) * 100.0;//下载总大小和文件总大小进行对比，获得当前下载的百分比
                             percent.Text = ((int)result).ToString() + "%";
                         }), System.Windows.Threading.DispatcherPriority.Input);
                         writeStream.Write(buffer, 0, readSize);//将缓存的文件写到本地 （网络上的数据量从响应路 1 接受到了，保存在缓存里面，一个往外面移送数据，就放在云端，或者本机的磁盘中）
