@@ -160,14 +160,14 @@ namespace renrovia.MyUserControl
         {
             try
             {
-                string dir = SmallField_Url.Substring(SmallField_Url.LastIndexOf("/") + 1, SmallField_Url.Length - SmallField_Url.LastIndexOf("/") - 1);
-                string h_dir = Global.ResourceDir + @"ImageCach\";
-                smallFilename = h_dir + "small\\" + dir;
+                string fileName = SmallField_Url.Substring(SmallField_Url.LastIndexOf("/") + 1, SmallField_Url.Length - SmallField_Url.LastIndexOf("/") - 1);
+                string cacheDir = Global.ResourceDir + @"ImageCach\";
+                smallFilename = cacheDir + "small\\" + fileName;
                 // The name comes from the URL, so it can hold ".." or a rooted path. A file
                 // outside the "small" cache folder is never read or written.
-                if (!IsInsideFolder(smallFilename, h_dir + "small\\"))
+                if (!IsInsideFolder(smallFilename, cacheDir + "small\\"))
                 {
-                    Global.log.Error("视频展示图片路径无效:" + dir);
+                    Global.log.Error("视频展示图片路径无效:" + fileName);
                     LoadFail();
                     return;
                 }
