@@ -472,15 +472,15 @@ namespace renrovia.MyUserControl
             MenuItem cMenu = sender as MenuItem;
             // This Tag is the large picture URL set in ImgWidth. Its last segment names both the
             // suggested file and the cache entry.
-            string w = cMenu.Tag.ToString();
-            if (string.IsNullOrEmpty(w))
+            string bigImageUrl = cMenu.Tag.ToString();
+            if (string.IsNullOrEmpty(bigImageUrl))
             {
                 MyMessageBox.Show(Application.Current.FindResource("Tip_PicFail").ToString(), "", "");
             }
             else
             {
                 //url汉字被进行url编码转换，直接截取编码后的字符串
-                string saveFileNmae = CacheFileName(w);
+                string saveFileNmae = CacheFileName(bigImageUrl);
                 System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
                 dialog.Title = Application.Current.FindResource("Btn_SavaAs").ToString();
                 dialog.Filter = "image files|*.jpg;*jpeg;*.png;*.bmp";
@@ -490,7 +490,7 @@ namespace renrovia.MyUserControl
                     oldPath = Global.ResourceDir + "ImageCach\\big\\" + saveFileNmae;
                     string newPath = dialog.FileName;
 
-                    SaveImg(oldPath, newPath, w);
+                    SaveImg(oldPath, newPath, bigImageUrl);
                 }
             }
         }
