@@ -637,14 +637,14 @@ namespace renrovia.MyUserControl
 
                         // The walk continues from just past the highlighted range, because the
                         // formatting change splits the run.
-                        pointer = selecta(Message.Keyword.Length, pointerStart, pointerEnd);
+                        pointer = HighlightRange(Message.Keyword.Length, pointerStart, pointerEnd);
                     }
                 }
             }
 
         }
 
-        private TextPointer selecta(int selectLength, TextPointer tpStart, TextPointer tpEnd)
+        private TextPointer HighlightRange(int selectLength, TextPointer tpStart, TextPointer tpEnd)
         {
             // The RichTextBox selection is used to apply the yellow background. After this call it
             // stays on the last match.
