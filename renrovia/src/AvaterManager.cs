@@ -339,7 +339,7 @@ namespace renrovia
                 // after CreateBitmapSourceFromHBitmap or each call leaks a handle.
                 IntPtr hBitmap = bmp.GetHbitmap();
                 BitmapSource source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                var releaseOk = DeleteObject(hBitmap);// release the HBitmap
+                DeleteObject(hBitmap);// release the HBitmap
                 return source;
             }
             catch
