@@ -39,9 +39,8 @@ namespace renrovia
                     imageSource = Global.AvaterManager.GetDefaultAvater();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return Global.AvaterManager.GetDefaultAvater();
             }
             return imageSource;
