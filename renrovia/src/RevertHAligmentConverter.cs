@@ -37,9 +37,8 @@ namespace renrovia
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return result;
             }
             return result;
