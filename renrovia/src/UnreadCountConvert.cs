@@ -20,9 +20,8 @@ namespace renrovia
                 int count = (int)value;
                 tmp = count.ToString();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return string.Empty;
             }
 
