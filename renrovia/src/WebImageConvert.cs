@@ -36,9 +36,8 @@ namespace renrovia
                     image = Global.AvaterManager.GetDefaultAvater();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
                 return Global.AvaterManager.GetDefaultAvater();
             }
             return image;
