@@ -203,10 +203,9 @@ namespace renrovia.ConfigControl
             try
             {
                 string[] files = Directory.GetFiles(sourcePath);
-                string[] array = files;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    string path = array[i];
+                    string path = files[i];
                     FileInfo fileInfo = new FileInfo(path);
                     string destFileName = destPath + @"\" + fileInfo.Name;
                     fileInfo.CopyTo(destFileName, true);
@@ -300,14 +299,12 @@ namespace renrovia.ConfigControl
                 RegistryKey microsoft = software.CreateSubKey("Microsoft");
                 RegistryKey windows = microsoft.CreateSubKey("Windows");
                 RegistryKey currentVersion = windows.CreateSubKey("CurrentVersion");
-                RegistryKey run = currentVersion.CreateSubKey("Run");
-                runKey = run;
+                runKey = currentVersion.CreateSubKey("Run");
             }
             string[] valueNames = runKey.GetValueNames();
-            string[] array = valueNames;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < valueNames.Length; i++)
             {
-                string keys = array[i];
+                string keys = valueNames[i];
                 if (keys.ToUpper() == keyName.ToUpper())
                 {
                     result = true;
@@ -352,10 +349,9 @@ namespace renrovia.ConfigControl
             try
             {
                 string[] valueNames = runKey.GetValueNames();
-                string[] array = valueNames;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < valueNames.Length; i++)
                 {
-                    string keys = array[i];
+                    string keys = valueNames[i];
                     if (keys.ToUpper() == keyName.ToUpper())
                     {
                         // Deletes every value whose name matches, ignoring case. Errors are
