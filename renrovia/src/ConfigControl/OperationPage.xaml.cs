@@ -55,9 +55,9 @@ namespace renrovia.ConfigControl
                 this.Progress();
                 Global.log.OperationInfo(1, "256012", 0, "/Setting/Operation", "/Setting/Operation", new int?((int)DateTime.Now.Subtract(now).TotalMilliseconds));
             }
-            catch (System.Exception value)
+            catch (System.Exception ex)
             {
-                Global.log.Error("增量更新通讯录异常：" + value.Message);
+                Global.log.Error("增量更新通讯录异常：" + ex.Message);
                 Global.log.OperationInfo(1, "256012", 1, "/Setting/Operation", "/Setting/Operation", new int?((int)DateTime.Now.Subtract(now).TotalMilliseconds));
             }
         }
