@@ -97,7 +97,7 @@ namespace renrovia.BaseClass
                 // milliseconds, so names differ between runs.
                 string zipName = string.Format("{0}_{1}_{2}.zip", i, Global.CurrentUserName, DateTime.Now.ToString("yyyyMMddhhmmssfff"));
                 string zipPath = string.Format(@"logs\{0}\{1}", Global.CurrentUserName, zipName);
-                bool isExceptionBefore = false;
+                bool zipCreated = false;
                 // An existing folder holds logs from an earlier run, so it is zipped before N.txt
                 // is overwritten. A newly created folder has nothing to send.
                 if (!Directory.Exists(path))
@@ -109,7 +109,7 @@ namespace renrovia.BaseClass
                     // The zip is written to the user folder, outside the folder it is built from.
                     // CreateFromDirectory throws if zipPath already exists.
                     System.IO.Compression.ZipFile.CreateFromDirectory(path, zipPath);
-                    isExceptionBefore = true;
+                    zipCreated = true;
                 }
 
                 // Fields are joined with "&#&". The empty fields after the version and after the
@@ -138,7 +138,7 @@ namespace renrovia.BaseClass
 
                 // Runs on the calling thread after the new N.txt is written. An upload or delete
                 // failure propagates out of InitBaseInfo.
-                if (isExceptionBefore)
+                if (zipCreated)
                 {
                     LoadAndDeleteZip(zipName, zipPath);
                 }
