@@ -292,9 +292,9 @@ namespace renrovia.BaseClass
         /// </summary>
         private byte[] GetBytes(FileStream fileStream)
         {
-            byte[] stream = new byte[fileStream.Length];
-            fileStream.Read(stream, 0, (int)fileStream.Length);
-            return stream;
+            byte[] bytes = new byte[fileStream.Length];
+            fileStream.Read(bytes, 0, (int)fileStream.Length);
+            return bytes;
         }
 
         /// <summary>
