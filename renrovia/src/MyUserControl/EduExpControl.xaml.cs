@@ -120,15 +120,15 @@ namespace renrovia.MyUserControl
 
             // Etime must contain '-'; without it IndexOf returns -1 and Substring throws. For
             // example "2008-2012" splits into "2008" and "2012".
-            string Etime1 = this.Edus.Etime.Substring(0, this.Edus.Etime.IndexOf('-'));
-            string Etime2 = this.Edus.Etime.Substring(this.Edus.Etime.IndexOf('-') + 1, this.Edus.Etime.Length - this.Edus.Etime.IndexOf('-') - 1);
+            string startYear = this.Edus.Etime.Substring(0, this.Edus.Etime.IndexOf('-'));
+            string endYear = this.Edus.Etime.Substring(this.Edus.Etime.IndexOf('-') + 1, this.Edus.Etime.Length - this.Edus.Etime.IndexOf('-') - 1);
 
             this.start.ItemsSource = Global.yearstart;
             // A year missing from the list gives index -1, which leaves nothing selected.
-            this.start.SelectedIndex = Global.yearstart.IndexOf(Etime1);
+            this.start.SelectedIndex = Global.yearstart.IndexOf(startYear);
 
             this.end.ItemsSource = Global.GetYearEnd();
-            this.end.SelectedIndex = Global.GetYearEnd().IndexOf(Etime2);
+            this.end.SelectedIndex = Global.GetYearEnd().IndexOf(endYear);
 
             this.degree.ItemsSource = Global.GetDegree().Values;
 
