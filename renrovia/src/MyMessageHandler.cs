@@ -854,8 +854,7 @@ namespace renrovia
                 {
                     data.HasRead = 0;
                 }
-                string messageId = e.id;
-                data.ID = messageId;
+                data.ID = e.id;
                 data.Direction = MessageData.SendDirection.Incoming;
                 if (e.account == Global.CurrentUserName && !e.isChatroom)
                 {
@@ -1003,7 +1002,7 @@ namespace renrovia
                                 await Global.SQLiteClient.AddChatroom(chatroomInfo);
                                 await Global.SQLiteClient.AddMessageRecord(account, data);
                                 Record.lastMessage = data.MessageContent;
-                                Record.Type = 1;
+                                Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                 if (Global.MessageCenterPage != null)
                                     await Global.MessageCenterPage.AddNewMessageRecord(Record);
                                 Global.XMPPClient.RequestJoinChatroom(account, Global.CurrentUserName + "@im.chat.example");
@@ -1055,7 +1054,7 @@ namespace renrovia
                             }
                         }
                         Record.lastMessage = data.MessageContent;
-                        Record.Type = 1;
+                        Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                     }
                     else if (msg.StartsWith(ExtendProtocol))
                     {
@@ -1194,7 +1193,7 @@ namespace renrovia
                                             Record.Account = confno;
                                             Record.Name = Global.SQLiteClient.GetChatroomName(confno);
                                             Record.lastMessage = data.SenderName + (string)Application.Current.Resources["VoiceIntercomTip2"];
-                                            Record.Type = 1;
+                                            Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                         }
                                         SendQuadatecCallback(e.account, e.id, false);
                                     }
@@ -1226,7 +1225,7 @@ namespace renrovia
                             {
                                 data.MessageType = MessageData.ClientMessageType.ChatroomNotify;
                                 string userJID = recv_list[2];
-                                Record.Type = 1;
+                                Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                             }
                             else if (op == "type=10")//关注
                             {
@@ -1303,7 +1302,7 @@ namespace renrovia
                                 {
                                     data.MessageContent = (string)Application.Current.FindResource("Msg_YCCircle");
                                     Record.lastMessage = data.MessageContent;
-                                    Record.Type = 1;
+                                    Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                     ChatroomInfo chatroomInfo = new ChatroomInfo();
                                     chatroomInfo.RoomJID = gourpId + "@conference.im.chat.example";
                                     var roomName = Global.SQLiteClient.GetChatroomName(chatroomInfo.RoomJID);
@@ -1348,7 +1347,7 @@ namespace renrovia
                                         data.MessageContent = member + (string)Application.Current.FindResource("Msg_CancelAdmin");
                                     }
                                     Record.lastMessage = data.MessageContent;
-                                    Record.Type = 1;
+                                    Record.Type = (int)MessageCenterRecord.LastMessageType.Chatroom;
                                     ChatroomInfo chatroomInfo = new ChatroomInfo();
                                     chatroomInfo.RoomJID = gourpId + "@conference.im.chat.example";
                                     data.SendAccount = chatroomInfo.RoomJID;
@@ -1449,13 +1448,13 @@ namespace renrovia
                             else if (op == "type=24")
                             {
                                 var sentence = (string)Application.Current.Resources["Tip_Title"];
-                                var chinfo = (string)Application.Current.Resources["Btn_Yes"];
+                                var yesText = (string)Application.Current.Resources["Btn_Yes"];
                                 // The box and the log-out touch windows: they run on the UI thread.
                                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
                                 MyMessageBox.Show((string)Application.Current.FindResource("PhoneNumChange"),
                                     sentence,
-                                    chinfo);
+                                    yesText);
                                 Global.MainWindow.ChangeAccount();
                                 }));
                                 SendQuadatecCallback(e.account, e.id, false);
@@ -1494,18 +1493,18 @@ namespace renrovia
                                 var content = Convert.FromBase64String(recvHtmlMsg);
                                 var contentStr = Encoding.UTF8.GetString(content);
                                 contentStr = contentStr.Replace("&", "%26");
-                                string content1 = "";
+                                string showContent = "";
                                 try
                                 {
                                     var tagContent = contentStr;
                                     var index = contentStr.IndexOf('<');
                                     if (index != 0)
                                     {
-                                        content1 = contentStr.Substring(0, index);
+                                        showContent = contentStr.Substring(0, index);
                                         tagContent = contentStr.Substring(index);
                                     }
                                     var innerXml = XElement.Parse(tagContent);
-                                    content1 += innerXml.Value.ToString();
+                                    showContent += innerXml.Value.ToString();
                                 }
                                 catch (Exception ex)
                                 {
@@ -1516,7 +1515,7 @@ namespace renrovia
                                     contentStr += "|||" + image;
                                 }
                                 data.MessageContent = contentStr;
-                                Record.lastMessage = content1;
+                                Record.lastMessage = showContent;
                             }
                             else if (op == "type=31")//催办到达处理
                             {
