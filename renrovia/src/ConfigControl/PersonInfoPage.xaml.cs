@@ -242,18 +242,18 @@ namespace renrovia.ConfigControl
         {
             System.Windows.Controls.TextBox tx = sender as System.Windows.Controls.TextBox;
             //得到相关的改动属性
-            System.Windows.Controls.TextChange[] tcc = new System.Windows.Controls.TextChange[e.Changes.Count];
-            e.Changes.CopyTo(tcc, 0);
+            System.Windows.Controls.TextChange[] changes = new System.Windows.Controls.TextChange[e.Changes.Count];
+            e.Changes.CopyTo(changes, 0);
             // Only the first change is checked; on a paste, the added text is removed from that
             // offset if the whole text no longer parses as a number.
-            int ff = tcc[0].Offset;
-            if (tcc[0].AddedLength > 0)
+            int offset = changes[0].Offset;
+            if (changes[0].AddedLength > 0)
             {
                 double tmp = 0;
                 if (!double.TryParse(tx.Text, out tmp))
                 {
-                    tx.Text = tx.Text.Remove(ff, tcc[0].AddedLength);
-                    tx.Select(ff, 0);
+                    tx.Text = tx.Text.Remove(offset, changes[0].AddedLength);
+                    tx.Select(offset, 0);
                 }
             }
         }
