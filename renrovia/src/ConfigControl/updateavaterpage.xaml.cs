@@ -109,8 +109,8 @@ namespace renrovia.ConfigControl
                     dblFileLen = fs.Length;
                     // Integer division truncates, so files up to 21,503 bytes pass (21503 / 1024 =
                     // 20). A 21,504-byte file gives 21 and is refused.
-                    int g = (int)dblFileLen / 1024; //获取文件大小（KB）
-                    if (g > 20)
+                    int fileSizeKB = (int)dblFileLen / 1024; //获取文件大小（KB）
+                    if (fileSizeKB > 20)
                     {
                         MyMessageBox.Show(App.Current.Resources["Tip_upload"].ToString());
                         return;
@@ -128,14 +128,14 @@ namespace renrovia.ConfigControl
                     int iLength = (int)fs.Length - iRead;
                     if (iLength > 2048)
                         iLength = 2048;
-                    int end = fs.Read(bufByte, iRead, iLength);
-                    while (end > 0)
+                    int bytesRead = fs.Read(bufByte, iRead, iLength);
+                    while (bytesRead > 0)
                     {
-                        iRead += end;
+                        iRead += bytesRead;
                         iLength = (int)fs.Length - iRead;
                         if (iLength > 2048)
                             iLength = 2048;
-                        end = fs.Read(bufByte, iRead, iLength);
+                        bytesRead = fs.Read(bufByte, iRead, iLength);
                     }
                     fs.Close();
 
