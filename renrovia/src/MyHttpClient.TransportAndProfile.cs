@@ -649,9 +649,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "m1_contact_updatepwd", "2.0");
+                string url = string.Format(this.JKPTService, "m1_contact_updatepwd", "2.0");
 
-                string result = GetHttpResponseSync(urlxxtk, content);
+                string result = GetHttpResponseSync(url, content);
                 if (!string.IsNullOrEmpty(result))
                 {
                     JObject jsonResult = JObject.Parse(result);
@@ -715,9 +715,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "m1_contact_photo_upload", Version);
+                string url = string.Format(this.JKPTService, "m1_contact_photo_upload", Version);
 
-                string result = GetHttpResponseSync(urlxxtk, content);
+                string result = GetHttpResponseSync(url, content);
                 if (!string.IsNullOrEmpty(result))
                 {
                     JObject jsonResult = JObject.Parse(result);
@@ -783,11 +783,11 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_baseinfo_show", Version);
+            string url = string.Format(this.JKPTService, "account_baseinfo_show", Version);
 
             // The network call is made outside the try, but GetHttpResponseSync catches its own
             // errors and returns an empty string.
-            string result = GetHttpResponseSync(urlxxtk, content);
+            string result = GetHttpResponseSync(url, content);
             // The result is null when the reply is empty; it is a blank PersonInfo when the status
             // is not "0"; only a "0" status fills in the fields.
             PersonInfo info = null;
@@ -900,9 +900,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "account_baseinfo_set", Version);
+                string url = string.Format(this.JKPTService, "account_baseinfo_set", Version);
 
-                result = GetHttpResponseSync(urlxxtk, content);
+                result = GetHttpResponseSync(url, content);
                 //解析返回的数据
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -965,9 +965,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_set", Version);
+            string url = string.Format(this.JKPTService, "account_job_set", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1030,9 +1030,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_update", Version);
+            string url = string.Format(this.JKPTService, "account_job_update", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1089,9 +1089,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_delete", Version);
+            string url = string.Format(this.JKPTService, "account_job_delete", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1155,9 +1155,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_edu_set", Version);
+            string url = string.Format(this.JKPTService, "account_edu_set", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1218,9 +1218,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_edu_update", Version);
+            string url = string.Format(this.JKPTService, "account_edu_update", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
