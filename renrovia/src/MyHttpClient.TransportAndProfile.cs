@@ -196,7 +196,6 @@ namespace renrovia
                         content = errorReader.ReadToEnd();
                     }
                 }
-                string msg = ex.Message;
                 result = string.Format("{0}: {1}, error content:{2}", "get", address, content);
 
             }
@@ -392,7 +391,6 @@ namespace renrovia
                 Stream post = request.GetRequestStream();
                 // 对发送的数据进行UTF8编码，以便发送中文
                 byte[] bs = Encoding.UTF8.GetBytes(data);
-                string temp = Encoding.UTF8.GetString(bs);
 
                 post.Write(bs, 0, bs.Length);
                 // Get response
