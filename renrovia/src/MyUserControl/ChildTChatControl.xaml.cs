@@ -562,7 +562,7 @@ namespace renrovia.MyUserControl
                     if (mc.Count < 1)
                     {
                         SendMessageParas.Inlines.Add(content);
-                        double width1 = MeasureTextWidth(content, contentFontSize, contentFontFamily);
+                        MeasureTextWidth(content, contentFontSize, contentFontFamily);
                         return;
                     }
 
@@ -573,18 +573,18 @@ namespace renrovia.MyUserControl
                         int index = m.Index;//超链接文本的位置
                         string beforeTxt = content.Substring(last, index - last);
                         SendMessageParas.Inlines.Add(beforeTxt);
-                        double width = MeasureTextWidth(beforeTxt, contentFontSize, contentFontFamily);
+                        MeasureTextWidth(beforeTxt, contentFontSize, contentFontFamily);
                         last = index + m.Length;
 
                         UnderlineUrl(urltxt);
-                        double width1 = MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
+                        MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                     }
                     if (last < content.Length)
                     {
                         string str2 = content.Substring(last);
                         SendMessageParas.Inlines.Add(str2);
-                        double width1 = MeasureTextWidth(str2, contentFontSize, contentFontFamily);
+                        MeasureTextWidth(str2, contentFontSize, contentFontFamily);
                     }
                 }
                 else
@@ -606,7 +606,7 @@ namespace renrovia.MyUserControl
                             if (mc11.Count < 1)
                             {
                                 SendMessageParas.Inlines.Add(beforeStr1);
-                                double width1 = MeasureTextWidth(beforeStr1, contentFontSize, contentFontFamily);
+                                MeasureTextWidth(beforeStr1, contentFontSize, contentFontFamily);
                             }
                             else
                             {
@@ -617,18 +617,18 @@ namespace renrovia.MyUserControl
                                     int index1 = m1.Index;
                                     string beforeTxt1 = beforeStr1.Substring(last1, index1 - last1);
                                     SendMessageParas.Inlines.Add(beforeTxt1);
-                                    double width11 = MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
+                                    MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                     last1 = index1 + m1.Length;
 
                                     UnderlineUrl(urltxt);
-                                    double width111 = MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
+                                    MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                                 }
                                 if (last1 < beforeStr1.Length)
                                 {
                                     string s = beforeStr1.Substring(last1);
                                     SendMessageParas.Inlines.Add(s);
-                                    double widths = MeasureTextWidth(s, contentFontSize, contentFontFamily);
+                                    MeasureTextWidth(s, contentFontSize, contentFontFamily);
                                 }
                                 lastIndex += last1;
                             }
@@ -649,7 +649,7 @@ namespace renrovia.MyUserControl
                         else
                         {
                             SendMessageParas.Inlines.Add(m.Value);
-                            double width11 = MeasureTextWidth(m.Value, contentFontSize, contentFontFamily);
+                            MeasureTextWidth(m.Value, contentFontSize, contentFontFamily);
                         }
                     }
                     if (lastIndex < content.Length)
@@ -659,7 +659,7 @@ namespace renrovia.MyUserControl
                         if (mc1i.Count < 1)
                         {
                             SendMessageParas.Inlines.Add(str1);
-                            double width1 = MeasureTextWidth(str1, contentFontSize, contentFontFamily);
+                            MeasureTextWidth(str1, contentFontSize, contentFontFamily);
                         }
                         else
                         {
@@ -670,18 +670,18 @@ namespace renrovia.MyUserControl
                                 int index1 = m1.Index;
                                 string beforeTxt1 = str1.Substring(last2, index1 - last2);
                                 SendMessageParas.Inlines.Add(beforeTxt1);
-                                double width11 = MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
+                                MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                 last2 = index1 + m1.Length;
 
                                 UnderlineUrl(urltxt);
-                                double width111 = MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
+                                MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                             }
                             if (last2 < str1.Length)
                             {
                                 string s = str1.Substring(last2);
                                 SendMessageParas.Inlines.Add(s);
-                                double widths = MeasureTextWidth(s, contentFontSize, contentFontFamily);
+                                MeasureTextWidth(s, contentFontSize, contentFontFamily);
                             }
                         }
                     }
