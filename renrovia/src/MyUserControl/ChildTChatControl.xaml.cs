@@ -338,13 +338,13 @@ namespace renrovia.MyUserControl
         {
             string srcpath = string.Empty;
             MenuItem parentMenu = sender as MenuItem;
-            string parentName = parentMenu.Tag.ToString();
-            if (string.IsNullOrEmpty(parentName))
+            string bigImageUrl = parentMenu.Tag.ToString();
+            if (string.IsNullOrEmpty(bigImageUrl))
             {
                 MyMessageBox.Show(Application.Current.FindResource("Tip_PicFail").ToString(), "", "");
                 return;
             }
-            string fileName = parentName.Substring(parentName.LastIndexOf('/') + 1, parentName.Length - parentName.LastIndexOf('/') - 1);
+            string fileName = bigImageUrl.Substring(bigImageUrl.LastIndexOf('/') + 1, bigImageUrl.Length - bigImageUrl.LastIndexOf('/') - 1);
             System.Windows.Forms.SaveFileDialog sf = new System.Windows.Forms.SaveFileDialog();
             sf.Title = Application.Current.FindResource("Btn_SavaAs").ToString();
             sf.Filter = "image files|*.jpg;*jpeg;*.png;*.bmp";
@@ -353,7 +353,7 @@ namespace renrovia.MyUserControl
             {
                 srcpath = Global.ResourceDir + @"ImageCach\big\" + fileName;
                 string filePath = sf.FileName;
-                SaveImg(srcpath, filePath, parentName);
+                SaveImg(srcpath, filePath, bigImageUrl);
             }
             
         }
@@ -762,13 +762,13 @@ namespace renrovia.MyUserControl
                 return;
             }
             send.IsEnabled = false;
-            CommentEntity listC = Global.HttpClient.AddComment(FeedFollowers.Id, FeedFollowers.ResType, FeedFollowers.ResId, comment, "");
-            if (listC != null)
+            CommentEntity newComment = Global.HttpClient.AddComment(FeedFollowers.Id, FeedFollowers.ResType, FeedFollowers.ResId, comment, "");
+            if (newComment != null)
             {
                 txtComment.Text = "";
                 tb_comment.IsChecked = false;
                 commentGrid.Visibility = Visibility.Collapsed;
-                list.Insert(list.Count, listC);
+                list.Insert(list.Count, newComment);
             }
             else
             {
@@ -783,8 +783,8 @@ namespace renrovia.MyUserControl
                 return;
             if (FeedFollowers.Detail.Length > 400)
             {
-                double center = MessageRichTextBox.ActualHeight;
-                if (center < 100)
+                double textHeight = MessageRichTextBox.ActualHeight;
+                if (textHeight < 100)
                 {
                     Content.Visibility = Visibility.Collapsed;
                 }
