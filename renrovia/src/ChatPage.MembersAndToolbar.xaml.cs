@@ -218,15 +218,15 @@ namespace renrovia
         public void HttpClient_SetAdminEvent(ChatroomMemberInfo member)
         {
             // First throws when no member has that JID. The exception is not caught here.
-            ChatroomMemberInfo index = Members.First((d) =>
+            ChatroomMemberInfo existingMember = Members.First((d) =>
             {
                 return d.UserJID.Equals(member.UserJID);
             });
             // The member is removed and inserted again at index 0, so a member whose role changed
             // moves to the top of the list.
-            Members.Remove(index);
-            index.UserRole = member.UserRole;//设定角色
-            Members.Insert(0, index);
+            Members.Remove(existingMember);
+            existingMember.UserRole = member.UserRole;//设定角色
+            Members.Insert(0, existingMember);
         }
 
         /// <summary>
