@@ -1279,12 +1279,12 @@ namespace renrovia
             }
             // Pages hold up to 20 members. index 0 covers 0–19 and index 20 covers 20–39. With 45
             // members the last page is clamped to 40–44.
-            int star = index + 20;
-            if (star >= Members.Count)
+            int end = index + 20;
+            if (end >= Members.Count)
             {
-                star = Members.Count;
+                end = Members.Count;
             }
-            for (int i = index; i < star; i++)
+            for (int i = index; i < end; i++)
             {
                 // Members without a nick and the current user, matched by nick, are left out, but
                 // index still advances past them.
