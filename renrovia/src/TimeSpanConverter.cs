@@ -16,7 +16,7 @@ namespace renrovia
             DateTime _localTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             // Milliseconds become ticks at 10,000 per ms, so 1,000 ms gives 10,000,000 ticks,
             // which is one second.
-            TimeSpan timespan2 = new TimeSpan((long)(span * 10000));
+            TimeSpan timespan2 = new TimeSpan(span * 10000);
             DateTime dt = _localTime.Add(timespan2);
             return DateDiff(dt);
         }
