@@ -37,7 +37,6 @@ namespace renrovia
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 return null;
             }
             return bitmapImage;
