@@ -28,7 +28,6 @@ namespace renrovia
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 return new Thickness(initPosition, 0, 0, 0);
             }
         }
