@@ -30,7 +30,6 @@ namespace renrovia
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
                 return t;
             }
 
