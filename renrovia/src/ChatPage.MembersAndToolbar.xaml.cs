@@ -218,15 +218,15 @@ namespace renrovia
         public void HttpClient_SetAdminEvent(ChatroomMemberInfo member)
         {
             // First throws when no member has that JID. The exception is not caught here.
-            ChatroomMemberInfo index = Members.First((d) =>
+            ChatroomMemberInfo existingMember = Members.First((d) =>
             {
                 return d.UserJID.Equals(member.UserJID);
             });
             // The member is removed and inserted again at index 0, so a member whose role changed
             // moves to the top of the list.
-            Members.Remove(index);
-            index.UserRole = member.UserRole;//设定角色
-            Members.Insert(0, index);
+            Members.Remove(existingMember);
+            existingMember.UserRole = member.UserRole;//设定角色
+            Members.Insert(0, existingMember);
         }
 
         /// <summary>
@@ -1279,12 +1279,12 @@ namespace renrovia
             }
             // Pages hold up to 20 members. index 0 covers 0–19 and index 20 covers 20–39. With 45
             // members the last page is clamped to 40–44.
-            int star = index + 20;
-            if (star >= Members.Count)
+            int end = index + 20;
+            if (end >= Members.Count)
             {
-                star = Members.Count;
+                end = Members.Count;
             }
-            for (int i = index; i < star; i++)
+            for (int i = index; i < end; i++)
             {
                 // Members without a nick and the current user, matched by nick, are left out, but
                 // index still advances past them.

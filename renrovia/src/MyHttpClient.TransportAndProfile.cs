@@ -196,7 +196,6 @@ namespace renrovia
                         content = errorReader.ReadToEnd();
                     }
                 }
-                string msg = ex.Message;
                 result = string.Format("{0}: {1}, error content:{2}", "get", address, content);
 
             }
@@ -392,7 +391,6 @@ namespace renrovia
                 Stream post = request.GetRequestStream();
                 // 对发送的数据进行UTF8编码，以便发送中文
                 byte[] bs = Encoding.UTF8.GetBytes(data);
-                string temp = Encoding.UTF8.GetString(bs);
 
                 post.Write(bs, 0, bs.Length);
                 // Get response
@@ -649,9 +647,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "m1_contact_updatepwd", "2.0");
+                string url = string.Format(this.JKPTService, "m1_contact_updatepwd", "2.0");
 
-                string result = GetHttpResponseSync(urlxxtk, content);
+                string result = GetHttpResponseSync(url, content);
                 if (!string.IsNullOrEmpty(result))
                 {
                     JObject jsonResult = JObject.Parse(result);
@@ -715,9 +713,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "m1_contact_photo_upload", Version);
+                string url = string.Format(this.JKPTService, "m1_contact_photo_upload", Version);
 
-                string result = GetHttpResponseSync(urlxxtk, content);
+                string result = GetHttpResponseSync(url, content);
                 if (!string.IsNullOrEmpty(result))
                 {
                     JObject jsonResult = JObject.Parse(result);
@@ -783,11 +781,11 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_baseinfo_show", Version);
+            string url = string.Format(this.JKPTService, "account_baseinfo_show", Version);
 
             // The network call is made outside the try, but GetHttpResponseSync catches its own
             // errors and returns an empty string.
-            string result = GetHttpResponseSync(urlxxtk, content);
+            string result = GetHttpResponseSync(url, content);
             // The result is null when the reply is empty; it is a blank PersonInfo when the status
             // is not "0"; only a "0" status fills in the fields.
             PersonInfo info = null;
@@ -900,9 +898,9 @@ namespace renrovia
 
                 string content = json.ToString();
                 //拼装URL
-                string urlxxtk = string.Format(this.JKPTService, "account_baseinfo_set", Version);
+                string url = string.Format(this.JKPTService, "account_baseinfo_set", Version);
 
-                result = GetHttpResponseSync(urlxxtk, content);
+                result = GetHttpResponseSync(url, content);
                 //解析返回的数据
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -965,9 +963,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_set", Version);
+            string url = string.Format(this.JKPTService, "account_job_set", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1030,9 +1028,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_update", Version);
+            string url = string.Format(this.JKPTService, "account_job_update", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1089,9 +1087,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_job_delete", Version);
+            string url = string.Format(this.JKPTService, "account_job_delete", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1155,9 +1153,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_edu_set", Version);
+            string url = string.Format(this.JKPTService, "account_edu_set", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {
@@ -1218,9 +1216,9 @@ namespace renrovia
 
             string content = json.ToString();
             //拼装URL
-            string urlxxtk = string.Format(this.JKPTService, "account_edu_update", Version);
+            string url = string.Format(this.JKPTService, "account_edu_update", Version);
 
-            result = GetHttpResponseSync(urlxxtk, content);
+            result = GetHttpResponseSync(url, content);
 
             try
             {

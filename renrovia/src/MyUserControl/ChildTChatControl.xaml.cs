@@ -338,13 +338,13 @@ namespace renrovia.MyUserControl
         {
             string srcpath = string.Empty;
             MenuItem parentMenu = sender as MenuItem;
-            string parentName = parentMenu.Tag.ToString();
-            if (string.IsNullOrEmpty(parentName))
+            string bigImageUrl = parentMenu.Tag.ToString();
+            if (string.IsNullOrEmpty(bigImageUrl))
             {
                 MyMessageBox.Show(Application.Current.FindResource("Tip_PicFail").ToString(), "", "");
                 return;
             }
-            string fileName = parentName.Substring(parentName.LastIndexOf('/') + 1, parentName.Length - parentName.LastIndexOf('/') - 1);
+            string fileName = bigImageUrl.Substring(bigImageUrl.LastIndexOf('/') + 1, bigImageUrl.Length - bigImageUrl.LastIndexOf('/') - 1);
             System.Windows.Forms.SaveFileDialog sf = new System.Windows.Forms.SaveFileDialog();
             sf.Title = Application.Current.FindResource("Btn_SavaAs").ToString();
             sf.Filter = "image files|*.jpg;*jpeg;*.png;*.bmp";
@@ -353,7 +353,7 @@ namespace renrovia.MyUserControl
             {
                 srcpath = Global.ResourceDir + @"ImageCach\big\" + fileName;
                 string filePath = sf.FileName;
-                SaveImg(srcpath, filePath, parentName);
+                SaveImg(srcpath, filePath, bigImageUrl);
             }
             
         }
@@ -553,7 +553,7 @@ namespace renrovia.MyUserControl
 
                 Regex reg1 = new Regex("\\[([^\\[\\]]*)\\]");
                 MatchCollection mc1 = reg1.Matches(content);
-                double contentWidth = MessageRichTextBox.FontSize;
+                double contentFontSize = MessageRichTextBox.FontSize;
 
                 string contentFontFamily = MessageRichTextBox.FontFamily.ToString();
                 if (mc1.Count < 1)
@@ -562,7 +562,7 @@ namespace renrovia.MyUserControl
                     if (mc.Count < 1)
                     {
                         SendMessageParas.Inlines.Add(content);
-                        double width1 = MeasureTextWidth(content, contentWidth, contentFontFamily);
+                        MeasureTextWidth(content, contentFontSize, contentFontFamily);
                         return;
                     }
 
@@ -573,18 +573,18 @@ namespace renrovia.MyUserControl
                         int index = m.Index;//超链接文本的位置
                         string beforeTxt = content.Substring(last, index - last);
                         SendMessageParas.Inlines.Add(beforeTxt);
-                        double width = MeasureTextWidth(beforeTxt, contentWidth, contentFontFamily);
+                        MeasureTextWidth(beforeTxt, contentFontSize, contentFontFamily);
                         last = index + m.Length;
 
                         UnderlineUrl(urltxt);
-                        double width1 = MeasureTextWidth(urltxt, contentWidth, contentFontFamily);
+                        MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                     }
                     if (last < content.Length)
                     {
                         string str2 = content.Substring(last);
                         SendMessageParas.Inlines.Add(str2);
-                        double width1 = MeasureTextWidth(str2, contentWidth, contentFontFamily);
+                        MeasureTextWidth(str2, contentFontSize, contentFontFamily);
                     }
                 }
                 else
@@ -606,7 +606,7 @@ namespace renrovia.MyUserControl
                             if (mc11.Count < 1)
                             {
                                 SendMessageParas.Inlines.Add(beforeStr1);
-                                double width1 = MeasureTextWidth(beforeStr1, contentWidth, contentFontFamily);
+                                MeasureTextWidth(beforeStr1, contentFontSize, contentFontFamily);
                             }
                             else
                             {
@@ -617,18 +617,18 @@ namespace renrovia.MyUserControl
                                     int index1 = m1.Index;
                                     string beforeTxt1 = beforeStr1.Substring(last1, index1 - last1);
                                     SendMessageParas.Inlines.Add(beforeTxt1);
-                                    double width11 = MeasureTextWidth(beforeTxt1, contentWidth, contentFontFamily);
+                                    MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                     last1 = index1 + m1.Length;
 
                                     UnderlineUrl(urltxt);
-                                    double width111 = MeasureTextWidth(urltxt, contentWidth, contentFontFamily);
+                                    MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                                 }
                                 if (last1 < beforeStr1.Length)
                                 {
                                     string s = beforeStr1.Substring(last1);
                                     SendMessageParas.Inlines.Add(s);
-                                    double widths = MeasureTextWidth(s, contentWidth, contentFontFamily);
+                                    MeasureTextWidth(s, contentFontSize, contentFontFamily);
                                 }
                                 lastIndex += last1;
                             }
@@ -649,7 +649,7 @@ namespace renrovia.MyUserControl
                         else
                         {
                             SendMessageParas.Inlines.Add(m.Value);
-                            double width11 = MeasureTextWidth(m.Value, contentWidth, contentFontFamily);
+                            MeasureTextWidth(m.Value, contentFontSize, contentFontFamily);
                         }
                     }
                     if (lastIndex < content.Length)
@@ -659,7 +659,7 @@ namespace renrovia.MyUserControl
                         if (mc1i.Count < 1)
                         {
                             SendMessageParas.Inlines.Add(str1);
-                            double width1 = MeasureTextWidth(str1, contentWidth, contentFontFamily);
+                            MeasureTextWidth(str1, contentFontSize, contentFontFamily);
                         }
                         else
                         {
@@ -670,18 +670,18 @@ namespace renrovia.MyUserControl
                                 int index1 = m1.Index;
                                 string beforeTxt1 = str1.Substring(last2, index1 - last2);
                                 SendMessageParas.Inlines.Add(beforeTxt1);
-                                double width11 = MeasureTextWidth(beforeTxt1, contentWidth, contentFontFamily);
+                                MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                 last2 = index1 + m1.Length;
 
                                 UnderlineUrl(urltxt);
-                                double width111 = MeasureTextWidth(urltxt, contentWidth, contentFontFamily);
+                                MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                             }
                             if (last2 < str1.Length)
                             {
                                 string s = str1.Substring(last2);
                                 SendMessageParas.Inlines.Add(s);
-                                double widths = MeasureTextWidth(s, contentWidth, contentFontFamily);
+                                MeasureTextWidth(s, contentFontSize, contentFontFamily);
                             }
                         }
                     }
@@ -762,13 +762,13 @@ namespace renrovia.MyUserControl
                 return;
             }
             send.IsEnabled = false;
-            CommentEntity listC = Global.HttpClient.AddComment(FeedFollowers.Id, FeedFollowers.ResType, FeedFollowers.ResId, comment, "");
-            if (listC != null)
+            CommentEntity newComment = Global.HttpClient.AddComment(FeedFollowers.Id, FeedFollowers.ResType, FeedFollowers.ResId, comment, "");
+            if (newComment != null)
             {
                 txtComment.Text = "";
                 tb_comment.IsChecked = false;
                 commentGrid.Visibility = Visibility.Collapsed;
-                list.Insert(list.Count, listC);
+                list.Insert(list.Count, newComment);
             }
             else
             {
@@ -783,8 +783,8 @@ namespace renrovia.MyUserControl
                 return;
             if (FeedFollowers.Detail.Length > 400)
             {
-                double center = MessageRichTextBox.ActualHeight;
-                if (center < 100)
+                double textHeight = MessageRichTextBox.ActualHeight;
+                if (textHeight < 100)
                 {
                     Content.Visibility = Visibility.Collapsed;
                 }
