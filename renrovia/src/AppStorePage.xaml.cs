@@ -149,7 +149,7 @@ namespace renrovia
                             {
                                 this.Dispatcher.BeginInvoke(operationDelegate = async () =>
                                 {
-                                    bool result = await Global.SQLiteClient.InsertAvater(info.AppID, filename);
+                                    await Global.SQLiteClient.InsertAvater(info.AppID, filename);
                                     info.Image = filename;
                                 }, new object[] { });
                             }
@@ -184,7 +184,7 @@ namespace renrovia
 
                             this.Dispatcher.BeginInvoke(operationDelegate = async () =>
                             {
-                                bool result = await Global.SQLiteClient.InsertAvater(info.AppID, filename);
+                                await Global.SQLiteClient.InsertAvater(info.AppID, filename);
                                 info.Image = filename;
                             }, new object[] { });
                         }
@@ -231,7 +231,7 @@ namespace renrovia
                             //文件存在
                             if (File.Exists(filename))
                             {
-                                bool result = await Global.SQLiteClient.InsertAvater(info.ClassId, filename);
+                                await Global.SQLiteClient.InsertAvater(info.ClassId, filename);
                             }
                             return;
                         }
@@ -262,7 +262,7 @@ namespace renrovia
                             writeStream.Close();
                             writeStream.Dispose();
 
-                            bool InserAvaterResult = await Global.SQLiteClient.InsertAvater(info.ClassId, filename);
+                            await Global.SQLiteClient.InsertAvater(info.ClassId, filename);
                         }
                     }
                 }
