@@ -364,8 +364,7 @@ namespace renrovia
             try
             {
                 //应用类服务端已经加上了企业号和账户的过滤，所以这里可以直接显示
-                var appClassInfoArgs = await Global.HttpClient.ReuquestGetAppClassInfo(Global.CurrentUserName, 1);
-                MyHttpClient.QueryAppClassInfoArgs result = appClassInfoArgs;
+                MyHttpClient.QueryAppClassInfoArgs result = await Global.HttpClient.ReuquestGetAppClassInfo(Global.CurrentUserName, 1);
                 if (result.status == 0)
                 {
                     foreach(AppClassInfo info in result.ClassList)
@@ -643,8 +642,7 @@ namespace renrovia
         {
             try
             {
-                var arg = await Global.HttpClient.RequestRemoveApp(Global.CurrentEnterCode, string.Empty, Global.CurrentUserName, appid);
-                int status = arg;
+                int status = await Global.HttpClient.RequestRemoveApp(Global.CurrentEnterCode, string.Empty, Global.CurrentUserName, appid);
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                 {
                     if (status != 0)
