@@ -556,12 +556,12 @@ namespace renrovia
 		public async Task<string> putApporder(string order_level, string enter_code, string mobiles, string appid, string app_type)
 		{
 			string result = "";
-			string timeNow = "";
+			string requestId = "";
 			bool lockTaken = false;
 			try
 			{
 				Monitor.Enter(this.mutex, ref lockTaken);
-				timeNow = (this.id++).ToString();
+				requestId = (this.id++).ToString();
 			}
 			finally
 			{
@@ -572,7 +572,7 @@ namespace renrovia
 			}
 			JObject jsonObj = new JObject();
 			jsonObj.Add("version", Version);
-			jsonObj.Add("id", timeNow);
+			jsonObj.Add("id", requestId);
 			jsonObj.Add("type", "put_app_order");
 			jsonObj.Add("action", "request");
 			jsonObj.Add("order_level", order_level);
@@ -607,12 +607,12 @@ namespace renrovia
 		public async Task<MyHttpClient.PersonRolelist> getpersonRolelist(string enterNum, string mphone, string roleName, long roleId)
 		{
 			MyHttpClient.PersonRolelist result = new MyHttpClient.PersonRolelist();
-			string timeNow = "";
+			string requestId = "";
 			bool lockTaken = false;
 			try
 			{
 				Monitor.Enter(this.mutex, ref lockTaken);
-				timeNow = (this.id++).ToString();
+				requestId = (this.id++).ToString();
 			}
 			finally
 			{
@@ -623,7 +623,7 @@ namespace renrovia
 			}
 			JObject jsonObj = new JObject();
 			jsonObj.Add("version", Version);
-			jsonObj.Add("id", timeNow);
+			jsonObj.Add("id", requestId);
 			jsonObj.Add("type", "get_role_list");
 			jsonObj.Add("action", "request");
 			jsonObj.Add("enterNum", enterNum);
@@ -720,7 +720,7 @@ namespace renrovia
 			string result2;
 			try
 			{
-				string timeNow = "";
+				string requestId = "";
 				string result = string.Empty;
 				bool lockTaken = false;
 				try
@@ -728,7 +728,7 @@ namespace renrovia
 					Monitor.Enter(this.mutex, ref lockTaken);
 					// Pre-increment, unlike the other requests here, so the id sent is the
 					// counter's value after the increment.
-					timeNow = (++this.id).ToString();
+					requestId = (++this.id).ToString();
 				}
 				finally
 				{
@@ -739,7 +739,7 @@ namespace renrovia
 				}
 				JObject jsonObj = new JObject();
 				jsonObj.Add("version", Version);
-				jsonObj.Add("id", timeNow);
+				jsonObj.Add("id", requestId);
 				// The "status" value from the reply is the only field read from it.
 				jsonObj.Add("type", "get_app_info");
 				jsonObj.Add("action", "request");
