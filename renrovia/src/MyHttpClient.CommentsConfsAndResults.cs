@@ -19,8 +19,8 @@ namespace renrovia
         private string api2 = ConfigurationManager.AppSettings["api2"];
         private int id = 0;
         private object mutex = new object();
-        private SetAdminEventHandler acy;
-        private CloseSetAdminWindowEventHandler acz;
+        private SetAdminEventHandler setAdminHandlers;
+        private CloseSetAdminWindowEventHandler closeSetAdminWindowHandlers;
 
         public event ChatRoomVideoConfInvitationEventHandler ChatRoomVideoConfInvitationEvent;
         public delegate void ChatRoomVideoConfInvitationEventHandler(string roomAccount, string url, string confNo);

@@ -471,27 +471,27 @@ namespace renrovia
         /// </summary>
         public event SetAdminEventHandler SetAdminEvent
         {
-            add { acy += value; }
-            remove { acy -= value; }
+            add { setAdminHandlers += value; }
+            remove { setAdminHandlers -= value; }
         }
         public event CloseSetAdminWindowEventHandler CloseSetAdminWindow
         {
-            add { acz += value; }
-            remove { acz -= value; }
+            add { closeSetAdminWindowHandlers += value; }
+            remove { closeSetAdminWindowHandlers -= value; }
         }
         public void OnSetAdminEvent(ChatroomMemberInfo member)
         {
             // The null check skips the call when no handler is attached.
-            if (acy != null)
+            if (setAdminHandlers != null)
             {
-                acy(member);
+                setAdminHandlers(member);
             }
         }
         public void OnCloseSetAdminWindow()
         {
-            if (acz != null)
+            if (closeSetAdminWindowHandlers != null)
             {
-                acz();
+                closeSetAdminWindowHandlers();
             }
         }
         /// <summary>
