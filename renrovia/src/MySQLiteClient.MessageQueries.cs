@@ -23,8 +23,7 @@ namespace renrovia
 				// culture, so stored timestamps may differ in format.
 				if (timestamp == null)
 				{
-					DateTime now = DateTime.Now;
-					timestamp = now.ToString();
+					timestamp = DateTime.Now.ToString();
 				}
 				// Upsert by Account: an existing row has its Path and TimeStamp replaced,
 				// otherwise one row is inserted.
