@@ -267,7 +267,7 @@ namespace renrovia.MyUserControl
                 // The lookup runs on a worker that goes back to the UI thread. By the time it
                 // runs, the inserts have already been queued for the UI. Duplicate IDs are never
                 // inserted, so SingleOrDefault finds at most one match.
-                Action k = new Action(delegate
+                Action scrollToMessage = new Action(delegate
              {
 
                  System.Threading.Thread.Sleep(1);
@@ -282,7 +282,7 @@ namespace renrovia.MyUserControl
                      }
                  }));
              });
-                Task.Run(k);
+                Task.Run(scrollToMessage);
                  
             }
             catch (Exception e)
