@@ -87,20 +87,20 @@ namespace renrovia.MyUserControl
         {
             try
             {
-                BitmapImage bitmapImage2;
+                BitmapImage bitmapImage;
                 // Three account values get fixed images instead of a looked-up picture: "800" gets
                 // the assist image, and "@Add" and "@Remove" get the add and remove icons. Any
                 // other value goes to Global.AvaterManager.
                 if (account == "800")
                 {
-                    bitmapImage2 = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/avater/assist.png", UriKind.Absolute));
-                    this.avater.Source = bitmapImage2;
+                    bitmapImage = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/avater/assist.png", UriKind.Absolute));
+                    this.avater.Source = bitmapImage;
                     return true;
                 }
                 else if (account == "@Add")
                 {
-                    bitmapImage2 = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/room_set_add.png", UriKind.Absolute));
-                    this.avater.Source = bitmapImage2;
+                    bitmapImage = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/room_set_add.png", UriKind.Absolute));
+                    this.avater.Source = bitmapImage;
                     // The add and remove tiles collapse the op image to zero size so it can't be
                     // seen or clicked, and so Removed can't fire for them. The "800" tile keeps
                     // it.
@@ -110,8 +110,8 @@ namespace renrovia.MyUserControl
                 }
                 else if (account == "@Remove")
                 {
-                    bitmapImage2 = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/room_set_reduce.png", UriKind.Absolute));
-                    this.avater.Source = bitmapImage2;
+                    bitmapImage = new BitmapImage(new Uri("pack://siteoforigin:,,,./Photo/IM/room_set_reduce.png", UriKind.Absolute));
+                    this.avater.Source = bitmapImage;
                     this.op.Width = 0;
                     this.op.Height = 0;
                     return true;
