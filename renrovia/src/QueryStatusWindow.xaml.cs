@@ -363,7 +363,7 @@ namespace renrovia
         private void autoUrgeBtn_Click(object sender, RoutedEventArgs e)
         {
             _urgenttype = "2";
-            String userJid = string.Empty;
+            String nickNames = string.Empty;
             _mobilelist = string.Empty;
             int number = 0;
             foreach (ChatroomMemberInfo member in allUnReadList)
@@ -374,16 +374,16 @@ namespace renrovia
                 }
                 if (member.MsgReadState == MsgReadStatus.HasUrged || member.MsgReadState == MsgReadStatus.UrgeRead)
                 {
-                    userJid += member.Nick;
-                    userJid += "，";
+                    nickNames += member.Nick;
+                    nickNames += "，";
                     _mobilelist += member.UserJID;
                     _mobilelist += ",";
                     number++;
                 }
             }
-            if (!string.IsNullOrEmpty(userJid))
+            if (!string.IsNullOrEmpty(nickNames))
             {
-                tb_Name.Text = userJid.Remove(userJid.Length - 1, 1);
+                tb_Name.Text = nickNames.Remove(nickNames.Length - 1, 1);
                 _mobilelist = _mobilelist.Remove(_mobilelist.Length - 1, 1);
                 tb_count.Text = number.ToString() + Application.Current.Resources["Person"].ToString();
                 this.backBtn.Visibility = System.Windows.Visibility.Visible;
