@@ -310,7 +310,6 @@ namespace renrovia
             ScrollBar scrollbar = (ScrollBar)sender;
             object value = scrollbar.GetValue(ScrollBar.ValueProperty);
             object maximum = scrollbar.GetValue(ScrollBar.MaximumProperty);
-            object minimum = scrollbar.GetValue(ScrollBar.MinimumProperty);
             if (value != null && maximum != null)
             {
                 double curValue = (double)value;
@@ -327,7 +326,6 @@ namespace renrovia
             ScrollBar scrollbar = (ScrollBar)sender;
             object value = scrollbar.GetValue(ScrollBar.ValueProperty);
             object maximum = scrollbar.GetValue(ScrollBar.MaximumProperty);
-            object minimum = scrollbar.GetValue(ScrollBar.MinimumProperty);
             if (value != null && maximum != null)
             {
                 double curValue = (double)value;
