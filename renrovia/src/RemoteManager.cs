@@ -50,8 +50,6 @@ namespace renrovia
         /// <param name="currentAccount">账号</param>
         void Send(string content, string currentAccount)
         {
-            var timeNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-
             var g = Guid.NewGuid().ToString();
 
             agsXMPP.protocol.client.Message message = new agsXMPP.protocol.client.Message();
