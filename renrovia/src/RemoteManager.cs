@@ -39,8 +39,8 @@ namespace renrovia
             Global.MainPage.VncAccount = currentAccount;
             // The body is "@@@"-separated header fields followed by "|||"-separated key=value
             // pairs; subtype 0 requests, 1 answers, 2 hangs up, all under type 37.
-            var c = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=0|||control={0}", isControl);
-            this.Send(c, currentAccount);
+            var command = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=0|||control={0}", isControl);
+            this.Send(command, currentAccount);
         }
 
         /// <summary>
@@ -50,10 +50,10 @@ namespace renrovia
         /// <param name="currentAccount">账号</param>
         void Send(string content, string currentAccount)
         {
-            var g = Guid.NewGuid().ToString();
+            var messageId = Guid.NewGuid().ToString();
 
             agsXMPP.protocol.client.Message message = new agsXMPP.protocol.client.Message();
-            message.Id = g;
+            message.Id = messageId;
             // Both JIDs are built from bare account names plus the IM server, so currentAccount
             // must not already contain a domain.
             message.From = new Jid(Global.CurrentUserName + "@" + Global.XMPPClient.IM_Server);
@@ -78,8 +78,8 @@ namespace renrovia
         /// <param name="isAccept">1:同意</param>
         public void AcceptControl(int isAccept, string currentAccount)
         {
-            var c = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=1|||accept={0}", isAccept);
-            this.Send(c, currentAccount);
+            var command = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=1|||accept={0}", isAccept);
+            this.Send(command, currentAccount);
         }
 
         /// <summary>
@@ -88,8 +88,8 @@ namespace renrovia
         public void CancelControl(string currentAccount)
         {
             ImSend = false;
-            var c = @"m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=2";
-            this.Send(c, currentAccount);
+            var command = @"m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=2";
+            this.Send(command, currentAccount);
             // Cleared after the hang-up is handed to the XMPP client; this method does not close
             // the viewer or server, Close does that.
             IsRemoting = false;
