@@ -187,7 +187,7 @@ namespace renrovia
                 Global.log.Info(string.Format("VNC Client Start, sender：{0}，recipient：{1}，IP：{2}，Port：{3}",_sender, _recipient,_ip,_port));
                 // The window is created and shown on the calling thread, so Start must run on the
                 // WPF UI thread in the controlling role.
-                rawindow = new RemoteAssist.RemoteAssistWindow(_ip, (int)_port, _sender, _recipient);
+                rawindow = new RemoteAssist.RemoteAssistWindow(_ip, _port, _sender, _recipient);
                 rawindow.VncClientDevice += rawindow_VncClientDevice;
                 rawindow.Show();
             }
