@@ -92,8 +92,8 @@ namespace renrovia
                         // segment "webhtml=QUJD" gives WebUrl "QUJD", taking everything after the
                         // 8-character key. A later segment with the same key overwrites an earlier
                         // one.
-                        string[] compressedMsg = record.Message.Split(new[] { "|||" }, StringSplitOptions.None);
-                        foreach (string Substr in compressedMsg)
+                        string[] segments = record.Message.Split(new[] { "|||" }, StringSplitOptions.None);
+                        foreach (string Substr in segments)
                         {
                             if (Substr.IndexOf("webhtml=") >= 0)
                             {
