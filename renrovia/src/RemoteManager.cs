@@ -39,8 +39,8 @@ namespace renrovia
             Global.MainPage.VncAccount = currentAccount;
             // The body is "@@@"-separated header fields followed by "|||"-separated key=value
             // pairs; subtype 0 requests, 1 answers, 2 hangs up, all under type 37.
-            var c = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=0|||control={0}", isControl);
-            this.Send(c, currentAccount);
+            var command = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=0|||control={0}", isControl);
+            this.Send(command, currentAccount);
         }
 
         /// <summary>
@@ -50,12 +50,10 @@ namespace renrovia
         /// <param name="currentAccount">账号</param>
         void Send(string content, string currentAccount)
         {
-            var timeNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-
-            var g = Guid.NewGuid().ToString();
+            var messageId = Guid.NewGuid().ToString();
 
             agsXMPP.protocol.client.Message message = new agsXMPP.protocol.client.Message();
-            message.Id = g;
+            message.Id = messageId;
             // Both JIDs are built from bare account names plus the IM server, so currentAccount
             // must not already contain a domain.
             message.From = new Jid(Global.CurrentUserName + "@" + Global.XMPPClient.IM_Server);
@@ -80,8 +78,8 @@ namespace renrovia
         /// <param name="isAccept">1:同意</param>
         public void AcceptControl(int isAccept, string currentAccount)
         {
-            var c = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=1|||accept={0}", isAccept);
-            this.Send(c, currentAccount);
+            var command = string.Format("m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=1|||accept={0}", isAccept);
+            this.Send(command, currentAccount);
         }
 
         /// <summary>
@@ -90,8 +88,8 @@ namespace renrovia
         public void CancelControl(string currentAccount)
         {
             ImSend = false;
-            var c = @"m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=2";
-            this.Send(c, currentAccount);
+            var command = @"m1_extend_msg@@@cymera-quadatec@@@v1.0|||type=37|||subtype=2";
+            this.Send(command, currentAccount);
             // Cleared after the hang-up is handed to the XMPP client; this method does not close
             // the viewer or server, Close does that.
             IsRemoting = false;
@@ -189,7 +187,7 @@ namespace renrovia
                 Global.log.Info(string.Format("VNC Client Start, sender：{0}，recipient：{1}，IP：{2}，Port：{3}",_sender, _recipient,_ip,_port));
                 // The window is created and shown on the calling thread, so Start must run on the
                 // WPF UI thread in the controlling role.
-                rawindow = new RemoteAssist.RemoteAssistWindow(_ip, (int)_port, _sender, _recipient);
+                rawindow = new RemoteAssist.RemoteAssistWindow(_ip, _port, _sender, _recipient);
                 rawindow.VncClientDevice += rawindow_VncClientDevice;
                 rawindow.Show();
             }
