@@ -21,7 +21,7 @@ namespace renrovia
             try
             {
                 //先删数据库
-                lock(mutex1)
+                lock(chatroomMutex)
                 {
                     // False means the chatroom database is not open. Nothing is changed.
                     if(chatroomSQL == null)
@@ -63,7 +63,7 @@ namespace renrovia
 
             try
             {
-                lock (mutex1)
+                lock (chatroomMutex)
                 {
                     if (chatroomSQL == null)
                     {
@@ -351,7 +351,7 @@ namespace renrovia
         // ChatroomInfo row deleted.
         if (list != null && list.Count > 0)//如果对应的字典里Hashtable里对应的roomjid有人员信息
         {
-            // The chatroomSQL write here is made without mutex1, unlike the other ChatroomInfo
+            // The chatroomSQL write here is made without chatroomMutex, unlike the other ChatroomInfo
             // writes.
             using (SQLiteCommand cmd = new SQLiteCommand(chatroomSQL))
             {
@@ -475,9 +475,9 @@ namespace renrovia
         {
             try
             {
-                // mutex1 is held across the nick update, the recount and the ChatroomInfo write,
-                // so those steps do not interleave with other mutex1 holders.
-                lock (mutex1)
+                // chatroomMutex is held across the nick update, the recount and the ChatroomInfo write,
+                // so those steps do not interleave with other chatroomMutex holders.
+                lock (chatroomMutex)
                 {
                 //一个群组中添加一个人员信息，先从Hashtable(以RoomJid为索引的对象集合)取出对应的SQLiteConnection对象
                 SQLiteConnection newSQLite = this.GetchatroomMemberSQLConnection(RoomJid);//根据RoomJid得到指定的群组人员信息
@@ -565,13 +565,13 @@ namespace renrovia
         {
             try
             {
-                // The null check sits outside mutex2. The read-then-write below runs inside it, so
+                // The null check sits outside adminAndAppMutex. The read-then-write below runs inside it, so
                 // two calls for one room cannot both insert.
                 if (chatroomAdminSQL == null)
                 {
                     return;
                 }
-                lock (mutex2)
+                lock (adminAndAppMutex)
                 {
                     //添加聊天室管理员信息
                     using (SQLiteCommand cmd = new SQLiteCommand(chatroomAdminSQL))
@@ -636,7 +636,7 @@ namespace renrovia
                 {
                     return false;
                 }
-                lock (mutex2)
+                lock (adminAndAppMutex)
                 {
                     //判断是否是聊天室管理员
                     using (SQLiteCommand cmd = new SQLiteCommand(chatroomAdminSQL))
@@ -938,7 +938,7 @@ namespace renrovia
                 {
                     return false;
                 }
-                lock (mutex2)
+                lock (adminAndAppMutex)
                 {
                     using (SQLiteCommand cmd = new SQLiteCommand(appSQL))
                     {
@@ -969,7 +969,7 @@ namespace renrovia
                 {
                     return;
                 }
-                lock (mutex2)
+                lock (adminAndAppMutex)
                 {
                     using (SQLiteCommand cmd = new SQLiteCommand(appSQL))
                     {

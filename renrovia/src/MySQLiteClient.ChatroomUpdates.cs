@@ -157,9 +157,9 @@ namespace renrovia
                 {
                     info.RoomName = string.Empty;
                 }
-                // mutex1 serializes use of chatroomSQL. The delete method takes the same lock, so
+                // chatroomMutex serializes use of chatroomSQL. The delete method takes the same lock, so
                 // a delete cannot interleave with the select-then-update/insert sequence below.
-                lock (mutex1)
+                lock (chatroomMutex)
                 {
                     if (this.chatroomSQL == null)
                     {
@@ -246,7 +246,7 @@ namespace renrovia
         {
             try
             {
-                lock (mutex1)
+                lock (chatroomMutex)
                 {
                     if (this.chatroomSQL == null)
                     {

@@ -873,7 +873,7 @@ namespace renrovia
             List<ChatroomInfo> infoList = new List<ChatroomInfo>();
             try
             {
-                lock (mutex1)
+                lock (chatroomMutex)
                 {
                     if (chatroomSQL == null)
                     {
@@ -913,7 +913,7 @@ namespace renrovia
             List<ChatroomInfo> infoList = new List<ChatroomInfo>();
             try
             {
-                lock (mutex1)
+                lock (chatroomMutex)
                 {
                     if (chatroomSQL == null)
                     {

@@ -43,8 +43,8 @@ namespace renrovia
 
         private List<CompanyInfo> _companyList = new List<CompanyInfo>();
 
-        private object mutex1 = new object();
-        private object mutex2 = new object();
+        private object chatroomMutex = new object();
+        private object adminAndAppMutex = new object();
 
         #region 公共方法
         public MySQLiteClient()
