@@ -73,29 +73,29 @@ namespace renrovia.MyUserControl
             // the CompareExchange, the loop retries with the new list.
             add
             {
-                ImageButtonControlClickEventHandler imageButtonControlClickEventHandler;
-                var obj = __ImageButtonControlClickEventHandler;
+                ImageButtonControlClickEventHandler expected;
+                var current = __ImageButtonControlClickEventHandler;
                 do
                 {
-                    imageButtonControlClickEventHandler = obj;
-                    var imageButtonControlClickEventHandler2 = (ImageButtonControlClickEventHandler)
-                        Delegate.Combine(imageButtonControlClickEventHandler, value);
-                    obj = System.Threading.Interlocked.CompareExchange(ref __ImageButtonControlClickEventHandler, imageButtonControlClickEventHandler2, imageButtonControlClickEventHandler);
-                } while ((object)obj != (object)imageButtonControlClickEventHandler);
+                    expected = current;
+                    var updated = (ImageButtonControlClickEventHandler)
+                        Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref __ImageButtonControlClickEventHandler, updated, expected);
+                } while ((object)current != (object)expected);
             }
             // Uses the same retry loop as add. Removing a handler that was never added leaves the
             // list unchanged.
             remove
             { 
-                ImageButtonControlClickEventHandler imageButtonControlClickEventHandler2;
-                var obj2 = __ImageButtonControlClickEventHandler;
+                ImageButtonControlClickEventHandler expected;
+                var current = __ImageButtonControlClickEventHandler;
                 do
                 {
-                    imageButtonControlClickEventHandler2 = obj2;
-                    var imageButtonControlClickEventHandler3 = (ImageButtonControlClickEventHandler)
-                        Delegate.Remove(imageButtonControlClickEventHandler2, value);
-                    obj2 = System.Threading.Interlocked.CompareExchange(ref __ImageButtonControlClickEventHandler, imageButtonControlClickEventHandler3, imageButtonControlClickEventHandler2);
-                } while ((object)obj2 != (object)imageButtonControlClickEventHandler2);
+                    expected = current;
+                    var updated = (ImageButtonControlClickEventHandler)
+                        Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref __ImageButtonControlClickEventHandler, updated, expected);
+                } while ((object)current != (object)expected);
             }
         }
         /// <summary>
