@@ -242,18 +242,6 @@ namespace renrovia.MyUserControl
                 txt_feedlikes.Text += " " + flikeuser;
             }
         }
-        private Double MeasureTextWidth(String text, Double fontSize, string fontFamily)
-        {
-            //Create new FormattedText object
-            FormattedText formattedText =
-                new FormattedText(text,
-                    System.Globalization.CultureInfo.InvariantCulture,
-                    System.Windows.FlowDirection.LeftToRight,
-                    new Typeface(fontFamily.ToString()),
-                    fontSize,
-                    System.Windows.Media.Brushes.Black);
-            return formattedText.WidthIncludingTrailingWhitespace;
-        }
 
         private void UnderlineUrl(string urltxt)
         {
@@ -553,16 +541,12 @@ namespace renrovia.MyUserControl
 
                 Regex reg1 = new Regex("\\[([^\\[\\]]*)\\]");
                 MatchCollection mc1 = reg1.Matches(content);
-                double contentFontSize = MessageRichTextBox.FontSize;
-
-                string contentFontFamily = MessageRichTextBox.FontFamily.ToString();
                 if (mc1.Count < 1)
                 {
                     MatchCollection mc = reg.Matches(content);
                     if (mc.Count < 1)
                     {
                         SendMessageParas.Inlines.Add(content);
-                        MeasureTextWidth(content, contentFontSize, contentFontFamily);
                         return;
                     }
 
@@ -573,18 +557,15 @@ namespace renrovia.MyUserControl
                         int index = m.Index;//超链接文本的位置
                         string beforeTxt = content.Substring(last, index - last);
                         SendMessageParas.Inlines.Add(beforeTxt);
-                        MeasureTextWidth(beforeTxt, contentFontSize, contentFontFamily);
                         last = index + m.Length;
 
                         UnderlineUrl(urltxt);
-                        MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                     }
                     if (last < content.Length)
                     {
                         string str2 = content.Substring(last);
                         SendMessageParas.Inlines.Add(str2);
-                        MeasureTextWidth(str2, contentFontSize, contentFontFamily);
                     }
                 }
                 else
@@ -606,7 +587,6 @@ namespace renrovia.MyUserControl
                             if (mc11.Count < 1)
                             {
                                 SendMessageParas.Inlines.Add(beforeStr1);
-                                MeasureTextWidth(beforeStr1, contentFontSize, contentFontFamily);
                             }
                             else
                             {
@@ -617,18 +597,15 @@ namespace renrovia.MyUserControl
                                     int index1 = m1.Index;
                                     string beforeTxt1 = beforeStr1.Substring(last1, index1 - last1);
                                     SendMessageParas.Inlines.Add(beforeTxt1);
-                                    MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                     last1 = index1 + m1.Length;
 
                                     UnderlineUrl(urltxt);
-                                    MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                                 }
                                 if (last1 < beforeStr1.Length)
                                 {
                                     string s = beforeStr1.Substring(last1);
                                     SendMessageParas.Inlines.Add(s);
-                                    MeasureTextWidth(s, contentFontSize, contentFontFamily);
                                 }
                                 lastIndex += last1;
                             }
@@ -649,7 +626,6 @@ namespace renrovia.MyUserControl
                         else
                         {
                             SendMessageParas.Inlines.Add(m.Value);
-                            MeasureTextWidth(m.Value, contentFontSize, contentFontFamily);
                         }
                     }
                     if (lastIndex < content.Length)
@@ -659,7 +635,6 @@ namespace renrovia.MyUserControl
                         if (mc1i.Count < 1)
                         {
                             SendMessageParas.Inlines.Add(str1);
-                            MeasureTextWidth(str1, contentFontSize, contentFontFamily);
                         }
                         else
                         {
@@ -670,18 +645,15 @@ namespace renrovia.MyUserControl
                                 int index1 = m1.Index;
                                 string beforeTxt1 = str1.Substring(last2, index1 - last2);
                                 SendMessageParas.Inlines.Add(beforeTxt1);
-                                MeasureTextWidth(beforeTxt1, contentFontSize, contentFontFamily);
                                 last2 = index1 + m1.Length;
 
                                 UnderlineUrl(urltxt);
-                                MeasureTextWidth(urltxt, contentFontSize, contentFontFamily);
 
                             }
                             if (last2 < str1.Length)
                             {
                                 string s = str1.Substring(last2);
                                 SendMessageParas.Inlines.Add(s);
-                                MeasureTextWidth(s, contentFontSize, contentFontFamily);
                             }
                         }
                     }
