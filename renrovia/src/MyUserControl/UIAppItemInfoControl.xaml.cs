@@ -291,7 +291,6 @@ namespace renrovia.MyUserControl
                         btn.Content = Application.Current.FindResource("Btn_Open").ToString();
                         btn.IsChecked = true;
                     }
-                    Global.SQLiteClient.GetAvater(this.MyAppInfo.AppID);
                     // The URL is read here on the UI thread because a dependency property can't be
                     // read from the worker thread.
                     string url = MyAppInfo.AppLogo;
