@@ -35,7 +35,7 @@ namespace renrovia
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }

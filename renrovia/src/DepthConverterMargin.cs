@@ -26,7 +26,7 @@ namespace renrovia
                 initPosition = initPosition + depth * 20;
                 return new Thickness(initPosition, 0, 0, 0);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new Thickness(initPosition, 0, 0, 0);
             }

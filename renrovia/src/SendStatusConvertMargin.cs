@@ -28,7 +28,7 @@ namespace renrovia
                     t = new System.Windows.Thickness(0, 0, 30, 0);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return t;
             }

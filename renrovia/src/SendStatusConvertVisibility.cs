@@ -31,7 +31,7 @@ namespace renrovia
                         return System.Windows.Visibility.Collapsed;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return System.Windows.Visibility.Collapsed;
             }

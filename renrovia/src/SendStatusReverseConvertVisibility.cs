@@ -29,7 +29,7 @@ namespace renrovia
                         return System.Windows.Visibility.Visible;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return System.Windows.Visibility.Visible;
             }
