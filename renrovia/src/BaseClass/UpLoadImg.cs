@@ -108,19 +108,13 @@ namespace renrovia.BaseClass
             double rate = this.GetRate(stream, sizeRate);
             string imgType = this.GetImgType(name);
 
+            // A thumbnail of an earlier image with the same name is replaced, not reused.
             if (File.Exists(smallFilename))
             {
                 File.Delete(smallFilename);
             }
 
-            if (!File.Exists(smallFilename))
-            {
-                retResult = Global.CompressImage(imgPath, smallFilename, dstHeight, dstWidth, imgType, (int)rate);
-            }
-            else
-            {
-                retResult = true;
-            }
+            retResult = Global.CompressImage(imgPath, smallFilename, dstHeight, dstWidth, imgType, (int)rate);
             return retResult;
         }
 
