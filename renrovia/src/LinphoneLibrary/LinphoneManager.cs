@@ -71,20 +71,9 @@ namespace LinphoneLibrary{
         {
             // Only error, fatal and warning levels read anything; all other levels return
             // immediately.
-            if(lev == OrtpLogLevel.ORTP_ERROR || lev == OrtpLogLevel.ORTP_FATAL)
-            {
-                Marshal.PtrToStringAnsi(fmt);
-
-                // The argument list is read as the format string describes, by formatting the
-                // message from it.
-                int len = _vscprintf(fmt, args);
-                if(len >= 0)
-                {
-                    byte[] buf = new byte[len + 1];
-                    vsprintf(buf, fmt, args);
-                    System.Text.Encoding.Default.GetString(buf, 0, len);
-                }
-            }else if(lev == OrtpLogLevel.ORTP_WARNING)
+            // The argument list is not walked: its entries follow the format string and need not
+            // be pointers.
+            if(lev == OrtpLogLevel.ORTP_ERROR || lev == OrtpLogLevel.ORTP_FATAL || lev == OrtpLogLevel.ORTP_WARNING)
             {
                 Marshal.PtrToStringAnsi(fmt);
             }
@@ -394,10 +383,6 @@ namespace LinphoneLibrary{
 		private static extern int linphone_core_update(IntPtr lc, bool enableDisplay, bool enableCapture);
 		[DllImport("libsipua3.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern int linphone_core_set_preferred_video_size_by_name(IntPtr lc, string name);
-        [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int _vscprintf(IntPtr format, IntPtr args);
-        [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int vsprintf(byte[] buffer, IntPtr format, IntPtr args);
         #endregion
 
 		/// <summary>
