@@ -401,7 +401,7 @@ namespace renrovia
                 using (SQLiteCommand cmd = new SQLiteCommand(sqlRoom))
                 {
                     cmd.CommandText = 
-                        "Insert into ChatroomMemberInfo(UserJID,Nick,UserRole)Values(@UserJID,@Nick,@UserRole);";
+                        "update ChatroomMemberInfo set Nick=@Nick,UserRole=@UserRole where UserJID=@UserJID;";
                 cmd.Parameters.Add(new SQLiteParameter("@UserJID", member.UserJID));
                     cmd.Parameters.Add(new SQLiteParameter("@Nick", member.Nick));
                     cmd.Parameters.Add(new SQLiteParameter("@UserRole", member.UserRole));
