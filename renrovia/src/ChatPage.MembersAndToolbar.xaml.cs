@@ -360,8 +360,13 @@ namespace renrovia
             try
             {
                 bresult = Global.HttpClient.RequestQueryChatroomdissolution(_roomjid, Global.CurrentUserName);
-                // UI cleanup is queued on the dispatcher after the request returns. It detaches
-                // the chat page, drops the message-center entry and disables this page.
+                // When the server has dissolved the group, UI cleanup is queued on the dispatcher.
+                // It detaches the chat page, drops the message-center entry and disables this page.
+                if (!bresult)
+                {
+                    chatroomPopup.StaysOpen = false;
+                    return;
+                }
                 this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                 {
                     Global.MainWindow.chatPage = null;
@@ -473,13 +478,6 @@ namespace renrovia
                 YXAsyncOutcome outcome = await XMPPControl.XMPP_ChatroomDeleteMember(roomjid, new List<string>() { account });
                 if (outcome == YXAsyncOutcome.OK)
                 {
-                    // After success, CurrentAccount is rewritten to its part before '@'. Later
-                    // comparisons such as the one in ShowSystemStatus then use that bare form.
-                    if (CurrentAccount.IndexOf("@") > 0)
-                    {
-                        CurrentAccount = CurrentAccount.Substring(0, CurrentAccount.IndexOf("@"));
-                    }
-
                     this.Dispatcher.BeginInvoke(new ThreadDelegate(() =>
                     {
                         string name = "";
@@ -1222,11 +1220,10 @@ namespace renrovia
             tb_load.Visibility = Visibility.Visible;
             if (IsChatroom)
             {
-                // In a group, an invitation event starts a conference through AddConf.
-                Global.ConfManager.HttpClient.ChatRoomVideoConfInvitationEvent += new MyHttpClient.ChatRoomVideoConfInvitationEventHandler((m_roomAccount, m_url, m_confNo) =>
-                {
-                    AddConf();
-                });
+                // In a group, an invitation event starts a conference through AddConf. The handler
+                // is taken off first, so opening the selection again does not add a second one.
+                Global.ConfManager.HttpClient.ChatRoomVideoConfInvitationEvent -= ChatRoomVideoConfInvitation;
+                Global.ConfManager.HttpClient.ChatRoomVideoConfInvitationEvent += ChatRoomVideoConfInvitation;
             }
 
             MemberSource _space = new MemberSource();
@@ -1242,6 +1239,11 @@ namespace renrovia
             tb_load.Visibility = Visibility.Hidden;
             select_border.Visibility = Visibility.Visible;
             videoPopup.IsOpen = false;
+        }
+
+        private void ChatRoomVideoConfInvitation(string m_roomAccount, string m_url, string m_confNo)
+        {
+            AddConf();
         }
 
         private void scrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
