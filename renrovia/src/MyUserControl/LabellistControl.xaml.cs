@@ -17,9 +17,15 @@ namespace renrovia.MyUserControl
         public LabellistControl()
         {
             InitializeComponent();
-            // Subscribes to the static event, so deletes from chips in any LabellistControl arrive
-            // here.
-            LabelControl.DeleteEvent += LabelControl_DeleteEvent;
+        }
+
+        /// <summary>
+        /// The static event is left while the control is out of the tree, so a closed page is not
+        /// kept alive by it. Loaded subscribes again.
+        /// </summary>
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LabelControl.DeleteEvent -= LabelControl_DeleteEvent;
         }
 
         /// <summary>
@@ -35,6 +41,7 @@ namespace renrovia.MyUserControl
             {
                 return;
             }
+            Personlabel removed = list[index];
             list.RemoveAt(index);
             // The server receives the whole remaining set joined by '\n' with no trailing
             // separator; an empty list sends "".
@@ -53,14 +60,18 @@ namespace renrovia.MyUserControl
                 labalids = sblabel.ToString();
             }
 
-            // The local list is already shortened before the server answers, whether or not the
-            // call succeeds.
+            // The local list is shortened before the server answers; a refused delete puts the
+            // label back, so the next save still sends it.
             if (Global.HttpClient.SetPersonLabel(labalids))
             {
                 // List<T> raises no change notifications, so ItemsSource is cleared and set again
                 // to force a redraw.
                 labelist.ItemsSource = null;
                 labelist.ItemsSource =list;
+            }
+            else
+            {
+                list.Insert(index, removed);
             }
             }));
         }
@@ -71,6 +82,9 @@ namespace renrovia.MyUserControl
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
              list = new List<Personlabel>();
+            // Subscribes to the static event, so deletes from chips in any LabellistControl arrive
+            // here.
+            LabelControl.DeleteEvent += LabelControl_DeleteEvent;
             Dispatcher.BeginInvoke(new Action(()=> {
             string labels = Global.HttpClient.GetPersonLabels();
             // GetPersonLabels gives "" for no labels or a failed query: the list stays empty.
