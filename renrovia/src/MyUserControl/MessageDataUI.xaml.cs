@@ -334,10 +334,7 @@ namespace renrovia.MyUserControl
 
                             var linkContentUI = new LinkTextUIControl();
                             linkContentUI.Message = Message;
-                            // A bare "&" would make XDocument.Parse fail, so it is escaped first
-                            // and restored in the shown text below. The URL keeps the escaped
-                            // form.
-                            var content = Message.MessageContent.Replace("&", "%26");
+                            var content = Message.MessageContent;
                             var notLink = string.Empty;
                             if (content.Contains("|||"))
                             {
@@ -357,11 +354,13 @@ namespace renrovia.MyUserControl
                             // The part from the first '<' must be a single well-formed element
                             // with an href attribute. Otherwise the exception is logged and no
                             // link is shown. Text before '<' becomes a prefix of the shown text.
-                            var document = XDocument.Parse(notLink);
+                            // A bare "&" (one that starts no entity) would make XDocument.Parse
+                            // fail, so it is written as "&amp;", which the parser turns back into
+                            // "&" in the URL and the shown text.
+                            var document = XDocument.Parse(System.Text.RegularExpressions.Regex.Replace(notLink, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
                             var hrefElement = document.Root;
                             var url = hrefElement.Attribute("href").Value.ToString();
                             linkHeader += hrefElement.Value.ToString();
-                            linkHeader = linkHeader.Replace("%26", "&");
                             linkContentUI.Url = url;
                             linkContentUI.Content = linkHeader;
                             contentGrid.Children.Add(linkContentUI);

@@ -200,11 +200,6 @@ namespace renrovia.MyUserControl
                             {
                                 LinkTextUIControl linkMsg = new LinkTextUIControl();
                                 linkMsg.Message = Message;
-                                // The text is rewritten before parsing because a bare '&' is not
-                                // valid XML. The change is written back into
-                                // Message.MessageContent, so the bound message keeps the "%26"
-                                // form afterwards.
-                                Message.MessageContent = Message.MessageContent.Replace("&", "%26");
                                 String content_mes = String.Empty;
                                 String Origin_str = Message.MessageContent;
                                 // Text before the first '<' is kept as a plain prefix. For
@@ -220,7 +215,9 @@ namespace renrovia.MyUserControl
                                 // cannot make the parser load any external entity.
                                 System.Xml.XmlReaderSettings xmlSettings = new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null, IgnoreWhitespace = true };
                                 System.Xml.Linq.XDocument xml;
-                                using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new System.IO.StringReader(Origin_str), xmlSettings))
+                                // A bare '&' (one that starts no entity) is not valid XML, so it is
+                                // written as "&amp;", which the parser turns back into '&'.
+                                using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new System.IO.StringReader(System.Text.RegularExpressions.Regex.Replace(Origin_str, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;")), xmlSettings))
                                 {
                                     xml = System.Xml.Linq.XDocument.Load(xmlReader);
                                 }
