@@ -330,6 +330,13 @@ namespace renrovia.MyUserControl
             catch (Exception ex)
             {
                 Global.log.Error("load message pic failed,the reason is:" + ex.Message);
+                // A download broken off leaves a partial file that would count as cached; it is
+                // removed so the next load fetches the voice again.
+                if (stream_save != null && totalRead < totalSize)
+                {
+                    stream_save.Dispose();
+                    File.Delete(Filename);
+                }
                 LoadFail();
             }
         }
