@@ -59,6 +59,9 @@ namespace renrovia.ConfigControl
             {
                 Global.log.Error("增量更新通讯录异常：" + ex.Message);
                 Global.log.OperationInfo(1, "256012", 1, "/Setting/Operation", "/Setting/Operation", new int?((int)DateTime.Now.Subtract(now).TotalMilliseconds));
+                // Handled as a failed reply: the flag is cleared, the buttons come back and the
+                // handler is removed.
+                this.CompanyContactUpdate(this, new MyHttpClient.CompanyContactUpdatingEventArgs { status = 1 });
             }
         }
 
@@ -97,6 +100,9 @@ namespace renrovia.ConfigControl
             {
                 Global.log.OperationInfo(1, "256013", 1, "/Setting/Operation", "/Setting/Operation", new int?((int)DateTime.Now.Subtract(now).TotalMilliseconds));
                 Global.log.Error("全量下载通讯录异常：" + ex.Message);
+                // Handled as a failed reply, which also copies the contacts back into the reset
+                // folder.
+                this.CompanyContactUpdate(this, new MyHttpClient.CompanyContactUpdatingEventArgs { status = 1 });
             }
         }
 
@@ -290,7 +296,9 @@ namespace renrovia.ConfigControl
         {
             bool result = false;
             RegistryKey rk = Registry.LocalMachine;
-            RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            // Opened read-only: a user without administrator rights may read the Run key but not
+            // write it.
+            RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", false);
             // CreateSubKey opens keys that already exist, so only the missing parts of the path
             // are created.
             if (runKey == null)
@@ -325,9 +333,9 @@ namespace renrovia.ConfigControl
             // Returns false on any failure, including a missing Run key, and the error is logged.
             bool result = false;
             RegistryKey rk = Registry.LocalMachine;
-            RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             try
             {
+                RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 runKey.SetValue(keyName, keyValue);
                 rk.Close();
                 result = true;
@@ -345,9 +353,9 @@ namespace renrovia.ConfigControl
         public void DeleteKey(string keyName)
         {
             RegistryKey rk = Registry.LocalMachine;
-            RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             try
             {
+                RegistryKey runKey = rk.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 string[] valueNames = runKey.GetValueNames();
                 for (int i = 0; i < valueNames.Length; i++)
                 {
