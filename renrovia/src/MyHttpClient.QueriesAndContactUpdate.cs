@@ -1477,12 +1477,14 @@ namespace renrovia
                                         roomListStr = roomListStr.Substring(startIndex + 1, lastIndex - startIndex - 1);
                                         if (!string.IsNullOrEmpty(roomListStr))
                                         {
-                                            string[] strings = roomListStr.Split(',');
+                                            // Each room object is read whole: a comma inside an
+                                            // object separates its fields, not rooms.
+                                            JArray rooms = JArray.Parse("[" + roomListStr + "]");
                                             ChatroomInfo chatroomInfo;
-                                            foreach (string str in strings)
+                                            foreach (JToken room in rooms)
                                             {
                                                 chatroomInfo = new ChatroomInfo();
-                                                using (JsonReader roomListReader = new JsonTextReader((TextReader)new StringReader(str)))
+                                                using (JsonReader roomListReader = room.CreateReader())
                                                 {
                                                     while (roomListReader.Read())
                                                     {
