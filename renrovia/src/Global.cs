@@ -147,6 +147,15 @@ namespace renrovia
         {
             return msg;
         }
+
+        /// <summary>
+        /// Writes each '&amp;' that starts no XML entity as "&amp;amp;", so link markup whose URL joins its
+        /// parameters with bare ampersands parses, and the parser gives the ampersands back.
+        /// </summary>
+        public static string EscapeBareAmpersands(string markup)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(markup, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;");
+        }
         #endregion
 
         #region 文件

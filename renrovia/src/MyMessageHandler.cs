@@ -1404,7 +1404,6 @@ namespace renrovia
                                 string showContent = "";
                                 try
                                 {
-                                    contentStr = contentStr.Replace("&", "%26");
                                     var tagContent = contentStr;
                                     var index = contentStr.IndexOf('<');
                                     if (index != 0)
@@ -1412,9 +1411,8 @@ namespace renrovia
                                         showContent = contentStr.Substring(0, index);
                                         tagContent = contentStr.Substring(index);
                                     }
-                                    var innerXml = XElement.Parse(tagContent);
+                                    var innerXml = XElement.Parse(Global.EscapeBareAmpersands(tagContent));
                                     showContent += innerXml.Value.ToString();
-                                    showContent = showContent.Replace("%26", "&");
                                 }
                                 catch (Exception ex)
                                 {
@@ -1492,7 +1490,6 @@ namespace renrovia
                                 }
                                 var content = Convert.FromBase64String(recvHtmlMsg);
                                 var contentStr = Encoding.UTF8.GetString(content);
-                                contentStr = contentStr.Replace("&", "%26");
                                 string showContent = "";
                                 try
                                 {
@@ -1503,7 +1500,7 @@ namespace renrovia
                                         showContent = contentStr.Substring(0, index);
                                         tagContent = contentStr.Substring(index);
                                     }
-                                    var innerXml = XElement.Parse(tagContent);
+                                    var innerXml = XElement.Parse(Global.EscapeBareAmpersands(tagContent));
                                     showContent += innerXml.Value.ToString();
                                 }
                                 catch (Exception ex)

@@ -357,7 +357,7 @@ namespace renrovia.MyUserControl
                             // A bare "&" (one that starts no entity) would make XDocument.Parse
                             // fail, so it is written as "&amp;", which the parser turns back into
                             // "&" in the URL and the shown text.
-                            var document = XDocument.Parse(System.Text.RegularExpressions.Regex.Replace(notLink, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
+                            var document = XDocument.Parse(Global.EscapeBareAmpersands(notLink));
                             var hrefElement = document.Root;
                             var url = hrefElement.Attribute("href").Value.ToString();
                             linkHeader += hrefElement.Value.ToString();

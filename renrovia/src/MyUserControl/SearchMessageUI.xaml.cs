@@ -217,7 +217,7 @@ namespace renrovia.MyUserControl
                                 System.Xml.Linq.XDocument xml;
                                 // A bare '&' (one that starts no entity) is not valid XML, so it is
                                 // written as "&amp;", which the parser turns back into '&'.
-                                using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new System.IO.StringReader(System.Text.RegularExpressions.Regex.Replace(Origin_str, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;")), xmlSettings))
+                                using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new System.IO.StringReader(Global.EscapeBareAmpersands(Origin_str)), xmlSettings))
                                 {
                                     xml = System.Xml.Linq.XDocument.Load(xmlReader);
                                 }
